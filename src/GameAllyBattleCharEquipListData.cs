@@ -1,0 +1,83 @@
+using UnityEngine;
+
+using System.Collections.Generic;
+
+public class GameAllyBattleCharEquipListData : GameConnectionData
+{
+	#region properties
+	public List<Data> _dataList;
+	
+	public class Data
+	{
+		public string _id;
+		public string _playerId;
+		public int _itemInfoId;
+		public int _modLevel;
+		public int _slotCount;
+		public int _embedItemId1;
+		public int _embedItemId2;
+		public int _embedItemId3;
+		public int _quality;
+	}
+	#endregion
+	//--------------------------
+	// Methods
+	//--------------------------
+	public GameAllyBattleCharEquipListData()
+	{
+	}
+	
+	static public GameConnectionData CreateNew()
+	{
+		return new GameAllyBattleCharEquipListData ();
+	}
+	
+	static public bool isValidJson( JSONObject json )
+	{
+		//ex:
+		//[[1],[null]]
+		
+		if(json == null || json.type != JSONObject.Type.ARRAY)
+		{
+			Debug.Log("json array require");
+			
+			return false;
+		}
+		
+		if(json.list.Count == 1 &&
+		   json[0].list.Count == 1 && json[0].str == null)
+		{
+			return true;
+		}
+		
+		return true;
+	}
+	
+	public override GameConnectionData readJson( JSONObject json )
+	{
+		base.readJson( json );
+		
+		_dataList = new List<Data>();
+		
+		for(int i = 1 ; i < json.list.Count ; ++i)
+		{
+			Data obj = new Data();
+			_dataList.Add(obj);
+			
+			JSONObject list = json[i];
+			
+			int index = 0;
+			obj._id = list[index++].str;
+			obj._playerId = list[index++].str;
+			obj._itemInfoId = int.Parse(list[index++].str);
+			obj._modLevel = int.Parse(list[index++].str);
+			obj._slotCount = int.Parse(list[index++].str);
+			obj._embedItemId1 = int.Parse(list[index++].str);
+			obj._embedItemId2 = int.Parse(list[index++].str);
+			obj._embedItemId3 = int.Parse(list[index++].str);
+			obj._quality = int.Parse(list[index++].str);
+		}
+		
+		return this;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[AddComponentMenu("staticRes/NPCAiInfo")]
+public class NPCAiInfo : MonoBehaviour
+{
+	public NPCAiPara paraRec;
+}

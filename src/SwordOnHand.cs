@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("weapon bullet/SwordOnHand")]
+public class SwordOnHand : WeaponOnHand
+{
+}
