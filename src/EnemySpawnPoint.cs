@@ -1,4 +1,3 @@
-using CytaRel;
 using UnityEngine;
 
 

@@ -1,5 +1,4 @@
 using System;
-using CytaRel;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
-using GUIMain;
-using AnimationOrTween;
+using static GUIMain;
 
 public class GUIInGameEventHandler : GUIStateHandler, PopupHandler
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TileMapEditorDef;
 
 public class GUITutorUpLevelStateHandler : GUITutorBaseHandler
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TileMapEditorDef;
 
 public class GUITutorUpQualityStateHandler : GUITutorBaseHandler
 {

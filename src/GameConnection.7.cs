@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameConfig;
-using GameDB;
 
 public partial class GameConnection : MonoBehaviour
 {
