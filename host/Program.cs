@@ -1,5 +1,6 @@
 // The start: does Unity's part for this game. It registers a builder for each level (the objects the level holds,
-// from host/levels/<level>.json), loads Rfo_chi_begin and runs frames, reading commands from standard input.
+// from the files host/levels/<level>/*.json, in the order of their names), loads Rfo_chi_begin and runs frames,
+// reading commands from standard input.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,10 +30,10 @@ public class GameHost
         Engine.OnOpenURL = url => Console.Error.WriteLine("open url: " + url);
         if (offline) SetStatic("GameConfig", "OnlineMode", false);
         if (server != null) PointAtServer(server.EndsWith("/") ? server : server + "/");
-        foreach (string file in Directory.GetFiles(LevelsFolder, "*.json"))
+        foreach (string dir in Directory.GetDirectories(LevelsFolder))
         {
-            string level = Path.GetFileNameWithoutExtension(file);
-            Engine.RegisterLevel(level, () => Prefabs.Spawn(File.ReadAllText(file)));
+            string[] files = Directory.GetFiles(dir, "*.json").OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            Engine.RegisterLevel(Path.GetFileName(dir), () => { foreach (string f in files) Prefabs.Spawn(File.ReadAllText(f)); });
         }
         Engine.LoadLevelNow(FirstLevel);
     }
