@@ -110,8 +110,13 @@ namespace UnityEngine
                 .SelectMany(g => g.m_components.OfType<MonoBehaviour>()).Where(b => !b.m_destroyed).ToList();
         }
 
+        // The game's and the plugins' assemblies, loaded on first need as Unity loads the project's scripts.
+        static readonly string[] ScriptAssemblies = { "Game", "Plugins" };
+
         public static Type FindType(string name)
         {
+            foreach (string a in ScriptAssemblies)
+                try { Assembly.Load(a); } catch (IOException) { }
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = a.GetType(name);
