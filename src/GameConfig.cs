@@ -41,6 +41,33 @@ public static class GameConfig {
         LogMessage
 	}
 	
+	// index of the register and connect texts in the Popup group
+	public static class TextKey {
+		public const int REGISTER_OK = 160;
+		public const int REGISTER_ERROR = 161;
+		public const int REGISTER_ERROR_ACTOR = 162;
+		public const int REGISTER_ERROR_NICKNAME = 163;
+		public const int REGISTER_ERROR_EMAIL = 164;
+		public const int REGISTER_EMAIL_WRONG_FORMAT = 165;
+		public const int CONNECT_MAINTAIN = 166;
+		public const int CONNECT_ERROR = 167;
+		public const int REGISTER_NICKNAME_WRONG_FORMAT2 = 168;
+		public const int REGISTER_USERNAME_WRONG_FORMAT = 169;
+		public const int REGISTER_PASSWORD_WRONG_FORMAT = 170;
+		public const int REGISTER_CONFIRM_PASSWORD_WRONG_FORMAT = 171;
+		public const int REGISTER_KEYCODE_WRONG_FORMAT = 172;
+		public const int REGISTER_REQUIRE_KEYCODE = 173;
+		public const int REGISTER_NOT_REQUIRE_KEYCODE = 174;
+		public const int REGISTER_KEYCODE_NOT_EXIST = 175;
+		public const int REGISTER_KEYCODE_USED = 176;
+		public const int REGISTER_KEYCODE_DELETED = 177;
+		public const int ACCOUNT_BAND = 178;
+		public const int REGISTER_ERROR_WRONG_TIME = 179;
+		public const int REGISTER_ERROR_GAME_NOT_OPEN = 180;
+		public const int REGISTER_ERROR_ACCOUNT_API = 181;
+		public const int REGISTER_ERROR_UNKNOWN = 182;
+	}
+	
 	public enum HideAssetRule 
 	{
 		DEFAULT = 0,
@@ -69,6 +96,9 @@ public static class GameConfig {
 		SERVER_DALDARIO,
 		SERVER_GAMEVIEW_GOOGLE_PLAY,
 		SERVER_GAMEVIEW_MOL_PLAY,
+		SERVER_FUNIMAX,
+		SERVER_FUNIMAX_APPSTORE,
+		SERVER_PLAY168,
     }
     
     #region          
@@ -81,6 +111,7 @@ public static class GameConfig {
     public static string DefaultGameConnectionLink = "http://3kingdomgame.example/gamelogic/";       	
 
     public const int VersionCode = 28;        
+    public static int GameVersionCode = VersionCode;
 
     public static string[] LoginLink = {
         DefaultLoginLink, //APPLE_STORE
@@ -236,6 +267,12 @@ public static class GameConfig {
 	
 	// Daldario login door
 	public static bool DALDARIO_LOGIN_DOOR = false ;
+	
+	// Play168 login door
+	public static bool PLAY168_LOGIN_DOOR = false ;
+	
+	// Jalberix login door
+	public static bool JALBERIX_LOGIN_DOOR = false ;
 	
 #endregion
 

@@ -575,7 +575,7 @@ public partial class GameConnection : MonoBehaviour
 
 	public void GameConnet_requestGameLoginForMGame(int bypassId)
 	{
-		PopupInfo popupInfo = PopupInfo.Create (null, "login", TextResLang.get(GameConfig.TextResGroupEnum.Popup,0), GameConfig.PopupType.Option, GameConfig.PopupButtonType.NONE, GameConfig.PopupButtonType.NONE, 1f);
+		PopupInfo popupInfo = PopupInfo.Create (null, "login", TextResLang.get(GameConfig.TextResGroupEnum.Popup,0), PopupType.Option, PopupButtonType.NONE, PopupButtonType.NONE, 1f);
 		GUIPopupStateHandler.Instance.addPopup (popupInfo);
 		StartCoroutine (requestGameLoginForMGame (bypassId));
 	}

@@ -1072,6 +1072,9 @@ public class LoginDialog : LanguageUI
     public string zalrovikToken;
     public int zalrovikServerID;
 
+	// funimax member info
+	public string funimaxUid;
+
     private IEnumerator requestLoginZalrovikMember( string username, string password, string nickname, int autoCreateAccount )
     {
         WWWForm form = new WWWForm();

@@ -1,0 +1,9 @@
+public enum ServerMsgType
+{
+    SYSTEM_NOTICE = 0,
+    SYSTEM_UPDATE,
+    SYSTEM_PROMOTE,
+    SYSTEM_MAINTAIN,
+    BATTLE_RECORD,
+    VERSUS_RECORD,
+}

@@ -1,0 +1,20 @@
+// The server stand-in's own signing key: its public half is the one GamePublicKeyGannerator gives the game.
+public static class ServerKey
+{
+    public const string PrivateKeyPem = @"-----BEGIN PRIVATE KEY-----
+MIICdwIBADANBgkqhkiG9w0BAQEFAASCAmEwggJdAgEAAoGBALlJVec00CMV7GAD
+R6mn8h2ohLrH1UzIk15ZHr/VprZTpn0KfLTzNCM9t4OPn/ELm5OGdIbh1CHw85Z8
+zlkI6aMCGly7r2FUaxdLtsBC0hDFfSg3GmR9neDsgJh07z1/5AzMwKoBO33k+hGn
+x/H7AfhHMJhRIOVoVtiYOsoxagZlAgMBAAECgYBXjkEKrZlBSyXUxRgDIrq1qyF1
+heLUkt+YsPJn4lUSSXseEWuWsmpL0Ok8QQ1qgXq1/s5nwqVUmKDy1u1Hg3+rWwhM
+SpEADXMVoDynVFtEjCThhoF84JbtsJeuRIm2w9G1rwfUbANHvtwM6GfysWhFJIqP
+iA+rnZs89IrxLUwg7QJBANnmrNjumzikMZNUXlJfikq43VEVkaOTZ9aqnvxPffX2
+8rZzVI9Cyd2F5uwJdbODc7C9o52VBWxIiz9jKU0NDJ8CQQDZrtHUE++xVIxu1iGe
+bIQ4LYztQHQrJLuZo7EKL5zoHfn/1pWNSTHKuyKjCYbCDzUM9SZktW61cjIzxMZ6
+IUp7AkABSWZt5YLPI9ETIKVp8Rx88niEGQ+CGsW7M8i6jrGcuTeXsjimm+tbPoYt
+kKS8SaNuQMBtlsqwaAFCf5Bn3xLbAkEAg1s93ScGndBySbPHZ6z+AFRkVQpuz1YE
+KosfmxDuMxdbs6lOZ4qClF5mYVGvUs0QazhHqb/eBXnal2iniC0snwJBAIlKsRIv
+7EmmeNcLDMjL5FnW2Wg99EdH8wT+7RJB38ieQbzNXlriIGk4bNCJk8+QeD3dprQK
+Y/BQwM2G+IdIxPs=
+-----END PRIVATE KEY-----";
+}
