@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace GameServer
 {
-    public class Player
+    public partial class Player
     {
         public string Id;
         public int BypassId;
@@ -19,7 +19,7 @@ namespace GameServer
         public int NextUid = 1;
     }
 
-    public class GameLogic
+    public partial class GameLogic
     {
         public const string GameIdentifier = "com.albelix.threekingdom.chs";
 
@@ -42,6 +42,7 @@ namespace GameServer
         public string Answer(string action, Dictionary<string, string> form)
         {
             string username = Field(form, "username");
+            if (action == "getbingfu") return GetBingFu(form);   // sent with neither token nor checksum
             string owner = _accounts.TokenOwner(Field(form, "token"));
             if (owner == null || !string.Equals(owner, username, StringComparison.OrdinalIgnoreCase))
                 return Fail("-1");
@@ -55,7 +56,7 @@ namespace GameServer
                     string status = GameStatus(Field(form, "gameIdentifier"), Field(form, "gameVersionCode"));
                     return status != null ? Fail(status) : Signed(Ok());
                 default:
-                    return null;
+                    return AnswerPlay(action, form, username);
             }
         }
 
@@ -102,6 +103,7 @@ namespace GameServer
                 p = StartingState.NewPlayer((_nextPlayerId++).ToString(), a.Username, a.Nickname, realm);
                 _players[key] = p;
             }
+            Enter(username, p);
             Dictionary<string, object> reply = Ok();
             p.Info["newCreatePlayer"] = p.NewCreate ? "1" : "0";
             p.NewCreate = false;
@@ -112,8 +114,8 @@ namespace GameServer
             reply["playerStageProgress"] = Table(StartingState.StageProgressColumns, p.StageProgress);
             reply["systemMessage"] = Table(new[] { "id", "type", "msg", "createon" }, new List<string[]>());
             reply["config"] = Table(new[] { "key", "strValue", "intValue", "floatValue" }, new List<string[]>());
-            reply["BingFuData"] = Table(new[] { "id", "startTime", "endTime", "detail", "addValue", "delete" }, new List<string[]>());
-            reply["BingFuLogData"] = Table(new[] { "id", "bingFuId", "lastTime" }, new List<string[]>());
+            reply["BingFuData"] = BingFuData();
+            reply["BingFuLogData"] = BingFuLog(p);
             return Signed(reply);
         }
 

@@ -1,0 +1,294 @@
+// The collection: dropping cards and items, equipping items and setting the battle team, supporter and battle items,
+// using battle items, the tutorial flags, and enhancing (level up, quality up, embedding: QiangFa).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+    public partial class GameLogic
+    {
+        static readonly string[] CharSlots = { "WEAPON", "HELMET", "BODY_ARMOR", "LEG_ARMOR", "ACCESSORY" };
+        static readonly string[] SupporterSlots = { "SUPPORTER_WEAPON", "SUPPORTER_ACCESSORY" };
+
+        Dictionary<string, object> DropItem(Player p, Dictionary<string, string> f)
+        {
+            string[] row = Find(p.Items, f["itemUID"]);
+            if (row == null || row[1] != f["itemId"]) return Failed("-3");
+            Remove(p, row[0], int.MaxValue);
+            return Ok();
+        }
+
+        Dictionary<string, object> DropChar(Player p, Dictionary<string, string> f)
+        {
+            string[] row = Find(p.Chars, f["charUID"]);
+            if (row == null || row[1] != f["charInfoId"]) return Failed("-3");
+            Remove(p, row[0]);
+            UpdateZhanLi(p);
+            return Ok();
+        }
+
+        Dictionary<string, object> DropSupporter(Player p, Dictionary<string, string> f)
+        {
+            string[] row = Find(p.Supporters, f["supporterUID"]);
+            if (row == null || row[1] != f["charInfoId"]) return Failed("-3");
+            Remove(p, row[0]);
+            return Ok();
+        }
+
+        // equipFlag 1: the item goes to the slot of its subclass (off whoever wore it); 0: it comes off
+        Dictionary<string, object> EquipItem(Player p, string[] wearer, int firstSlot, string[] slots, Dictionary<string, string> f)
+        {
+            string[] item = Find(p.Items, f["itemUID"]);
+            if (wearer == null || item == null || item[1] != f["itemId"]) return Failed("-3");
+            if (f["equipFlag"] == "1")
+            {
+                Tables.Items.TryGetValue(int.Parse(item[1]), out ItemInfo info);
+                int slot = info != null ? Array.IndexOf(slots, info.SubClass) : -1;
+                if (slot < 0 || info.Class != "EQUIP") return Failed("-4");
+                if (slots == CharSlots && int.Parse(wearer[4]) < info.MinLevel) return Failed("-5");
+                foreach (string[] c in p.Chars) for (int k = 19; k < 24; k++) if (c[k] == item[0]) c[k] = "0";
+                foreach (string[] s in p.Supporters) for (int k = 4; k < 6; k++) if (s[k] == item[0]) s[k] = "0";
+                wearer[firstSlot + slot] = item[0];
+            }
+            else
+                for (int k = firstSlot; k < firstSlot + slots.Length; k++) if (wearer[k] == item[0]) wearer[k] = "0";
+            UpdateZhanLi(p);
+            return OkWith(p);
+        }
+
+        Dictionary<string, object> CharEquipItem(Player p, Dictionary<string, string> f)
+        {
+            return EquipItem(p, Find(p.Chars, f["charUID"]), 19, CharSlots, f);
+        }
+
+        Dictionary<string, object> SupporterEquipItem(Player p, Dictionary<string, string> f)
+        {
+            return EquipItem(p, Find(p.Supporters, f["supporterUID"]), 4, SupporterSlots, f);
+        }
+
+        // the battle team: three cards ("0" for an empty place)
+        Dictionary<string, object> EquipChar(Player p, Dictionary<string, string> f)
+        {
+            for (int i = 1; i <= 3; i++)
+            {
+                string uid = f.GetValueOrDefault("charUID" + i, "0");
+                if (uid == "" || uid == "0") continue;
+                string[] row = Find(p.Chars, uid);
+                if (row == null || row[1] != f.GetValueOrDefault("charInfoId" + i)) return Failed("-3");
+            }
+            for (int i = 1; i <= 3; i++)
+            {
+                string uid = f.GetValueOrDefault("charUID" + i, "0");
+                p.Info["battleCharUID" + i] = uid == "" ? "0" : uid;
+            }
+            UpdateZhanLi(p);
+            return OkWith(p);
+        }
+
+        Dictionary<string, object> EquipSupporter(Player p, Dictionary<string, string> f)
+        {
+            string uid = f["supporterUID"];
+            if (uid != "0" && uid != "")
+            {
+                string[] row = Find(p.Supporters, uid);
+                if (row == null || row[1] != f["charInfoId"]) return Failed("-3");
+            }
+            p.Info["battleSupportCharUID1"] = uid == "" ? "0" : uid;
+            UpdateZhanLi(p);
+            return OkWith(p);
+        }
+
+        // the three food items taken into battle (item info ids, 0 for none)
+        Dictionary<string, object> SetBattleItem(Player p, Dictionary<string, string> f)
+        {
+            for (int i = 1; i <= 3; i++)
+            {
+                int id = N(f, "itemId" + i);
+                if (id != 0 && (!Tables.Items.TryGetValue(id, out ItemInfo info) || info.Class != "FOOD")) return Failed("-3");
+            }
+            for (int i = 1; i <= 3; i++) Set(p, "battleItemID" + i, N(f, "itemId" + i));
+            return Ok();
+        }
+
+        // one of a food item is used up in battle
+        Dictionary<string, object> UseBattleItem(Player p, Dictionary<string, string> f)
+        {
+            string[] row = p.Items.FirstOrDefault(r => r[1] == f["itemId"] && int.Parse(r[2]) > 0);
+            if (row == null) return Failed("-3");
+            Remove(p, row[0]);
+            Dictionary<string, object> reply = Ok();
+            reply["useItemUID"] = row[0];
+            return reply;
+        }
+
+        Dictionary<string, object> SetTutorFlag(Player p, Dictionary<string, string> f)
+        {
+            int lesson = N(f, "tutorLesson");
+            if (lesson < 0 || lesson >= 32) return Failed("-3");
+            uint flags = uint.TryParse(p.Info["tutorFlag"] as string, out uint t) ? t : 0;
+            p.Info["tutorFlag"] = (flags | (1u << lesson)).ToString();
+            return Ok();
+        }
+
+        // the sacrifices of an enhancement (jisiList1..n): each must be the player's, not the target, and is used up
+        static bool Sacrifice(Player p, Dictionary<string, string> f, int count, string target)
+        {
+            var uids = new List<string>();
+            for (int i = 1; i <= count; i++)
+            {
+                string uid = f.GetValueOrDefault("jisiList" + i, "0");
+                if (uid == "0" || uid == "") continue;
+                if (uid == target || uids.Contains(uid) || (Find(p.Chars, uid) ?? Find(p.Supporters, uid) ?? Find(p.Items, uid)) == null) return false;
+                uids.Add(uid);
+            }
+            foreach (string uid in uids) Remove(p, uid);
+            return true;
+        }
+
+        // level up a card (its exp and level) or an equipment (its mod exp and mod level) by expAdd, for the cost asked
+        Dictionary<string, object> QiangFaUpLevel(Player p, Dictionary<string, string> f)
+        {
+            string uid = f["uniqueId"];
+            string[] card = Find(p.Chars, uid), item = Find(p.Items, uid);
+            if (card == null && item == null) return Failed("-3");
+            int cash = N(f, "reqMoney"), goldcoin = N(f, "reqGoldcoin"), expAdd = N(f, "expAdd");
+            if (expAdd < 0 || Get(p, "cash") < cash || Get(p, "goldCoin") < goldcoin) return Failed("-4");
+            if (!Sacrifice(p, f, 5, uid)) return Failed("-5");
+            Pay(p, cash, goldcoin);
+            int level, exp;
+            if (card != null)
+            {
+                GainCharExp(card, expAdd);
+                level = int.Parse(card[4]);
+                exp = int.Parse(card[5]);
+                Set(p, "maxCharLevel", Math.Max(Get(p, "maxCharLevel"), level));
+            }
+            else
+            {
+                level = int.Parse(item[7]);
+                exp = int.Parse(item[6]) + expAdd;
+                while (level < ModExpTable.Length && exp >= ModExpTable[level]) { exp -= ModExpTable[level]; level++; }
+                item[6] = exp.ToString();
+                item[7] = level.ToString();
+            }
+            UpdateZhanLi(p);
+            Dictionary<string, object> reply = OkWith(p);
+            reply["level"] = level.ToString();
+            reply["exp"] = exp.ToString();
+            return reply;
+        }
+
+        // quality up with the chance asked (percentage): on success the card, supporter or item gets the new quality;
+        // an item whose result is another item (resInfoId) is replaced by a new item of that id (newItemUID)
+        Dictionary<string, object> QiangFaUpQuality(Player p, Dictionary<string, string> f)
+        {
+            string uid = f["uniqueId"];
+            string[] row = Find(p.Chars, uid) ?? Find(p.Supporters, uid) ?? Find(p.Items, uid);
+            if (row == null) return Failed("-3");
+            int cash = N(f, "reqMoney"), goldcoin = N(f, "reqGoldcoin"), quality = N(f, "quality"), resInfoId = N(f, "resInfoId");
+            if (Get(p, "cash") < cash || Get(p, "goldCoin") < goldcoin) return Failed("-4");
+            if (!Sacrifice(p, f, 3, uid)) return Failed("-5");
+            Pay(p, cash, goldcoin);
+            bool success = Rng.Next(100) < N(f, "percentage");
+            int newQuality = int.Parse(row[3]);
+            string newItemUID = "0";
+            List<string[]> newRows = null;
+            if (success)
+            {
+                newQuality = quality;
+                bool isItem = p.Items.Contains(row);
+                if (isItem && resInfoId > 0 && resInfoId.ToString() != row[1])
+                {
+                    Remove(p, row[0]);
+                    newRows = Give(p, "item", resInfoId, quality, 1);
+                    if (newRows != null) newItemUID = newRows[0][0];
+                }
+                else
+                {
+                    row[3] = quality.ToString();
+                    if (isItem) newRows = new List<string[]> { row };
+                    else if (p.Chars.Contains(row)) Own(p, int.Parse(row[1]), quality, 1);
+                    else Own(p, int.Parse(row[1]), quality, 2);
+                }
+            }
+            UpdateZhanLi(p);
+            Dictionary<string, object> reply = OkWith(p);
+            reply["quality"] = newQuality.ToString();
+            reply["upQualityResult"] = success ? "1" : "0";
+            reply["newItemUID"] = newItemUID;
+            if (newRows != null) reply["playerItem"] = Table(StartingState.ItemColumns, newRows);
+            return reply;
+        }
+
+        // mode 1: a slot item (embedItemUID, one of its stack) goes into slot slotIndex of the equipment itemUID;
+        // mode 0: the slot item in that slot comes out, back to the bag (newItemUID)
+        Dictionary<string, object> QiangFaXiangQian(Player p, Dictionary<string, string> f)
+        {
+            string[] item = Find(p.Items, f["itemUID"]);
+            int slot = N(f, "slotIndex"), cash = N(f, "reqMoney"), goldcoin = N(f, "reqGoldcoin");
+            if (item == null || slot < 0 || slot >= Math.Min(3, int.Parse(item[8]))) return Failed("-3");
+            if (Get(p, "cash") < cash || Get(p, "goldCoin") < goldcoin) return Failed("-4");
+            string newItemUID = "0";
+            var changed = new List<string[]> { item };
+            if (N(f, "mode") == 1)
+            {
+                string[] gem = Find(p.Items, f["embedItemUID"]);
+                if (gem == null || !Tables.Items.TryGetValue(int.Parse(gem[1]), out ItemInfo gemInfo) || gemInfo.Class != "SLOT_ITEM") return Failed("-5");
+                if (item[9 + slot] != "0") return Failed("-6");
+                Pay(p, cash, goldcoin);
+                item[9 + slot] = gem[1];
+                Remove(p, gem[0]);
+                if (p.Items.Contains(gem)) changed.Add(gem);
+            }
+            else
+            {
+                int gemId = int.Parse(item[9 + slot]);
+                if (gemId == 0) return Failed("-5");
+                Pay(p, cash, goldcoin);
+                item[9 + slot] = "0";
+                List<string[]> back = Give(p, "item", gemId, 0, 1);
+                if (back != null) { newItemUID = back[0][0]; changed.AddRange(back); }
+            }
+            if (newItemUID == "0") newItemUID = item[0];
+            UpdateZhanLi(p);
+            Dictionary<string, object> reply = OkWith(p);
+            reply["xiangQianResult"] = "1";
+            reply["newItemUID"] = newItemUID;
+            reply["playerItem"] = Table(StartingState.ItemColumns, changed);
+            return reply;
+        }
+
+        // ---- a card's fighting values, as the versus battle and the power ranking use them ----
+
+        // spMax, phyAtk, phyDef, critical, orderSpeed of a card: its info's values, its own added values and its level
+        static int[] Fighting(string[] card)
+        {
+            int level = int.Parse(card[4]);
+            int[] b = Tables.Chars.TryGetValue(int.Parse(card[1]), out CharInfo info) ? info.Base : new[] { 300, 20, 5, 5, 10 };
+            int sp = int.Parse(card[10]) + b[0] + 20 * (level - 1), atk = int.Parse(card[13]) + b[1] + 2 * (level - 1);
+            int def = int.Parse(card[14]) + b[2] + (level - 1), crit = int.Parse(card[15]) + b[3], order = int.Parse(card[18]) + b[4];
+            int quality = int.Parse(card[3]);
+            return new[] { sp * (10 + quality) / 10, atk * (10 + quality) / 10, def, crit, order };
+        }
+
+        // the power of the battle team
+        static void UpdateZhanLi(Player p)
+        {
+            int power = 0;
+            for (int i = 1; i <= 3; i++)
+            {
+                string[] card = Find(p.Chars, p.Info["battleCharUID" + i] as string);
+                if (card == null) continue;
+                int[] v = Fighting(card);
+                power += v[0] / 10 + v[1] * 2 + v[2] + v[3];
+                for (int k = 19; k < 24; k++)
+                {
+                    string[] item = Find(p.Items, card[k]);
+                    if (item != null) power += 10 * (1 + int.Parse(item[3])) + 5 * int.Parse(item[7]);
+                }
+            }
+            Set(p, "totalZhanLi", power);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+// Real money and keycodes: orders and receipt validations for Google Play, the App Store, 360, China Mobile, Unicom,
+// Play168 and GameView-MOL, 360 author codes and gift keycodes. No store or partner can be reached from here, so every
+// order is refused and every receipt, author code and keycode is invalid: nothing is granted for them.
+using System.Collections.Generic;
+
+namespace GameServer
+{
+    public partial class GameLogic
+    {
+        const string Unpaid = "-3";
+
+        Dictionary<string, object> OrderProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        Dictionary<string, object> ValidateOrderProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        Dictionary<string, object> ValidateItemmall(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        Dictionary<string, object> ValidateOrderGoogleProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        Dictionary<string, object> Order360Product(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        Dictionary<string, object> AuthorCodeToToken360(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        Dictionary<string, object> UseKeycodeProduct(Player p, Dictionary<string, string> f) { return Failed("KEYCODE_NOT_EXIST"); }
+    }
+}

@@ -1,0 +1,276 @@
+// PvP (TaoFa): targets among the other players of the realm, the versus team's values, an auto-battle fought here turn by
+// turn (its log goes to the client to be shown), the winner's reward box and paid box; the messages it leaves
+// (versus records, resources changed by others) and the message flag.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+    public partial class Player
+    {
+        public string VersusDay = "";
+        public Dictionary<string, int> VersusCountToday = new Dictionary<string, int>();
+        public int VersusByCountToday;
+    }
+
+    public partial class GameLogic
+    {
+        const int MaxVersusPerTarget = 3, MaxVersusBy = 10;
+        const uint MsgVersus = 1, MsgResource = 2;    // msgFlag bits: a new versus record, resources changed by others
+
+        static readonly List<RewardRec> VersusRewardBox = new List<RewardRec> {
+            new RewardRec { ResourceType = 1, QtyMin = 200, QtyMax = 500, Probability = 40 },
+            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 30 },
+            new RewardRec { Kind = "item", InfoId = 5010, QtyMin = 1, QtyMax = 2, Probability = 20 },
+            new RewardRec { Kind = "item", InfoId = 5015, QtyMin = 1, QtyMax = 3, Probability = 10 } };
+        static readonly List<RewardRec> VersusPaidBox = new List<RewardRec> {
+            new RewardRec { ResourceType = 1, QtyMin = 1000, QtyMax = 3000, Probability = 50 },
+            new RewardRec { Kind = "item", InfoId = 5013, QtyMin = 1, QtyMax = 1, Probability = 30 },
+            new RewardRec { Kind = "item", InfoId = 5006, QtyMin = 1, QtyMax = 1, Probability = 15 },
+            new RewardRec { Kind = "char", InfoId = 1004, QtyMin = 0, QtyMax = 0, Probability = 5 } };
+        const int VersusPaidBoxGoldcoin = 10;
+
+        IEnumerable<Player> Realm(Player p) { return _players.Values.Where(o => o.BypassId == p.BypassId); }
+
+        Player PlayerById(string id) { return id == null || id == "0" ? null : _players.Values.FirstOrDefault(o => o.Id == id); }
+
+        static void NewVersusDay(Player p)
+        {
+            if (p.VersusDay == Today()) return;
+            p.VersusDay = Today();
+            p.VersusCountToday.Clear();
+            p.VersusByCountToday = 0;
+        }
+
+        // the versus team: the versus cards, else the battle team
+        static List<string[]> VersusTeam(Player p)
+        {
+            var team = new List<string[]>();
+            for (int i = 1; i <= 3; i++) { string[] c = Find(p.Chars, p.Info["versusCharUID" + i] as string); if (c != null) team.Add(c); }
+            if (team.Count == 0)
+                for (int i = 1; i <= 3; i++) { string[] c = Find(p.Chars, p.Info["battleCharUID" + i] as string); if (c != null) team.Add(c); }
+            return team;
+        }
+
+        // spMax, phyAtkLow, phyAtkHigh, phyDef, critical, orderSpeed of a card in versus
+        static int[] VersusValues(Player p, string[] card)
+        {
+            int[] v = Fighting(card);
+            for (int k = 19; k < 24; k++)
+            {
+                string[] item = Find(p.Items, card[k]);
+                if (item != null) v[1] += 3 * (1 + int.Parse(item[3])) + int.Parse(item[7]);
+            }
+            return new[] { v[0], v[1] * 9 / 10, v[1] * 11 / 10, v[2], v[3], v[4] };
+        }
+
+        static int[] Winnings(Player target)
+        {
+            return new[] { Math.Min(2000, Get(target, "cash") / 20), 10 + 5 * Get(target, "rank"), 20 + 5 * Get(target, "kingLevel") };
+        }
+
+        Dictionary<string, object> LoadVersusTarget(Player p, Dictionary<string, string> f)
+        {
+            NewVersusDay(p);
+            int power = Get(p, "totalZhanLi");
+            var rows = new List<string[]>();
+            foreach (Player t in Realm(p).Where(o => o != p && VersusTeam(o).Count > 0).OrderBy(o => Math.Abs(Get(o, "totalZhanLi") - power)).ThenBy(o => o.Id)
+                .Skip(Math.Max(0, N(f, "startIndex"))).Take(N(f, "limitCount") > 0 ? N(f, "limitCount") : 10))
+            {
+                NewVersusDay(t);
+                int[] win = Winnings(t);
+                rows.Add(new[] { t.Id, t.Info["nickname"] as string, Get(t, "kingLevel").ToString(), Get(t, "rank").ToString(), Get(t, "totalZhanLi").ToString(),
+                    p.VersusCountToday.GetValueOrDefault(t.Id).ToString(), MaxVersusPerTarget.ToString(), t.VersusByCountToday.ToString(), MaxVersusBy.ToString(),
+                    win[0].ToString(), win[1].ToString(), win[2].ToString() });
+            }
+            Dictionary<string, object> reply = Ok();
+            reply["versusTargetInfo"] = Table(new[] { "id", "nickName", "kingLevel", "rank", "totalZhanLi", "curDayVsCount", "curDayMaxVsCount",
+                "curDayVsByCount", "curDayMaxVsByCount", "winCash", "winFame", "winExp" }, rows);
+            return reply;
+        }
+
+        Dictionary<string, object> LoadVersusCharStatus(Player p, Dictionary<string, string> f)
+        {
+            var rows = new List<string[]>();
+            foreach (string[] card in p.Chars)
+            {
+                int[] v = VersusValues(p, card);
+                rows.Add(new[] { card[0] }.Concat(v.Select(x => x.ToString())).ToArray());
+            }
+            Dictionary<string, object> reply = Ok();
+            reply["versusCharStatusInfo"] = Table(new[] { "id", "spMax", "phyAtkLow", "phyAtkHigh", "phyDef", "critical", "orderSpeed" }, rows);
+            return reply;
+        }
+
+        class Fighter { public Player Owner; public string[] Card; public int[] V; public int Sp; }
+
+        // the battle: by order speed each card strikes a standing card of the other side (damage from its attack range,
+        // less half the defence, doubled by a critical hit) until one side falls or 30 rounds pass (then the side with
+        // more troops left wins). Log rows: action 1 (strike), actionParam 1 for a critical hit, source/target uid,
+        // damage dealt/taken, sp changes and the sp left.
+        static bool Fight(Player p, Player t, List<string[]> charRows, List<string[]> log)
+        {
+            var fighters = new List<Fighter>();
+            foreach (Player side in new[] { p, t })
+                foreach (string[] card in VersusTeam(side))
+                {
+                    var fi = new Fighter { Owner = side, Card = card, V = VersusValues(side, card) };
+                    fi.Sp = fi.V[0];
+                    fighters.Add(fi);
+                    charRows.Add(new[] { side.Id, card[0], card[1], card[2] }.Concat(fi.V.Select(x => x.ToString())).Append(card[4]).ToArray());
+                }
+            var order = fighters.OrderByDescending(x => x.V[5]).ToList();
+            for (int round = 0; round < 30; round++)
+                foreach (Fighter a in order)
+                {
+                    if (a.Sp <= 0) continue;
+                    List<Fighter> foes = fighters.Where(x => x.Owner != a.Owner && x.Sp > 0).ToList();
+                    if (foes.Count == 0) goto done;
+                    Fighter d = foes[Rng.Next(foes.Count)];
+                    bool crit = Rng.Next(100) < a.V[4];
+                    int dmg = Math.Max(1, Rng.Next(a.V[1], a.V[2] + 1) - d.V[3] / 2) * (crit ? 2 : 1);
+                    dmg = Math.Min(dmg, d.Sp);
+                    d.Sp -= dmg;
+                    log.Add(new[] { "1", crit ? "1" : "0", a.Card[0], d.Card[0], dmg.ToString(), dmg.ToString(), "0", (-dmg).ToString(), a.Sp.ToString(), d.Sp.ToString() });
+                }
+            done:
+            int mine = fighters.Where(x => x.Owner == p).Sum(x => x.Sp), theirs = fighters.Where(x => x.Owner == t).Sum(x => x.Sp);
+            double mineShare = (double)mine / Math.Max(1, fighters.Where(x => x.Owner == p).Sum(x => x.V[0]));
+            double theirShare = (double)theirs / Math.Max(1, fighters.Where(x => x.Owner == t).Sum(x => x.V[0]));
+            return theirs == 0 || (mine > 0 && mineShare > theirShare);
+        }
+
+        // statusCode on failure: -3 no such target, -4 no versus energy, -5 today's fights with this target are done,
+        // -6 the target was fought enough today, -7 no team
+        Dictionary<string, object> StartVersusPVP(Player p, Dictionary<string, string> f)
+        {
+            Player t = PlayerById(f["targetPlayerId"]);
+            if (t == null || t == p || t.BypassId != p.BypassId || VersusTeam(t).Count == 0) return Failed("-3");
+            if (VersusTeam(p).Count == 0) return Failed("-7");
+            NewVersusDay(p);
+            NewVersusDay(t);
+            if (Get(p, "versusEnergy") < 1) return Failed("-4");
+            if (p.VersusCountToday.GetValueOrDefault(t.Id) >= MaxVersusPerTarget) return Failed("-5");
+            if (t.VersusByCountToday >= MaxVersusBy) return Failed("-6");
+            Add(p, "versusEnergy", -1);
+            p.VersusCountToday[t.Id] = p.VersusCountToday.GetValueOrDefault(t.Id) + 1;
+            t.VersusByCountToday++;
+            var charRows = new List<string[]>();
+            var log = new List<string[]>();
+            bool won = Fight(p, t, charRows, log);
+            int[] win = Winnings(t);
+            int cash = won ? win[0] : 0, fame = won ? win[1] : 0, exp = won ? win[2] : win[2] / 4;
+            Add(p, "cash", cash);
+            GainFame(p, fame);
+            GainExp(p, exp);
+            Add(t, "cash", -cash);
+            Add(p, "totalVersusCount", 1);
+            Add(t, "totalVersusByCount", 1);
+            if (won) { Add(p, "totalVersusWinCount", 1); Add(p, "totalVersusWinCash", cash); Add(p, "totalVersusWinFame", fame); Add(t, "totalVersusByLoseCash", cash); }
+            else Add(t, "totalVersusByWinCount", 1);
+            long id = _nextRecordId++;
+            p.VersusRecords[id] = new VersusRecord { Won = won };
+            string[] message = { p.Id, p.Info["nickname"] as string, t.Id, t.Info["nickname"] as string, won ? "1" : "-1", cash.ToString(), fame.ToString(),
+                exp.ToString(), (-cash).ToString(), "0", "0", Server.Now().ToString() };
+            p.VersusMessages.Add(message);
+            t.VersusMessages.Add((string[])message.Clone());
+            Set(t, "msgFlag", (uint)Get(t, "msgFlag") | MsgVersus | MsgResource);
+            t.PendingResource = true;
+            Refresh(p);
+            Dictionary<string, object> reply = Ok();
+            List<string[]> mine = VersusTeam(p), theirs = VersusTeam(t);
+            reply["versusPVPRecordId"] = id.ToString();
+            reply["playerId"] = p.Id;
+            reply["targetPlayerId"] = t.Id;
+            reply["targetNickName"] = t.Info["nickname"];
+            for (int i = 0; i < 3; i++)
+            {
+                reply["charUID" + (i + 1)] = i < mine.Count ? mine[i][0] : "0";
+                reply["targetCharUID" + (i + 1)] = i < theirs.Count ? theirs[i][0] : "0";
+            }
+            reply["cashWinLose"] = cash.ToString();
+            reply["fameWinLose"] = fame.ToString();
+            reply["expWinLose"] = exp.ToString();
+            reply["versusEnergy"] = Get(p, "versusEnergy").ToString();
+            reply["lastGenVersusEnergyTime"] = Get(p, "lastGenVersusEnergyTime").ToString();
+            reply["winStatus"] = won ? "1" : "-1";
+            reply["versusPVPCharInfo"] = Table(new[] { "playerId", "id", "charInfoId", "kingdomNameId", "spMax", "phyAtkLow", "phyAtkHigh", "phyDef",
+                "critical", "orderSpeed", "level" }, charRows);
+            reply["versusLogRec"] = Table(new[] { "action", "actionParam", "sourceCharUID", "targetCharUID", "sourceDmgResult", "targetDmgResult",
+                "sourceSpChange", "targetSpChange", "sourceSpResult", "targetSpResult" }, log);
+            return reply;
+        }
+
+        // the winner opens one reward box (versusBoxId: which of them), once
+        Dictionary<string, object> EndVersusPVPRewardBox(Player p, Dictionary<string, string> f)
+        {
+            if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.RewardBox) return Failed("-3");
+            rec.RewardBox = true;
+            return VersusBox(p, VersusRewardBox);
+        }
+
+        // and may buy the paid box, once
+        Dictionary<string, object> EndVersusPVPPaidBox(Player p, Dictionary<string, string> f)
+        {
+            if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.PaidBox) return Failed("-3");
+            if (!Pay(p, 0, VersusPaidBoxGoldcoin)) return Failed("-4");
+            rec.PaidBox = true;
+            return VersusBox(p, VersusPaidBox);
+        }
+
+        Dictionary<string, object> VersusBox(Player p, List<RewardRec> box)
+        {
+            Dictionary<string, object> reply = Ok();
+            int exp = GiveReward(p, box, reply, false);
+            var levels = new List<string[]>();
+            foreach (string[] card in VersusTeam(p))
+            {
+                if (exp > 0) GainCharExp(card, exp);
+                levels.Add(new[] { card[0], card[4], card[5] });
+            }
+            foreach (var kv in OkWith(p)) reply[kv.Key] = kv.Value;
+            reply["charLevelExp"] = Table(new[] { "id", "level", "exp" }, levels);
+            return reply;
+        }
+
+        // the mailbox: the versus records (newest last) with the player's totals, and the resources others changed
+        Dictionary<string, object> ProcessMessageFlag(Player p, Dictionary<string, string> f)
+        {
+            uint flag = (uint)Get(p, "msgFlag");
+            bool versus = N(f, "loadDefault") == 1 || (flag & MsgVersus) != 0;
+            Dictionary<string, object> reply = Ok();
+            reply["haveVersusMessage"] = versus ? p.VersusMessages.Count.ToString() : "0";
+            if (versus && p.VersusMessages.Count > 0)
+            {
+                long now = Server.Now();
+                var rows = p.VersusMessages.Skip(Math.Max(0, p.VersusMessages.Count - 20))
+                    .Select(m => m.Take(11).Append((now - long.Parse(m[11])).ToString()).ToArray()).ToList();
+                reply["versusMessage"] = Table(new[] { "playerId", "playerNickName", "targetPlayerId", "targetNickName", "winStatus", "cashWinLose",
+                    "fameWinLose", "expWinLose", "targetCashWinLose", "targetFameWinLose", "targetExpWinLose", "versusTimeDelta" }, rows);
+                reply["playerVersusDetail"] = Table(new[] { "totalVersusCount", "totalVersusWinCount", "totalVersusWinCash", "totalVersusWinFame",
+                    "totalVersusByCount", "totalVersusByWinCount", "totalVersusByLoseCash", "totalVersusByLoseFame" },
+                    new List<string[]> { new[] { "totalVersusCount", "totalVersusWinCount", "totalVersusWinCash", "totalVersusWinFame", "totalVersusByCount",
+                        "totalVersusByWinCount", "totalVersusByLoseCash", "totalVersusByLoseFame" }.Select(k => Get(p, k).ToString()).ToArray() });
+            }
+            else reply["haveVersusMessage"] = "0";
+            reply["updatedPendingResource"] = p.PendingResource ? "1" : "0";
+            if (p.PendingResource)
+            {
+                reply["quantityResource"] = QuantityResource(p);
+                reply["playerChar"] = Table(StartingState.CharColumns, p.Chars);
+                reply["playerCharSupport"] = Table(StartingState.SupporterColumns, p.Supporters);
+                p.PendingResource = false;
+            }
+            Set(p, "msgFlag", 0);
+            return reply;
+        }
+
+        Dictionary<string, object> CheckMessageFlag(Player p, Dictionary<string, string> f)
+        {
+            Dictionary<string, object> reply = Ok();
+            reply["messageFlag"] = ((uint)Get(p, "msgFlag")).ToString();
+            return reply;
+        }
+    }
+}
