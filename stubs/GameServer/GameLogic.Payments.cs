@@ -15,6 +15,6 @@ namespace GameServer
         Dictionary<string, object> ValidateOrderGoogleProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
         Dictionary<string, object> Order360Product(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
         Dictionary<string, object> AuthorCodeToToken360(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
-        Dictionary<string, object> UseKeycodeProduct(Player p, Dictionary<string, string> f) { return Failed("KEYCODE_NOT_EXIST"); }
+        Dictionary<string, object> UseKeycodeProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
     }
 }

@@ -284,6 +284,16 @@ namespace GameServer
             return uid == null || uid == "0" ? null : rows.FirstOrDefault(r => r[0] == uid);
         }
 
+        // unique ids of cards and items are unique over the whole server, as the versus log and ally lists mix players' cards
+        static long _lastUid = 1000;
+
+        static string NewUid(Player p)
+        {
+            _lastUid = Math.Max(_lastUid, p.NextUid) + 1;
+            p.NextUid = (int)_lastUid + 1;
+            return _lastUid.ToString();
+        }
+
         static int Count(Player p) { return p.Chars.Count + p.Supporters.Count + p.Items.Count; }
 
         // adds qty of an item, a card or a supporter; returns the rows that are new or changed (null when the info id is unknown)
@@ -299,14 +309,14 @@ namespace GameServer
                 {
                     string[] stack = p.Items.FirstOrDefault(r => r[1] == infoId.ToString());
                     if (stack != null) stack[2] = (int.Parse(stack[2]) + qty).ToString();
-                    else p.Items.Add(stack = new[] { (p.NextUid++).ToString(), infoId.ToString(), qty.ToString(), quality.ToString(),
+                    else p.Items.Add(stack = new[] { NewUid(p), infoId.ToString(), qty.ToString(), quality.ToString(),
                         (info?.MinLevel ?? 0).ToString(), (info?.Rare ?? 0).ToString(), "0", "0", (info?.MaxSlot ?? 0).ToString(), "0", "0", "0" });
                     changed.Add(stack);
                 }
                 else
                     for (int i = 0; i < qty; i++)
                     {
-                        string[] row = { (p.NextUid++).ToString(), infoId.ToString(), "1", quality.ToString(), (info?.MinLevel ?? 0).ToString(),
+                        string[] row = { NewUid(p), infoId.ToString(), "1", quality.ToString(), (info?.MinLevel ?? 0).ToString(),
                             (info?.Rare ?? 0).ToString(), "0", "0", (info?.MaxSlot ?? 0).ToString(), "0", "0", "0" };
                         p.Items.Add(row);
                         changed.Add(row);
@@ -320,7 +330,7 @@ namespace GameServer
             if (c == null && table.Count > 0) return null;
             for (int i = 0; i < qty; i++)
             {
-                string uid = (p.NextUid++).ToString();
+                string uid = NewUid(p);
                 string[] row;
                 if (supporter)
                 {

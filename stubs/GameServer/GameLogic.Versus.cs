@@ -254,6 +254,7 @@ namespace GameServer
                         "totalVersusByWinCount", "totalVersusByLoseCash", "totalVersusByLoseFame" }.Select(k => Get(p, k).ToString()).ToArray() });
             }
             else reply["haveVersusMessage"] = "0";
+            Set(p, "msgFlag", 0);
             reply["updatedPendingResource"] = p.PendingResource ? "1" : "0";
             if (p.PendingResource)
             {
@@ -262,7 +263,6 @@ namespace GameServer
                 reply["playerCharSupport"] = Table(StartingState.SupporterColumns, p.Supporters);
                 p.PendingResource = false;
             }
-            Set(p, "msgFlag", 0);
             return reply;
         }
 
