@@ -193,8 +193,8 @@ namespace GameServer
             {
                 string[] row = (string[])q.Clone();
                 int id = C(q, 0);
-                row[15] = (p.QuestCounter.TryGetValue(id, out int c) ? c : 0).ToString();
-                row[16] = p.QuestRewarded.Contains(id) ? "1" : "0";
+                row[16] = (p.QuestCounter.TryGetValue(id, out int c) ? c : 0).ToString();
+                row[17] = p.QuestRewarded.Contains(id) ? "1" : "0";
                 quests.Add(row);
             }
             Dictionary<string, object> reply = Ok();
@@ -210,19 +210,19 @@ namespace GameServer
             string[] q = Tables.Rows("achievement", "achievementQuest").FirstOrDefault(r => C(r, 0) == id);
             if (q == null) return Failed("-3");
             if (p.QuestRewarded.Contains(id)) return Failed("-4");
-            if ((p.QuestCounter.TryGetValue(id, out int c) ? c : 0) < C(q, 3)) return Failed("-5");
+            if ((p.QuestCounter.TryGetValue(id, out int c) ? c : 0) < C(q, 4)) return Failed("-5");
             p.QuestRewarded.Add(id);
-            Add(p, "totalAchievementPoint", C(q, 4));
-            GainFame(p, C(q, 5));
-            Add(p, "cash", C(q, 6));
-            Add(p, "goldCoin", C(q, 7));
-            GainExp(p, C(q, 8));
-            Add(p, "invSize", C(q, 9));
+            Add(p, "totalAchievementPoint", C(q, 5));
+            GainFame(p, C(q, 6));
+            Add(p, "cash", C(q, 7));
+            Add(p, "goldCoin", C(q, 8));
+            GainExp(p, C(q, 9));
+            Add(p, "invSize", C(q, 10));
             var gains = new Gains();
-            if (C(q, 11) > 0) gains.Give(p, q[10], C(q, 11), C(q, 12), C(q, 13));
+            if (C(q, 12) > 0) gains.Give(p, q[11], C(q, 12), C(q, 13), C(q, 14));
             Dictionary<string, object> reply = OkWith(p);
             reply["achievementId"] = id.ToString();
-            reply["addedInvSize"] = C(q, 9).ToString();
+            reply["addedInvSize"] = C(q, 10).ToString();
             gains.Put(reply, p);
             return reply;
         }

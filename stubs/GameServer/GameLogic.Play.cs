@@ -416,7 +416,7 @@ namespace GameServer
         static void QuestCounterTo(Player p, string type, int value)
         {
             foreach (string[] q in Quests(type))
-                p.QuestCounter[int.Parse(q[0])] = Math.Min(value, int.Parse(q[3]));
+                p.QuestCounter[int.Parse(q[0])] = Math.Min(value, int.Parse(q[4]));
         }
 
         // QUALITY_CHAR_GE (a card of at least reqValue's quality), FINISH_STAGE (the stage reqValue won): the counter grows
@@ -424,10 +424,10 @@ namespace GameServer
         {
             foreach (string[] q in Quests(type))
             {
-                int reqValue = int.Parse(q[2]);
+                int reqValue = int.Parse(q[3]);
                 if (type == "QUALITY_CHAR_GE" ? value < reqValue : value != reqValue) continue;
                 int id = int.Parse(q[0]);
-                p.QuestCounter[id] = Math.Min((p.QuestCounter.TryGetValue(id, out int c) ? c : 0) + add, int.Parse(q[3]));
+                p.QuestCounter[id] = Math.Min((p.QuestCounter.TryGetValue(id, out int c) ? c : 0) + add, int.Parse(q[4]));
             }
         }
     }
