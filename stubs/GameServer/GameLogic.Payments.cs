@@ -15,6 +15,9 @@ namespace GameServer
         Dictionary<string, object> ValidateOrderGoogleProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
         Dictionary<string, object> Order360Product(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
         Dictionary<string, object> AuthorCodeToToken360(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
+        // the partners' payment notices (payment/168/notify.php, payment/allazo/notify.php): no payment is known here
+        public string PaymentNotify(Dictionary<string, string> form) { return Signed(Failed(Unpaid)); }
+
         Dictionary<string, object> UseKeycodeProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
     }
 }

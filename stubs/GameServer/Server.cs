@@ -85,6 +85,7 @@ namespace GameServer
             Console.Error.WriteLine("GameServer: " + service + "/" + action + ".php");
             if (service == "account") return Maintain ? "maintain" : _accounts.Answer(action, form);
             if (service == "gamelogic") return Maintain ? "maintain" : _game.Answer(action, form);
+            if (parts.Length >= 3 && parts[parts.Length - 3].ToLowerInvariant() == "payment") return Maintain ? "maintain" : _game.PaymentNotify(form);
             return null;
         }
 
