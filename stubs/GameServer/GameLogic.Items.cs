@@ -47,6 +47,8 @@ namespace GameServer
                 int slot = info != null ? Array.IndexOf(slots, info.SubClass) : -1;
                 if (slot < 0 || info.Class != "EQUIP") return Failed("-4");
                 if (slots == CharSlots && int.Parse(wearer[4]) < info.MinLevel) return Failed("-5");
+                if (slots == CharSlots && info.SubClass == "WEAPON" && Tables.Chars.TryGetValue(int.Parse(wearer[1]), out CharInfo charInfo)
+                    && !charInfo.Weapons.Contains(info.WeaponType ?? "NULL")) return Failed("-4");
                 foreach (string[] c in p.Chars) for (int k = 19; k < 24; k++) if (c[k] == item[0]) c[k] = "0";
                 foreach (string[] s in p.Supporters) for (int k = 4; k < 6; k++) if (s[k] == item[0]) s[k] = "0";
                 wearer[firstSlot + slot] = item[0];
@@ -234,7 +236,8 @@ namespace GameServer
             if (N(f, "mode") == 1)
             {
                 string[] gem = Find(p.Items, f["embedItemUID"]);
-                if (gem == null || !Tables.Items.TryGetValue(int.Parse(gem[1]), out ItemInfo gemInfo) || gemInfo.Class != "SLOT_ITEM") return Failed("-5");
+                if (gem == null || !Tables.Items.TryGetValue(int.Parse(gem[1]), out ItemInfo gemInfo) || gemInfo.Class != "SLOT_ITEM"
+                    || (Tables.Items.TryGetValue(int.Parse(item[1]), out ItemInfo itemInfo) && !Tables.Fits(gemInfo, itemInfo))) return Failed("-5");
                 if (item[9 + slot] != "0") return Failed("-6");
                 Pay(p, cash, goldcoin);
                 item[9 + slot] = gem[1];

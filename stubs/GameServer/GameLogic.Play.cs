@@ -198,6 +198,8 @@ namespace GameServer
                 int stageId = int.Parse(row[1]);
                 row[8] = p.ResetStageAt.TryGetValue(stageId, out long at) ? (at - now).ToString() : null;
             }
+            QuestCounterTo(p, "KING_LEVEL_GE", Get(p, "kingLevel"));
+            QuestCounterTo(p, "RANK_GE", Get(p, "rank"));
             string today = Today();
             Set(p, "canGotDayLoginGiftFlag", p.LastDayGift != today && Get(p, "gotDayLoginGiftCount") < 14 ? 1 : 0);
             Set(p, "canGotPayDayLoginGiftFlag", p.LastPayDayGift != today && Get(p, "gotPayDayLoginGiftCount") < 14 ? 1 : 0);

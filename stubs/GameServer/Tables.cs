@@ -8,8 +8,8 @@ using System.Text.Json;
 
 namespace GameServer
 {
-    public class ItemInfo { public int Id, Rare, MinLevel, MaxQuality, MaxSlot; public string Class = "EQUIP", SubClass = "NONE"; }
-    public class CharInfo { public int Id, KingdomNameId, DefaultQuality, InitLevel = 1; public bool Supporter; public int[] Base = { 300, 20, 5, 5, 10 }; }
+    public class ItemInfo { public int Id, Rare, MinLevel, MaxQuality, MaxSlot; public string Class = "EQUIP", SubClass = "NONE", WeaponType, ApplyMin, ApplyMax; }
+    public class CharInfo { public int Id, KingdomNameId, DefaultQuality, InitLevel = 1; public bool Supporter; public int[] Base = { 300, 20, 5, 5, 10 }; public List<string> Weapons = new List<string>(); }
 
     // one random reward of a stage: a quantity resource (Inventory.QuantityResourceEnum: 1 cash ... 6 exp) or a thing
     public class RewardRec { public int ResourceType, InfoId, QtyMin, QtyMax, Probability; public string Kind; }
@@ -39,13 +39,16 @@ namespace GameServer
             {
                 ForEachInfo(Path.Combine(resources, "info", "invItemInfoRes.prefab"), f => {
                     var i = new ItemInfo { Id = Int(f, "itemId"), Rare = Int(f, "rare"), MinLevel = Int(f, "minLevel"),
-                        MaxQuality = Int(f, "maxQuality"), MaxSlot = Int(f, "maxSlot"), Class = Str(f, "itemClass") ?? "EQUIP", SubClass = Str(f, "itemSubClass") ?? "NONE" };
+                        MaxQuality = Int(f, "maxQuality"), MaxSlot = Int(f, "maxSlot"), Class = Str(f, "itemClass") ?? "EQUIP", SubClass = Str(f, "itemSubClass") ?? "NONE",
+                        WeaponType = Str(f, "weaponType"), ApplyMin = Str(f, "applyItemSubClassMin"), ApplyMax = Str(f, "applyItemSubClassMax") };
                     Items[i.Id] = i;
                 });
                 ForEachInfo(Path.Combine(resources, "info", "charInfoRes.prefab"), f => {
                     var c = new CharInfo { Id = Int(f, "charInfoId"), KingdomNameId = Int(f, "kingdomNameId"), DefaultQuality = Int(f, "defaultQuality"), InitLevel = Math.Max(1, Int(f, "initLevel")) };
                     if (f.TryGetProperty("initUnitAttrib", out JsonElement u))   // hpMax, phyAtk, phyDef, critical, orderSpeed
                         c.Base = new[] { Int(u, "hpMax"), Int(u, "phyAtk"), Int(u, "phyDef"), Int(u, "critical"), Int(u, "orderSpeed") };
+                    if (f.TryGetProperty("weaponCategories", out JsonElement weapons) && weapons.ValueKind == JsonValueKind.Array)
+                        foreach (JsonElement w in weapons.EnumerateArray()) if (Str(w, "weaponType") != null) c.Weapons.Add(Str(w, "weaponType"));
                     Chars[c.Id] = c;
                 });
                 ForEachInfo(Path.Combine(resources, "info", "supporterInfoRes.prefab"), f => {
@@ -157,6 +160,16 @@ namespace GameServer
                     break;
                 }
             return cells.ToArray();
+        }
+
+        // InvItemSubClass in its order: a slot item fits the equipment whose subclass lies in its [applyItemSubClassMin, applyItemSubClassMax]
+        public static readonly string[] SubClasses = { "NONE", "WEAPON", "HELMET", "BODY_ARMOR", "LEG_ARMOR", "ACCESSORY", "SUPPORTER_WEAPON",
+            "SUPPORTER_ACCESSORY", "SHIELD", "FOOD_HP", "FOOD_MP", "FOOD_REVIVE", "SLOT_ITEM" };
+
+        public static bool Fits(ItemInfo slotItem, ItemInfo equipment)
+        {
+            int sub = Array.IndexOf(SubClasses, equipment.SubClass);
+            return sub >= Array.IndexOf(SubClasses, slotItem.ApplyMin ?? "NONE") && sub <= Array.IndexOf(SubClasses, slotItem.ApplyMax ?? "NONE");
         }
 
         public static bool IsQtyItem(int itemInfoId)
