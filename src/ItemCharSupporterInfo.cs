@@ -593,7 +593,7 @@ public class ItemCharSupporterInfo
             SupporterInfo supporterInfo = _supporterAttrib.supporterInfo;
             for (int i = 0; i < 4; i++)
             {
-                int gainValue = _supporterAttrib.unitCharPrimaryAttribGain.getAttrib(attrIndex);
+                int gainValue = _supporterAttrib.unitCharPrimaryAttribGain.getAttrib(i);
 
                 if (gainValue != 0)
                 {

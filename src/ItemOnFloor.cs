@@ -38,7 +38,7 @@ public class ItemOnFloor : MonoBehaviour {
 						Inventory.mainInstance.addInvItemQty(prizeItemInfo, 1, prizeItemQty, true);
 					}
 				}
-				if(prizeResouceType != Inventory.QuantityResourceEnum.Invalid && prizeResourceQty != 0) {
+				if(prizeResouceType != Inventory.QuantityResourceEnum.NONE && prizeResourceQty != 0) {
 					Inventory.mainInstance.addQuantityResource(prizeResouceType, prizeResourceQty);
 				}
 				if(this.prizeSkillInfo != null) {

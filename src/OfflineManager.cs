@@ -225,10 +225,10 @@ public class OfflineManager : MonoBehaviour {
 			InvItemInfo invItemInfo = inv.invItemInfoRes.getItemInfo(itemOrCharInfoId);
 			if(invItemInfo != null) {
 				if(InvItemInfo.isQtyItem(invItemInfo.itemClass)) {
-					inv.addInvItemQty(invItemInfo, qty, quality);
+					inv.addInvItemQty(invItemInfo, qty, quality, true);
 				} else {
 					for(int i=0; i<qty; i++) {
-						inv.addInvItemQty(invItemInfo, 1, quality);
+						inv.addInvItemQty(invItemInfo, 1, quality, true);
 					}
 				}
 				return true;
@@ -237,7 +237,7 @@ public class OfflineManager : MonoBehaviour {
 			CharInfo charInfo = inv.charInfoRes.getCharInfo(itemOrCharInfoId);
 			if(charInfo != null) {
 				for(int i=0; i<qty; i++) {
-					inv.addCharAttrib(charInfo, quality, 1);
+					inv.addCharAttrib(charInfo, quality, 1, true);
 				}
 				return true;
 			}
@@ -245,7 +245,7 @@ public class OfflineManager : MonoBehaviour {
 			SupporterInfo supporterInfo = inv.supporterInfoRes.getSupporterInfo(itemOrCharInfoId);
 			if(supporterInfo != null) {
 				for(int i=0; i<qty; i++) {
-					inv.addSupporterAttrib(supporterInfo, quality);
+					inv.addSupporterAttrib(supporterInfo, quality, true);
 				}
 				return true;
 			}
@@ -388,7 +388,7 @@ public class OfflineManager : MonoBehaviour {
 			inv.addQuantityResource(Inventory.QuantityResourceEnum.EXP, data._exp);
 		} else if(data._itemCharSupporterInfo != null) {
 			if(data._itemCharSupporterInfo._isItem) {
-				inv.addInvItem(data._itemCharSupporterInfo.ItemData);
+				inv.addInvItem(data._itemCharSupporterInfo.ItemData, true);
 				InvItemInfo invItemInfo = data._itemCharSupporterInfo.ItemData.itemInfo;
 				if(InvItemInfo.isQtyItem(invItemInfo.itemClass)) {
 					foreach(InvItemData invItemData in inv.findItemData(invItemInfo)) {
@@ -399,10 +399,10 @@ public class OfflineManager : MonoBehaviour {
 					gameDayLoginGiftData._data._newItemUID = (InvItemData.nextUniqueId - 1).ToString();
 				}
 			} else if(data._itemCharSupporterInfo._isChar) {
-				inv.addCharAttrib(data._itemCharSupporterInfo.CharAttrib.charInfo, data._itemCharSupporterInfo.CharAttrib.quality);
+				inv.addCharAttrib(data._itemCharSupporterInfo.CharAttrib.charInfo, data._itemCharSupporterInfo.CharAttrib.quality, -1, true);
 				gameDayLoginGiftData._data._newCharUID = (CharAttrib.nextUniqueId - 1).ToString();
 			} else if(data._itemCharSupporterInfo._isSupporter) {
-				inv.addSupporterAttrib(data._itemCharSupporterInfo.SupporterAttrib.supporterInfo, data._itemCharSupporterInfo.SupporterAttrib.quality);
+				inv.addSupporterAttrib(data._itemCharSupporterInfo.SupporterAttrib.supporterInfo, data._itemCharSupporterInfo.SupporterAttrib.quality, true);
 				gameDayLoginGiftData._data._newSupporterUID = (SupporterAttrib.nextUniqueId - 1).ToString();
 			}
 		}
@@ -437,7 +437,7 @@ public class OfflineManager : MonoBehaviour {
 
 		if(data._itemCharSupporterInfo != null) {
 			if(data._itemCharSupporterInfo._isItem) {
-				inv.addInvItem(data._itemCharSupporterInfo.ItemData);
+				inv.addInvItem(data._itemCharSupporterInfo.ItemData, true);
 				InvItemInfo invItemInfo = data._itemCharSupporterInfo.ItemData.itemInfo;
 				if(InvItemInfo.isQtyItem(invItemInfo.itemClass)) {
 					foreach(InvItemData invItemData in inv.findItemData(invItemInfo)) {
@@ -448,10 +448,10 @@ public class OfflineManager : MonoBehaviour {
 					gameAchievementQuestRewardData._data._newItemUID = (InvItemData.nextUniqueId - 1).ToString();
 				}
 			} else if(data._itemCharSupporterInfo._isChar) {
-				inv.addCharAttrib(data._itemCharSupporterInfo.CharAttrib.charInfo, data._itemCharSupporterInfo.CharAttrib.quality);
+				inv.addCharAttrib(data._itemCharSupporterInfo.CharAttrib.charInfo, data._itemCharSupporterInfo.CharAttrib.quality, -1, true);
 				gameAchievementQuestRewardData._data._newCharUID = (CharAttrib.nextUniqueId - 1).ToString();
 			} else if(data._itemCharSupporterInfo._isSupporter) {
-				inv.addSupporterAttrib(data._itemCharSupporterInfo.SupporterAttrib.supporterInfo, data._itemCharSupporterInfo.SupporterAttrib.quality);
+				inv.addSupporterAttrib(data._itemCharSupporterInfo.SupporterAttrib.supporterInfo, data._itemCharSupporterInfo.SupporterAttrib.quality, true);
 				gameAchievementQuestRewardData._data._newSupporterUID = (SupporterAttrib.nextUniqueId - 1).ToString();
 			}
 		}

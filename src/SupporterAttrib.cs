@@ -27,7 +27,7 @@ public class SupporterAttrib : ISaveSerializable
 		serializer.writeInt( quality );
 		if( equipment == null || isEmptyEquipment() )
 		{
-			serializer.writeClassObject<InvItemData>(null);
+			serializer.writeClassObject(null);
 		}
 		else
 		{

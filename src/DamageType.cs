@@ -1,0 +1,5 @@
+public enum DamageType
+{
+	PHY_MELEE,
+	PHY_RANGE
+}

@@ -1,0 +1,8 @@
+public enum InvItemClass
+{
+	EQUIP,
+	FOOD,
+	SLOT_ITEM,
+	MATERIAL,
+	QUEST
+}

@@ -1,0 +1,6 @@
+[System.Flags]
+public enum SkillTargetEnum
+{
+	HOSTILE = 1,
+	ALLY = 2
+}

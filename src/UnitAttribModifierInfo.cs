@@ -1,0 +1,6 @@
+[System.Serializable]
+public class UnitAttribModifierInfo
+{
+	public UnitAttribModifierEnum modifierType;
+	public int modifierValue;
+}
