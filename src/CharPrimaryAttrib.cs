@@ -2,8 +2,6 @@
 [System.Serializable]
 public class CharPrimaryAttrib
 {
-	public const int ATTRIB_COUNT = 4;
-
 	public int str;
 	public int vit;
 	public int dex;
@@ -19,14 +17,6 @@ public class CharPrimaryAttrib
 			case 3: return lead;
 			default: return 0;
 		}
-	}
-
-	public void copyValues( CharPrimaryAttrib src )
-	{
-		str = src.str;
-		vit = src.vit;
-		dex = src.dex;
-		lead = src.lead;
 	}
 
 	public void add( CharPrimaryAttrib src )
