@@ -166,11 +166,11 @@ public class GUIStateHandler : MonoBehaviour
         }
     }
 
-    public static Component attachComponentTo<T>(GameObject gameObject) where T : Component
+    public static T attachComponentTo<T>(GameObject gameObject) where T : Component
     {
         if (gameObject != null)
         {
-            Component component = gameObject.GetComponent<T>();
+            T component = gameObject.GetComponent<T>();
             if (component != null)
             {
                 return component;
@@ -180,7 +180,7 @@ public class GUIStateHandler : MonoBehaviour
 
             if (component is GUIStateHandler)
             {
-                ((GUIStateHandler)component).init();
+                (component as GUIStateHandler).init();
             }
 
             return component;

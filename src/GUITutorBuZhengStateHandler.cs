@@ -39,7 +39,7 @@ public class GUITutorBuZhengStateHandler : GUITutorBaseHandler
 		this._btnItem3 = GUIMain.Instance.getGUIComponent(this._buZhengRadB, "btnItem3");
 	}
 
-	public override void enterState(GUIStateHandler.EnterStateParam param)
+	public override void enterState(EnterStateParam param)
 	{
 		this.setTutorState(0);
 		GameConnectionEvent.Instance.charEquipItemEvent += this.charEquipItemResult;

@@ -39,7 +39,7 @@ public class GUITutorBuyItemmallStateHandler : GUITutorBaseHandler
         _btnBuy           = GUIMain.Instance.getGUIComponent(_shangChengScroll, "btnBuy");
     }
 
-    public override void enterState(GUIStateHandler.EnterStateParam param)
+    public override void enterState(EnterStateParam param)
     {
         setTutorState((int)TutorState.BUY_ITEM);
 

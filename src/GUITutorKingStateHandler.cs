@@ -35,7 +35,7 @@ public class GUITutorKingStateHandler : GUITutorBaseHandler
         _btnUpRank     = GUIMain.Instance.getGUIComponent(_kingDetail, "btnUpRank");
     }
 
-    public override void enterState(GUIStateHandler.EnterStateParam param)
+    public override void enterState(EnterStateParam param)
     {
         setTutorState((int)TutorState.SALARY);
     }

@@ -45,7 +45,7 @@ public class GUITutorMainStateHandler : GUITutorBaseHandler
         _mainCard    = GUIMain.Instance.getGUIComponentGroup("mainCard");
     }
 
-    public override void enterState(GUIStateHandler.EnterStateParam param)
+    public override void enterState(EnterStateParam param)
     {
         setTutorState((int)TutorState.HEAD_ICON);
     }

@@ -50,7 +50,7 @@ public class GUITutorTaoFaStateHandler : GUITutorBaseHandler
         _btnSelectStage   = GUIMain.Instance.getGUIComponent(_zhengTaoVScroll, "btnSelectStage");
     }
 
-    public override void enterState(GUIStateHandler.EnterStateParam param)
+    public override void enterState(EnterStateParam param)
     {
         setTutorState((int)TutorState.SELECT_TAO_FA);
     }
