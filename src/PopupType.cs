@@ -13,4 +13,5 @@ public enum PopupType
     OK = 32,
     YELLOW_HINT_BOX = REPLACEABLE | 64,
     Wait = REPLACEABLE | 128,
+    Option = REPLACEABLE | 256,
 }
