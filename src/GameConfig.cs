@@ -66,6 +66,7 @@ public static class GameConfig {
 		public const int REGISTER_ERROR_GAME_NOT_OPEN = 180;
 		public const int REGISTER_ERROR_ACCOUNT_API = 181;
 		public const int REGISTER_ERROR_UNKNOWN = 182;
+		public const int LOGIN_ERROR = 183;
 	}
 	
 	public enum HideAssetRule 
