@@ -22,6 +22,8 @@ namespace GameServer
         // the equipment slot of each item kind, in CharAttrib's order (weapon, helmet, body, leg, accessory)
         static readonly string[] CharSlots = { "WEAPON", "HELMET", "BODY_ARMOR", "LEG_ARMOR", "ACCESSORY" };
 
+        static readonly JsonDocumentOptions Options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
+
         public static string DataRoot;   // the checkout (host/levels, Assets/Resources); found from the working folder when not given
 
         public static Player NewPlayer(string id, string username, string nickname, int bypassId)
@@ -166,7 +168,7 @@ namespace GameServer
             if (level == null || !Directory.Exists(level)) return default;
             foreach (string file in Directory.GetFiles(level, "*.json"))
             {
-                JsonElement doc = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+                JsonElement doc = JsonDocument.Parse(File.ReadAllText(file), Options).RootElement;
                 foreach (JsonElement obj in doc.ValueKind == JsonValueKind.Array ? doc.EnumerateArray() : (IEnumerable<JsonElement>)new[] { doc })
                     foreach (JsonElement comp in Array(obj, "components"))
                         if (Str(comp, "type") == "Inventory" && comp.TryGetProperty("fields", out JsonElement fields))
@@ -183,7 +185,7 @@ namespace GameServer
             if (root == null || resourcePath == null) return table;
             string file = Path.Combine(root, "Assets", "Resources", resourcePath + ".prefab");
             if (!File.Exists(file)) return table;
-            JsonElement doc = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+            JsonElement doc = JsonDocument.Parse(File.ReadAllText(file), Options).RootElement;
             foreach (JsonElement child in Array(doc, "children"))
                 foreach (JsonElement comp in Array(child, "components"))
                     if (Str(comp, "type") == "InvItemInfo" && comp.TryGetProperty("fields", out JsonElement fields))
