@@ -61,6 +61,12 @@ namespace GameServer
             return t.username;
         }
 
+        // every session ends: the next request with a token is answered "log in again"
+        public void ExpireSessions()
+        {
+            _tokens.Clear();
+        }
+
         string Nonce(string username)
         {
             Account a = Find(username);

@@ -38,6 +38,11 @@ namespace GameServer
             _thread.Start();
         }
 
+        public void ExpireSessions()
+        {
+            lock (_lock) _accounts.ExpireSessions();
+        }
+
         public void Stop()
         {
             try { _listener?.Stop(); _listener?.Close(); } catch (ObjectDisposedException) { }
