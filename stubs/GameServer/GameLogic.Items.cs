@@ -128,7 +128,7 @@ namespace GameServer
         {
             int lesson = N(f, "tutorLesson");
             if (lesson < 0 || lesson >= 32) return Failed("-3");
-            uint flags = uint.TryParse(p.Info["tutorFlag"] as string, out uint t) ? t : 0;
+            uint flags = (uint)Get(p, "tutorFlag");
             p.Info["tutorFlag"] = (flags | (1u << lesson)).ToString();
             return Ok();
         }

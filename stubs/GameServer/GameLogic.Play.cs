@@ -10,6 +10,9 @@ namespace GameServer
 {
     public partial class Player
     {
+        // each player's unique ids follow those given before, so cards and items are unique over the whole server
+        public Player() { NextUid = (int)GameLogic.LastUid + 1; }
+
         public long BattleEnergyAt, VersusEnergyAt, SalaryAt;                 // Unix seconds
         public Dictionary<int, long> ResetStageAt = new Dictionary<int, long>();
         public Dictionary<long, StageRecord> StageRecords = new Dictionary<long, StageRecord>();
@@ -41,7 +44,9 @@ namespace GameServer
         // the realm a user last entered with gameLogin is the one their next requests play in
         void Enter(string username, Player p)
         {
+            _lastUid = Math.Max(_lastUid, p.NextUid);
             _current[username] = p;
+            UpdateZhanLi(p);
             Refresh(p);
         }
 
@@ -147,7 +152,7 @@ namespace GameServer
 
         static int Get(Player p, string key)
         {
-            return p.Info.TryGetValue(key, out object v) && long.TryParse(v as string, out long i) ? (int)i : 0;
+            return p.Info.TryGetValue(key, out object v) && long.TryParse(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture), out long i) ? (int)i : 0;
         }
 
         static void Set(Player p, string key, long value)
@@ -288,6 +293,7 @@ namespace GameServer
 
         // unique ids of cards and items are unique over the whole server, as the versus log and ally lists mix players' cards
         static long _lastUid = 1000;
+        public static long LastUid => _lastUid;
 
         static string NewUid(Player p)
         {
@@ -386,14 +392,14 @@ namespace GameServer
             {
                 p.Chars.Remove(row);
                 foreach (string key in new[] { "battleCharUID1", "battleCharUID2", "battleCharUID3", "versusCharUID1", "versusCharUID2", "versusCharUID3" })
-                    if ((string)p.Info[key] == uid) p.Info[key] = "0";
+                    if (p.Info[key] as string == uid) p.Info[key] = "0";
                 return true;
             }
             if ((row = Find(p.Supporters, uid)) != null)
             {
                 p.Supporters.Remove(row);
                 foreach (string key in new[] { "battleSupportCharUID1", "versusSupportCharUID1" })
-                    if ((string)p.Info[key] == uid) p.Info[key] = "0";
+                    if (p.Info[key] as string == uid) p.Info[key] = "0";
                 return true;
             }
             return false;

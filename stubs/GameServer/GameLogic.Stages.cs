@@ -86,6 +86,12 @@ namespace GameServer
             return 1;
         }
 
+        // the reason as a status code; -1 stays the client's "sign in again", so the missing energy is -8
+        static string RequirementCode(int req)
+        {
+            return req == -1 ? "-8" : req.ToString();
+        }
+
         static void PayStage(Player p, StageInfo s)
         {
             Add(p, "cash", -s["payCash"]);
@@ -120,7 +126,7 @@ namespace GameServer
             StageInfo s = Stage(N(f, "stageInfoId"));
             if (s == null) return Failed("-3");
             int req = Requirement(p, s, true);
-            if (req < 0) return Failed(req.ToString());
+            if (req < 0) return Failed(RequirementCode(req));
             PayStage(p, s);
             GainFame(p, s["quickPlayRewardFame"]);
             GainExp(p, s["quickPlayRewardExp"]);
@@ -173,7 +179,7 @@ namespace GameServer
             StageInfo s = Stage(N(f, "stageInfoId"));
             if (s == null) return Failed("-3");
             int req = Requirement(p, s, false);
-            if (req < 0) return Failed(req.ToString());
+            if (req < 0) return Failed(RequirementCode(req));
             PayStage(p, s);
             long id = _nextRecordId++;
             string backer = f.GetValueOrDefault("backingPlayerId", "0");

@@ -32,6 +32,8 @@ namespace GameServer
         public static readonly Dictionary<string, JsonElement> Goods = new Dictionary<string, JsonElement>();
         public static readonly string[] GoodsNames = { "itemmall", "itemmalleggpool", "itemmallboxgroup", "achievement", "daylogin", "paydaylogin" };
 
+        static readonly JsonDocumentOptions Options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
+
         static Tables()
         {
             string resources = FindFolder("Assets/Resources");
@@ -71,7 +73,7 @@ namespace GameServer
             {
                 string file = data != null ? Path.Combine(data, name + ".json") : null;
                 if (file != null && File.Exists(file))
-                    Goods[name] = JsonDocument.Parse(File.ReadAllText(file)).RootElement.Clone();
+                    Goods[name] = JsonDocument.Parse(File.ReadAllText(file), Options).RootElement.Clone();
             }
         }
 
@@ -91,7 +93,7 @@ namespace GameServer
         static void ForEachInfo(string file, Action<JsonElement> read)
         {
             if (!File.Exists(file)) return;
-            JsonElement root = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+            JsonElement root = JsonDocument.Parse(File.ReadAllText(file), Options).RootElement;
             if (!root.TryGetProperty("children", out JsonElement children)) return;
             foreach (JsonElement child in children.EnumerateArray())
                 if (child.TryGetProperty("components", out JsonElement comps))
