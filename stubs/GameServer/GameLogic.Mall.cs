@@ -1,6 +1,9 @@
 // The item mall (ShangCheng and the allies' egg machine), egg pools and box groups, buying with the player's cash, gold
 // coins or ally points; the day and paid-day login gifts; the achievements and their rewards. The goods are those of
 // stubs/GameServer/data, the same files the offline mode reads signed (Assets/Resources/offline).
+// Goods (itemmall ids 4001...; 4001 is the one the shop tutorial buys) by type: "item", "char", "supporter" (one thing),
+// "egg" (a random draw from an egg pool), "box" (every thing of a box group), "energy", "cash", "bag" (counters),
+// "goldcoin" (real money: product identifiers, bought only in the stores) and "allyEgg" (the allies' machine, ally points).
 using System;
 using System.Collections.Generic;
 using System.Linq;
