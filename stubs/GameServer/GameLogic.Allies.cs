@@ -67,15 +67,14 @@ namespace GameServer
             return Ok();
         }
 
-        // answer 1 takes the request, anything else turns it down
+        // answer 1 takes the request, anything else turns it down; -3 no such request, -5 an ally list is full
         Dictionary<string, object> AnswerAddAlly(Player p, Dictionary<string, string> f)
         {
             Player r = PlayerById(f["requestPlayerId"]);
             if (r == null || !p.AllyRequests.Contains(r.Id)) return Failed("-3");
             if (f.GetValueOrDefault("answer") == "1")
             {
-                if (p.Allies.Count >= MaxAllies) return Failed("-6");
-                if (r.Allies.Count >= MaxAllies) return Failed("-7");
+                if (p.Allies.Count >= MaxAllies || r.Allies.Count >= MaxAllies) return Failed("-5");
                 p.Allies.Add(r.Id);
                 r.Allies.Add(p.Id);
             }

@@ -83,7 +83,9 @@ namespace GameServer
         }
 
         // a good bought with cash, gold coins or ally points (at the promote price while the promotion runs);
-        // real-money goods (product identifiers) are bought only through the stores
+        // real-money goods (product identifiers) are bought only through the stores. statusCode on failure (as the
+        // ally screen reads them): -3 no such good or not on sale, -5 real money, -7 not enough cash or gold coins,
+        // -8 the bag is full, -9 not enough ally points
         Dictionary<string, object> BuyItemmall(Player p, Dictionary<string, string> f)
         {
             string[] good = Tables.Rows("itemmall", "itemmallData").FirstOrDefault(r => r[0] == f["itemmallId"]);
@@ -94,9 +96,10 @@ namespace GameServer
             int cash = promote ? C(good, MPromoteCash) : C(good, MCostCash), goldcoin = promote ? C(good, MPromoteGoldcoin) : C(good, MCostGoldcoin);
             int allyPoint = C(good, MCostAllyPoint);
             if (cash == 0 && goldcoin == 0 && allyPoint == 0 && good[MProductIdentifier] != null) return Failed("-5");
-            if (Get(p, "cash") < cash || Get(p, "goldCoin") < goldcoin || Get(p, "allyPoint") < allyPoint) return Failed("-4");
+            if (Get(p, "cash") < cash || Get(p, "goldCoin") < goldcoin) return Failed("-7");
+            if (Get(p, "allyPoint") < allyPoint) return Failed("-9");
             bool things = C(good, MInfoId) > 0 || C(good, MEggPool) > 0 || C(good, MBoxGroup) > 0;
-            if (things && Count(p) >= Get(p, "invSize")) return Failed("-6");
+            if (things && Count(p) >= Get(p, "invSize")) return Failed("-8");
             Pay(p, cash, goldcoin);
             Add(p, "allyPoint", -allyPoint);
             var gains = new Gains();

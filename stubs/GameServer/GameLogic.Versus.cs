@@ -141,8 +141,10 @@ namespace GameServer
             return theirs == 0 || (mine > 0 && mineShare > theirShare);
         }
 
-        // statusCode on failure: -3 no such target, -4 no versus energy, -5 today's fights with this target are done,
-        // -6 the target was fought enough today, -7 no team
+        // statusCode on failure (as the TaoFa screen reads them): -3 no such target, -4 no versus energy, -42 today's
+        // fights with this target are done, -44 the target was fought enough today, -7 no team.
+        // The winner takes the target's winnings (winCash from the loser, winFame, winExp); a loser pays its stake
+        // (the cash the TaoFa screen asks to have: min(kingLevel * 50, cash / 100)) to the one it attacked.
         Dictionary<string, object> StartVersusPVP(Player p, Dictionary<string, string> f)
         {
             Player t = PlayerById(f["targetPlayerId"]);
@@ -151,8 +153,8 @@ namespace GameServer
             NewVersusDay(p);
             NewVersusDay(t);
             if (Get(p, "versusEnergy") < 1) return Failed("-4");
-            if (p.VersusCountToday.GetValueOrDefault(t.Id) >= MaxVersusPerTarget) return Failed("-5");
-            if (t.VersusByCountToday >= MaxVersusBy) return Failed("-6");
+            if (p.VersusCountToday.GetValueOrDefault(t.Id) >= MaxVersusPerTarget) return Failed("-42");
+            if (t.VersusByCountToday >= MaxVersusBy) return Failed("-44");
             Add(p, "versusEnergy", -1);
             p.VersusCountToday[t.Id] = p.VersusCountToday.GetValueOrDefault(t.Id) + 1;
             t.VersusByCountToday++;
@@ -160,7 +162,8 @@ namespace GameServer
             var log = new List<string[]>();
             bool won = Fight(p, t, charRows, log);
             int[] win = Winnings(t);
-            int cash = won ? win[0] : 0, fame = won ? win[1] : 0, exp = won ? win[2] : win[2] / 4;
+            int stake = Math.Min(Get(p, "kingLevel") * 50, Get(p, "cash") / 100);
+            int cash = won ? win[0] : -stake, fame = won ? win[1] : 0, exp = won ? win[2] : 0;
             Add(p, "cash", cash);
             GainFame(p, fame);
             GainExp(p, exp);
@@ -172,7 +175,7 @@ namespace GameServer
             long id = _nextRecordId++;
             p.VersusRecords[id] = new VersusRecord { Won = won };
             string[] message = { p.Id, p.Info["nickname"] as string, t.Id, t.Info["nickname"] as string, won ? "1" : "-1", cash.ToString(), fame.ToString(),
-                exp.ToString(), (-cash).ToString(), "0", "0", Server.Now().ToString() };
+                exp.ToString(), (-cash).ToString(), "0", "0", Server.Now().ToString() };   // the last: when (versusTimeDelta is its age)
             p.VersusMessages.Add(message);
             t.VersusMessages.Add((string[])message.Clone());
             Set(t, "msgFlag", (uint)Get(t, "msgFlag") | MsgVersus | MsgResource);
