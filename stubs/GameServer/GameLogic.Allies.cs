@@ -105,7 +105,6 @@ namespace GameServer
             Add(backer, "allyPoint", isAlly ? AllyBackingPoint : NonAllyBackingPoint);
             Add(backer, isAlly ? "lastBackingAllyCount" : "lastBackingNonAllyCount", 1);
             if (isAlly) Add(backer, "lastBackingAllyPoint", AllyBackingPoint);
-            backer.Backers.Add(p.Id);
             backer.PendingResource = true;
             Set(backer, "msgFlag", (uint)Get(backer, "msgFlag") | MsgResource);
         }

@@ -22,7 +22,6 @@ namespace GameServer
         public string LastDayGift = "", LastPayDayGift = "";                 // yyyy-MM-dd
         public HashSet<int> Purchased = new HashSet<int>();
         public HashSet<string> Allies = new HashSet<string>(), AllyRequests = new HashSet<string>();
-        public List<string> Backers = new List<string>();                    // who backed this player's stages
         public List<string[]> VersusMessages = new List<string[]>();
         public Dictionary<long, VersusRecord> VersusRecords = new Dictionary<long, VersusRecord>();
         public Dictionary<int, long> BingFuTaken = new Dictionary<int, long>();
@@ -57,7 +56,10 @@ namespace GameServer
             if (!Checksum(form, a.fields)) return Fail("-9");
             if (!_current.TryGetValue(username, out Player p)) return Fail("-1");
             Refresh(p);
-            Dictionary<string, object> reply = a.play(p, form);
+            Dictionary<string, object> reply;
+            try { reply = a.play(p, form); }
+            catch (KeyNotFoundException) { reply = Failed("-3"); }   // a field the action needs is missing
+            catch (FormatException) { reply = Failed("-3"); }
             Refresh(p);
             return Signed(reply);
         }
