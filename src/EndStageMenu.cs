@@ -15,6 +15,11 @@ public class EndStageMenu : MonoBehaviour {
 	protected const int DIALOGTYPE_CARD_VIEW = 103;
 	protected const int DIALOGTYPE_CONFIRM_PAID_BOX = 104;
 	protected const int DIALOGTYPE_MAX = 110;
+	public static class DIALOG_TYPE {	// DialogMenu's own dialog types (below DIALOGTYPE_MIN)
+		public const int LOADING_DIALOG = 0;
+		public const int CONFIGM_BACK_DIALOG = 1;
+		public const int DIALOG_2BUTTON = 2;
+	}
 
 	public delegate void OnButtonDelegate();
 

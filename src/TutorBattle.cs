@@ -66,7 +66,7 @@ public class TutorBattle : MonoBehaviour
 		
 		if (curLesson != Lesson.NONE)
 		{
-			if (battleMain.State > BattleMain.InterfaceState.DEAD)
+			if (battleMain.State > BattleMain.InterfaceState.RUNNING_LAST)
 			{
 				endLesson ();
 			}
