@@ -27,6 +27,13 @@ public enum SkillEventEnum
 	GHOSTING_START,		// para1 playerPlayerIdx, para2 ghostRange in meters
 	GHOSTING_STOP,		// para1 playerPlayerIdx
 	SET_VAR,     		// setVarName, setVarIntValue
+	// target search in the area of paraPos (box) / paraEulerAngles (fan), or the bullet's hit
+	HEAL_SINGLE,		// para1 percent of hpMax + para2; para3 != 0 also heals the dead
+	HEAL_MULTIPLE,
+	BUFF_SINGLE,		// paraBuffInfo
+	BUFF_MULTIPLE,
+	CLEAN_BUFF_SINGLE,	// para1 cleanLevel, para2 most buffs cleaned (0 all)
+	CLEAN_BUFF_MULTIPLE,
 }
 
 [System.Serializable]

@@ -444,7 +444,7 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 		if (curve == null || curve.length == 0) {
 			return 0f;
 		}
-		return curve[curve.length - 1].time;
+		return curve.keys[curve.length - 1].time;
 	}
 
 	private void playAnimation(string animationName) {
@@ -881,7 +881,7 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 				return true;
 			}
 			float angle = Mathf.Abs(Mathf.Atan2(localPos.x, localPos.z) * Mathf.Rad2Deg);
-			return angle <= searchEAngles.y + Mathf.Asin(Mathf.Min(r / hDist, 1f)) * Mathf.Rad2Deg;
+			return angle <= searchEAngles.y + (float)System.Math.Asin(Mathf.Min(r / hDist, 1f)) * Mathf.Rad2Deg;
 		}
 		return false;
 	}

@@ -51,9 +51,9 @@ public class UnitPlayer : UnitControllerBase
 		} else if (battleMain.stepUpButton != null && battleMain.stepUpButton.GetButtonDown()) {
 			stepDir = cameraRotation() * Vector3.forward;
 		} else if (battleMain.stepDownButton != null && battleMain.stepDownButton.GetButtonDown()) {
-			stepDir = cameraRotation() * Vector3.back;
+			stepDir = cameraRotation() * -Vector3.forward;
 		} else if (battleMain.stepLeftButton != null && battleMain.stepLeftButton.GetButtonDown()) {
-			stepDir = cameraRotation() * Vector3.left;
+			stepDir = cameraRotation() * -Vector3.right;
 		} else if (battleMain.stepRightButton != null && battleMain.stepRightButton.GetButtonDown()) {
 			stepDir = cameraRotation() * Vector3.right;
 		}
@@ -109,10 +109,11 @@ public class UnitPlayer : UnitControllerBase
 			return Vector3.zero;
 		}
 		Vector3 axis = new Vector3(battleMain.moveJoystick.GetXAxis(), 0f, battleMain.moveJoystick.GetYAxis());
-		if (axis.magnitude < JOYSTICK_DEAD_ZONE) {
+		float axisLength = axis.magnitude;
+		if (axisLength < JOYSTICK_DEAD_ZONE) {
 			return Vector3.zero;
 		}
-		return cameraRotation() * Vector3.ClampMagnitude(axis, 1f);
+		return cameraRotation() * (axisLength > 1f ? axis / axisLength : axis);
 	}
 
 	private Quaternion cameraRotation() {
