@@ -8,6 +8,12 @@ public class Language
         CHN,
     }
 
+    // text groups read through Language (the names of the generals are the Char group)
+    public enum LanguageId
+    {
+        TactyicsName = GameConfig.TextResGroupEnum.Char,
+    }
+
     // the name a LanguageString content is kept under (its _langType)
     public static string LangTypeToString(LangType langType)
     {
