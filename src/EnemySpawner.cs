@@ -8,7 +8,7 @@ using System.Collections.Generic;
 [AddComponentMenu("battle field/EnemySpawner")]
 public class EnemySpawner : MonoBehaviour
 {
-	public EnemySpawnProgramme spawnProgramme;
+	public EnemySpawnProgramme spawnProgramme;	// none: the object named by the stage's spawnProgrammeGameObjectName
 	public Transform npcUnitPrefab;			// Unit + NPCAttribCPN + UnitAI
 	public int enemySideId = 1;
 	public EnemySpawnPoint[] spawnPoints;	// empty: the EnemySpawnPoints under this object
@@ -42,6 +42,13 @@ public class EnemySpawner : MonoBehaviour
 	void Start() {
 		if (spawnPoints == null || spawnPoints.Length == 0) {
 			spawnPoints = GetComponentsInChildren<EnemySpawnPoint>();
+		}
+		if (spawnProgramme == null && parentSpawner == null && Inventory.mainInstance != null && Inventory.mainInstance.battleStageInfo != null
+			&& !string.IsNullOrEmpty(Inventory.mainInstance.battleStageInfo.spawnProgrammeGameObjectName)) {
+			GameObject programmeObj = GameObject.Find(Inventory.mainInstance.battleStageInfo.spawnProgrammeGameObjectName);
+			if (programmeObj != null) {
+				spawnProgramme = programmeObj.GetComponent<EnemySpawnProgramme>();
+			}
 		}
 		if (spawnProgramme == null) {
 			programmeDone = true;

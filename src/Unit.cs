@@ -20,9 +20,11 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 	private const float IMPACT_DECELERATION = 30f;
 	private const float PATHWAY_POINT_INTERVAL = 0.5f;
 	private const float WALK_TURN_SPEED = 720f;
+	private const float WALK_SPEED_PER_MOVE_SPEED = 0.06f;	// moveSpeed 100 walks 6 m/s
 
 	public int sideId;				// 0: player side, 1: enemy side
 	public bool guestTarget;		// guest, an enemy targets it only after it attacked that enemy
+	public bool removeDeadBody;		// the body goes away once dying finished (enemies)
 	public WeaponMotion meleeWeaponMotion;
 	public WeaponOnHand meleeWeapon;
 
@@ -150,7 +152,7 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 	}
 
 	public float CurMoveSpeedW {
-		get { return unitAttribComponent.IsDead ? 0f : (float)unitAttribComponent.CurAttrib.moveSpeed; }
+		get { return unitAttribComponent.IsDead ? 0f : unitAttribComponent.CurAttrib.moveSpeed * WALK_SPEED_PER_MOVE_SPEED; }
 	}
 
 	public PathwayPoint CurPathwayPoint {
@@ -353,7 +355,7 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 			}
 			break;
 		case ActionEnum.DIE:
-			if (!deadBodyRemoved && unitAttribComponent is NPCAttribCPN && Time.time >= dieTime + DYING_TIME) {
+			if (removeDeadBody && !deadBodyRemoved && Time.time >= dieTime + DYING_TIME) {
 				deadBodyRemoved = true;
 				Destroy(gameObject, DEAD_BODY_TIME);
 			}
