@@ -16,9 +16,9 @@ public class EndStageMenu : MonoBehaviour {
 	protected const int DIALOGTYPE_CONFIRM_PAID_BOX = 104;
 	protected const int DIALOGTYPE_MAX = 110;
 	public static class DIALOG_TYPE {	// DialogMenu's own dialog types (below DIALOGTYPE_MIN)
-		public const int LOADING_DIALOG = 0;
-		public const int CONFIGM_BACK_DIALOG = 1;
-		public const int DIALOG_2BUTTON = 2;
+		public const int LOADING_DIALOG = DialogMenu.DIALOG_NO_BUTTON;
+		public const int CONFIGM_BACK_DIALOG = DialogMenu.DIALOG_1BUTTON;
+		public const int DIALOG_2BUTTON = DialogMenu.DIALOG_2BUTTON;
 	}
 
 	public delegate void OnButtonDelegate();
