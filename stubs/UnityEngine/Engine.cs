@@ -15,8 +15,7 @@ namespace UnityEngine
         static readonly List<GameObject> s_objects = new List<GameObject>();
         static readonly List<KeyValuePair<Object, float>> s_pendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, Action> s_levels = new Dictionary<string, Action>(StringComparer.Ordinal);
-        static string s_pendingLevel;
-        static bool s_pendingAdditive;
+        static readonly List<KeyValuePair<string, bool>> s_pendingLevels = new List<KeyValuePair<string, bool>>();
         static readonly HashSet<MonoBehaviour> s_notifiedEnabled = new HashSet<MonoBehaviour>();
 
         public const float FrameStep = 1f / 30f;
@@ -34,7 +33,7 @@ namespace UnityEngine
             s_pendingDestroy.Clear();
             s_levels.Clear();
             s_notifiedEnabled.Clear();
-            s_pendingLevel = null;
+            s_pendingLevels.Clear();
             Errors.Clear();
             QuitRequested = false;
             Time.Reset();
@@ -64,15 +63,13 @@ namespace UnityEngine
 
         internal static void RequestLevel(string name, bool additive)
         {
-            s_pendingLevel = name;
-            s_pendingAdditive = additive;
+            s_pendingLevels.Add(new KeyValuePair<string, bool>(name, additive));
         }
-        public static bool IsLoadingLevel { get { return s_pendingLevel != null; } }
+        public static bool IsLoadingLevel { get { return s_pendingLevels.Count > 0; } }
 
         // Loads a level at once (the host's start, and pending LoadLevel calls at the start of a frame).
         public static void LoadLevelNow(string name, bool additive = false)
         {
-            s_pendingLevel = null;
             if (!additive)
             {
                 foreach (GameObject go in s_objects.Where(g => g.transform.parent == null && !g.m_keepOnLoad).ToList())
@@ -183,7 +180,13 @@ namespace UnityEngine
         // One frame of the player loop.
         public static void Step()
         {
-            if (s_pendingLevel != null) LoadLevelNow(s_pendingLevel, s_pendingAdditive);
+            // the levels asked for during the last frame, in order (LoadLevel then LoadLevelAdditive both happen)
+            while (s_pendingLevels.Count > 0)
+            {
+                KeyValuePair<string, bool> level = s_pendingLevels[0];
+                s_pendingLevels.RemoveAt(0);
+                LoadLevelNow(level.Key, level.Value);
+            }
             Time.Advance();
             Input.BeginFrame();
 
