@@ -172,6 +172,13 @@ namespace UnityEngine
         public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) { return GUI.FromScreen(screenPoint); }
         public static int GetControlID(FocusType focus) { return GUI.NextControlId(); }
         public static int GetControlID(int hint, FocusType focus) { return GUI.NextControlId(); }
+        // Scales what is drawn next around a point given in the current group's coordinates, as Unity does.
+        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
+        {
+            Vector2 p = GUI.ToScreen(pivotPoint);
+            GUI.matrix = Matrix4x4.TRS(new Vector3(p.x, p.y, 0), Quaternion.identity, new Vector3(scale.x, scale.y, 1))
+                         * Matrix4x4.TRS(new Vector3(-p.x, -p.y, 0), Quaternion.identity, Vector3.one) * GUI.matrix;
+        }
     }
     public enum FocusType { Native, Keyboard, Passive }
 
