@@ -178,7 +178,11 @@ namespace UnityEngine
         public Rect rect = new Rect(0, 0, 1, 1);
         public static Camera main { get { return Engine.AllGameObjects().Where(g => g.tag == "MainCamera" && g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled); } }
         public float aspect { get { return pixelRect.width / pixelRect.height; } }
-        public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
+        public Rect pixelRect
+        {
+            get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
+            set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
+        }
         public float pixelWidth { get { return pixelRect.width; } }
         public float pixelHeight { get { return pixelRect.height; } }
         public void Render() { }
