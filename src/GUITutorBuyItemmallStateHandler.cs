@@ -143,11 +143,11 @@ public class GUITutorBuyItemmallStateHandler : GUITutorBaseHandler
                 var shangChengState = (GUIShangChengStateHandler)GUIStateHandler.attachComponentTo<GUIShangChengStateHandler>(gameObject);
                 if (shangChengState != null)
                 {
-                    int listItemIndex = shangChengState.findItemmallSlotIndex(4001);
-                    if (listItemIndex != -1)
+                    int slotIndex = shangChengState.findItemmallSlotIndex(4001);
+                    if (slotIndex != -1)
                     {
-                        int colIndex = listItemIndex % 2;
-                        int rowIndex = listItemIndex / 2;
+                        int colIndex = slotIndex % 2;
+                        int rowIndex = slotIndex / 2;
 
                         if (_tutorSubStep == 2)
                         {
@@ -161,7 +161,7 @@ public class GUITutorBuyItemmallStateHandler : GUITutorBaseHandler
                         GUI.EndGroup();
 
                         GUI.BeginGroup(_shangChengScroll._groupRect);
-                        shangChengState.tutorDrawComponent(listItemIndex);
+                        shangChengState.tutorDrawComponent(slotIndex);
                         for (int i = 0; i < _shangChengScroll._guiComponentList.Length; ++i)
                         {
                             GUIMain.Instance.drawGUIComponent(_shangChengScroll, rowIndex, _shangChengScroll._guiComponentList[i], i);
