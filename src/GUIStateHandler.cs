@@ -63,24 +63,6 @@ public class EnterFromGUIStateParam : EnterStateParam
     public GUIStateHandler _stateHandler;
 }
 
-public class EnterStateEggPoolListParam : EnterStateParam
-{
-    public string _backToStateHandler;
-    public GUIShangChengStateHandler.ItemmallSlot _itemmallSlot;
-    public List<ItemCharSupporterInfo> _eggPoolList;
-    public GameConnectionEvent.OnBuyItemmallDelegate _buyItemmallResultCallBack;
-    public GUIPopupEggListStateHandler.BuyItemmallDelegate _buyItemmallDegate;
-}
-
-public class EnterStateBoxGroupListParam : EnterStateParam
-{
-    public string _backToStateHandler;
-    public GUIShangChengStateHandler.ItemmallSlot _itemmallSlot;
-    public List<ItemCharSupporterInfo> _boxGroupList;
-    public GameConnectionEvent.OnBuyItemmallDelegate _buyItemmallResultCallBack;
-    public GUIPopupEggListStateHandler.BuyItemmallDelegate _buyItemmallDegate;
-}
-
 public class GUIStateHandler : MonoBehaviour
 {
     protected GUIStateHandler _curStateHandler;
@@ -166,11 +148,11 @@ public class GUIStateHandler : MonoBehaviour
         }
     }
 
-    public static Component attachComponentTo<T>(GameObject gameObject) where T : Component
+    public static T attachComponentTo<T>(GameObject gameObject) where T : Component
     {
         if (gameObject != null)
         {
-            Component component = gameObject.GetComponent<T>();
+            T component = gameObject.GetComponent<T>();
             if (component != null)
             {
                 return component;
@@ -180,7 +162,7 @@ public class GUIStateHandler : MonoBehaviour
 
             if (component is GUIStateHandler)
             {
-                ((GUIStateHandler)component).init();
+                (component as GUIStateHandler).init();
             }
 
             return component;
