@@ -36,6 +36,8 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
     private ItemCharSupporterInfo _itemCharSupporterInfo;
     private List<ItemCharSupporterInfo> _jiSiSelectedList = new List<ItemCharSupporterInfo>();
     private bool _waitServerResult = false;
+    private int _pendingExpAdd;
+    private int _pendingSlotIndex;
 
     public override void init()
     {
@@ -107,15 +109,15 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
 
         if (flag)
         {
-            GameConnectionEvent.Instance.qiangFaUpLevelEvent += upLevelResult;
-            GameConnectionEvent.Instance.qiangFaUpQualityEvent += upQualityResult;
-            GameConnection.qiangFaXiangQianEvent += xiangQianResult;
+            GameConnectionEvent.Instance.qiangFaUpLevelEvent += upLevelServerResult;
+            GameConnectionEvent.Instance.qiangFaUpQualityEvent += upQualityServerResult;
+            GameConnection.qiangFaXiangQianEvent += xiangQianServerResult;
         }
         else
         {
-            GameConnectionEvent.Instance.qiangFaUpLevelEvent -= upLevelResult;
-            GameConnectionEvent.Instance.qiangFaUpQualityEvent -= upQualityResult;
-            GameConnection.qiangFaXiangQianEvent -= xiangQianResult;
+            GameConnectionEvent.Instance.qiangFaUpLevelEvent -= upLevelServerResult;
+            GameConnectionEvent.Instance.qiangFaUpQualityEvent -= upQualityServerResult;
+            GameConnection.qiangFaXiangQianEvent -= xiangQianServerResult;
         }
     }
 
@@ -396,6 +398,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
             cmd._reqMoney = reqMoney;
             cmd._reqGoldcoin = reqGoldcoin;
             cmd._expAdd = expAdd;
+            _pendingExpAdd = expAdd;
             _waitServerResult = true;
             GameConnectionEvent.Instance.excuteCmd(cmd);
         }
@@ -558,6 +561,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
             cmd._reqGoldcoin = 0;
             cmd._itemUID = _itemCharSupporterInfo.ItemData.itemUniqueId;
             cmd._embedItemUID = gem.itemUniqueId;
+            _pendingSlotIndex = slotIndex;
             _waitServerResult = true;
             GameConnectionEvent.Instance.excuteCmd(cmd);
         }
@@ -627,6 +631,31 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
 
     #region the results
 
+    // the server's answer: the card's new level and exp (a cost already applied by GameConnectionEvent); the sacrificed cards are gone
+    void upLevelServerResult(bool result, int exp, int level)
+    {
+        if (!_waitServerResult)
+        {
+            return;
+        }
+
+        if (result)
+        {
+            removeJiSiCards();
+            if (_itemCharSupporterInfo._isChar)
+            {
+                _itemCharSupporterInfo.CharAttrib.level = level;
+                _itemCharSupporterInfo.CharAttrib.exp = exp;
+            }
+            else if (_itemCharSupporterInfo._isItem)
+            {
+                _itemCharSupporterInfo.ItemData.modLevel = level - 1;
+                _itemCharSupporterInfo.ItemData.modExp = exp;
+            }
+        }
+        upLevelResult(result, _pendingExpAdd, level);
+    }
+
     void upLevelResult(bool result, int expAdded, int newLevel)
     {
         _waitServerResult = false;
@@ -639,6 +668,32 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         {
             addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 23));
         }
+    }
+
+    // the server's answer: a compounded gem comes as a new item (added by GameConnectionEvent); the sacrificed cards are gone
+    void upQualityServerResult(bool result, InvItemData newItemData, int upQualityResult, int newQuality)
+    {
+        if (!_waitServerResult)
+        {
+            return;
+        }
+
+        if (result)
+        {
+            if (isSlotItem(_itemCharSupporterInfo))
+            {
+                Inventory.mainInstance.removeInvItemQtyAtSlot(_itemCharSupporterInfo.ItemData, _jiSiSelectedList.Count, true);
+            }
+            else
+            {
+                removeJiSiCards();
+                if (upQualityResult > 0)
+                {
+                    setQuality(_itemCharSupporterInfo, newQuality);
+                }
+            }
+        }
+        this.upQualityResult(result, newItemData, upQualityResult, newQuality);
     }
 
     void upQualityResult(bool result, InvItemData newItemData, int upQualityResult, int newQuality)
@@ -673,21 +728,24 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         }
     }
 
-    void xiangQianResult(bool result, GameConnectionData quantityResourceData, GameLoginPlayerItemData playerItemData, int mode, int xiangQianResult)
+    // the server's answer: the item with its new slots comes back (applied by GameConnectionEvent); the gem is gone
+    void xiangQianServerResult(bool result, GameConnectionData quantityResourceData, GameLoginPlayerItemData playerItemData, int mode, int xiangQianResult)
     {
-        _waitServerResult = false;
-        if (result && _itemCharSupporterInfo != null && _jiSiSelectedList.Count > 0)
+        if (!_waitServerResult)
         {
-            GameQuantityResourceData.Data data = ((GameQuantityResourceData)quantityResourceData)._data;
-            Inventory.mainInstance.cash = data._cash;
-            Inventory.mainInstance.goldcoin = data._goldcoin;
-            embed(_itemCharSupporterInfo.ItemData, xiangQianSlotIndex(), _jiSiSelectedList[0].ItemData);
+            return;
+        }
+
+        if (result)
+        {
+            embed(_itemCharSupporterInfo.ItemData, _pendingSlotIndex, _jiSiSelectedList[0].ItemData);
         }
         showXiangQianResult(result);
     }
 
     void showXiangQianResult(bool result)
     {
+        _waitServerResult = false;
         if (result)
         {
             _jiSiSelectedList.Clear();
