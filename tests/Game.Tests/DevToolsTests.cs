@@ -11,6 +11,7 @@ public class DevToolsTests
         var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
         TextWriter old = Console.Error;
         var log = new StringWriter();
+        Engine.Errors.Clear();
         Console.SetError(log);
         try { Assert.Equal("ok", host.Execute("attach TestPhpSerializer")); }
         finally { Console.SetError(old); }
