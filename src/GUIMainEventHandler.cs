@@ -241,6 +241,10 @@ public class GUIMainEventHandler : GUIStateHandler
         {
             nextState = (GUIStateHandler)attachComponentTo<GUIQiangFaStateHandler>(gameObject);
         }
+        else if (componentName == "btnShangCheng")
+        {
+            nextState = (GUIStateHandler)attachComponentTo<GUIShangChengStateHandler>(gameObject);
+        }
         else if (componentName == "btnSetting")
         {
             if (Application.platform == RuntimePlatform.IPhonePlayer)

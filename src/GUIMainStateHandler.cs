@@ -121,6 +121,10 @@ public class GUIMainStateHandler : GUIStateHandler
         {
             nextState = (GUIStateHandler)attachComponentTo<GUIAllyStateHandler>(gameObject);
         }
+        else if (compName == "btnChengJiu")
+        {
+            nextState = (GUIStateHandler)attachComponentTo<GUIChengJiuStateHandler>(gameObject);
+        }
 
         if (nextState == null)
         {

@@ -444,11 +444,11 @@ public class GUIShangChengStateHandler : GUIStateHandler, PopupHandler
 		string cost = string.Empty;
 		if (costCash > 0)
 		{
-			cost += string.Format("{0} {1}", costCash, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8));
+			cost += string.Format("{0} {1}", costCash, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 7));
 		}
 		if (costGoldcoin > 0)
 		{
-			cost += (cost.Length > 0 ? " " : string.Empty) + string.Format("{0} {1}", costGoldcoin, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9));
+			cost += (cost.Length > 0 ? " " : string.Empty) + string.Format("{0} {1}", costGoldcoin, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8));
 		}
 		return cost;
 	}
@@ -838,11 +838,11 @@ public class GUIShangChengStateHandler : GUIStateHandler, PopupHandler
 				}
 				if (itemmallData._addCash > 0)
 				{
-					lines.Add(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 51), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8), itemmallData._addCash));
+					lines.Add(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 51), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 7), itemmallData._addCash));
 				}
 				if (itemmallData._addGoldcoin > 0)
 				{
-					lines.Add(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 51), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 9), itemmallData._addGoldcoin));
+					lines.Add(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 51), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8), itemmallData._addGoldcoin));
 				}
 				if (itemmallData._addInvSize > 0)
 				{

@@ -25,6 +25,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     public delegate void OnProcessMessageFlagDelegate(bool result, Dictionary<string, GameConnectionData> processMessageFlagDataList);
     public delegate void OnDayLoginGiftDelegate(bool result, string statusCode, GameDayLoginGiftData dayLoginGiftData);
     public delegate void OnInvChangedDelegate();
+    public delegate void OnAchievementQuestRewardDelegate(bool result, string statusCode, int achievementId, GameAchievementQuestRewardData achievementQuestRewardData);
 
     public event OnResultStateDelegate resultStateEvent;
     public event OnCheckGameStatusDelegate checkGameStatusEvent;
@@ -53,6 +54,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     public event OnInvChangedDelegate invItemDataChangedEvent;
     public event OnInvChangedDelegate invCharAttribChangedEvent;
     public event OnInvChangedDelegate invSupporterAttribChangedEvent;
+    public event OnAchievementQuestRewardDelegate getAchievementQuestRewardEvent;
 
     private static GameConnectionEvent _instance;
 
@@ -143,6 +145,7 @@ public class GameConnectionEvent : GameConnectionEventBase
             GameConnection.dropCharEvent += onDropChar;
             GameConnection.dropSupporterEvent += onDropSupporter;
             GameConnection.setTutorFlagEvent += onSetTutorFlag;
+            GameConnection.getAchievementQuestRewardEvent += onGetAchievementQuestReward;
         }
         else
         {
@@ -175,6 +178,7 @@ public class GameConnectionEvent : GameConnectionEventBase
             GameConnection.dropCharEvent -= onDropChar;
             GameConnection.dropSupporterEvent -= onDropSupporter;
             GameConnection.setTutorFlagEvent -= onSetTutorFlag;
+            GameConnection.getAchievementQuestRewardEvent -= onGetAchievementQuestReward;
         }
     }
 
@@ -863,6 +867,20 @@ public class GameConnectionEvent : GameConnectionEventBase
         if (getDayLoginGiftEvent != null)
         {
             getDayLoginGiftEvent(result, statusCode, get(dayLoginGiftData, "dayLoginGiftData") as GameDayLoginGiftData);
+        }
+    }
+
+    private void onGetAchievementQuestReward(bool result, string statusCode, int achievementId, Dictionary<string, GameConnectionData> achievementQuestRewardDataList)
+    {
+        if (result)
+        {
+            applyQuantityResource(get(achievementQuestRewardDataList, "quantityResource"));
+            addNewItemCharSupporter(achievementQuestRewardDataList);
+        }
+
+        if (getAchievementQuestRewardEvent != null)
+        {
+            getAchievementQuestRewardEvent(result, statusCode, achievementId, get(achievementQuestRewardDataList, "achievementQuestRewardData") as GameAchievementQuestRewardData);
         }
     }
 
