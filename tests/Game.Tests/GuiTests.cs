@@ -58,12 +58,18 @@ public class GuiTests
         Assert.Equal("Login", GUIStartPageEventHandler.Instance.CurStateHandler.getName());
         Assert.Equal("Rfo_chi_begin", online.Execute("level"));
 
-        var offline = NewTitle(null, "--offline");
-        offline.Execute("press soundPage btnOpen");
-        Inventory.mainInstance.playerName = "player";
-        offline.Execute("press startPage btnPressToStart");
-        Assert.Equal("Rfo_chi_camp", offline.Execute("level"));
-        GameConfig.OnlineMode = true;
+        try
+        {
+            var offline = NewTitle(null, "--offline");
+            offline.Execute("press soundPage btnOpen");
+            Inventory.mainInstance.playerName = "player";
+            offline.Execute("press startPage btnPressToStart");
+            Assert.Equal("Rfo_chi_camp", offline.Execute("level"));
+        }
+        finally
+        {
+            GameConfig.OnlineMode = true;
+        }
     }
 
     [Fact]
