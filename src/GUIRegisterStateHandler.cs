@@ -34,6 +34,12 @@ public class GUIRegisterStateHandler : GUIStateHandler, PopupHandler
 		LoginDialogMsgHandler.registerOkEvent += new LoginDialogMsgHandler.OnRegisterOKDelegate(registerOk);
 		LoginDialogMsgHandler.registerFailEvent += new LoginDialogMsgHandler.OnRegisterFailDelegate(registerFail);
 	}
+
+	void OnDestroy ()
+	{
+		LoginDialogMsgHandler.registerOkEvent -= new LoginDialogMsgHandler.OnRegisterOKDelegate(registerOk);
+		LoginDialogMsgHandler.registerFailEvent -= new LoginDialogMsgHandler.OnRegisterFailDelegate(registerFail);
+	}
 	
 	// Update is called once per frame
 	void Update ()
