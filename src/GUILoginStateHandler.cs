@@ -5,6 +5,9 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 	public string _username = string.Empty;
 	public string _password = string.Empty;
 
+	// the game server stopped this login with a status of its own (maintenance, new version...): its popup tells why
+	private bool _gameStatusRefused;
+
 	// Use this for initialization
 	void Start ()
 	{
@@ -14,6 +17,7 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 		if (GameConnectionEvent.Instance != null)
 		{
 			GameConnectionEvent.Instance.gameLoginEvent += gameLoginResult;
+			GameConnectionEvent.Instance.checkGameStatusEvent += checkGameStatusResult;
 		}
 	}
 
@@ -24,6 +28,7 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 		if (GameConnectionEvent.Instance != null)
 		{
 			GameConnectionEvent.Instance.gameLoginEvent -= gameLoginResult;
+			GameConnectionEvent.Instance.checkGameStatusEvent -= checkGameStatusResult;
 		}
 	}
 
@@ -121,6 +126,8 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 	// the account is signed in to a realm: the game server loads the player
 	private void loginOk(int bypassId)
 	{
+		_gameStatusRefused = false;
+
 		GameConnectionInitCmd initCmd = new GameConnectionInitCmd();
 		initCmd._gameIdentifier = GameConfig.GameIdentifier;
 		initCmd._gameVersionCode = GameConfig.GameVersionCode;
@@ -164,11 +171,19 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 		{
 			Application.LoadLevel("Rfo_chi_camp");
 		}
-		else if (string.IsNullOrEmpty(statusCode))
+		else if (string.IsNullOrEmpty(statusCode) && !_gameStatusRefused)
 		{
 			// the answer could not be read (or its signature was wrong)
 			GUIPopupStateHandler.Instance.removePopup("login");
 			addPopup(TextResLang.get(GameConfig.TextResGroupEnum.Popup, GameConfig.TextKey.CONNECT_ERROR));
+		}
+	}
+
+	private void checkGameStatusResult(bool result, string statusCode)
+	{
+		if (!result)
+		{
+			_gameStatusRefused = true;
 		}
 	}
 
