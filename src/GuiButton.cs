@@ -85,9 +85,11 @@ public class GuiButton : MonoBehaviour
     public void SetEnable(bool flag)
     {
         _enable = flag;
+        enabled = flag;     // callers read the button's enabled state (BattleMain, TutorBattle)
         if (!flag)
         {
             _pressing = false;
+            _buttonDown = _buttonUp = _buttonPress = false;
         }
         refreshTexture();
     }
