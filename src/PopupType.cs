@@ -9,7 +9,7 @@ public enum PopupType
     REPLACEABLE = 2,
     TIMED_CANCEL = AUTO_CANCEL | 4,
     AUTO_DISMISS = AUTO_CANCEL | 8,
-    YESNO = 16,
+    YESNO = AUTO_CANCEL | 16,
     OK = 32,
     YELLOW_HINT_BOX = REPLACEABLE | 64,
     Wait = REPLACEABLE | 128,
