@@ -216,7 +216,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
     {
         if (_itemCharSupporterInfo == null)
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 24));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 192));
             return;
         }
 
@@ -341,22 +341,22 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         }
         if (_itemCharSupporterInfo == null)
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 24));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 192));
             return false;
         }
         if (_jiSiSelectedList.Count == 0)
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 12));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 183));
             return false;
         }
         if (Inventory.mainInstance.cash < reqMoney)
         {
-            addPopup("error", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 13), reqMoney));
+            addPopup("error", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 184), reqMoney));
             return false;
         }
         if (Inventory.mainInstance.goldcoin < reqGoldcoin)
         {
-            addPopup("error", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 14), reqGoldcoin));
+            addPopup("error", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 185), reqGoldcoin));
             return false;
         }
         return true;
@@ -451,7 +451,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         }
         if (_jiSiSelectedList.Count < requireJiSiCardCount())
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 12));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 183));
             return;
         }
 
@@ -542,7 +542,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         int slotIndex = xiangQianSlotIndex();
         if (slotIndex < 0)
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 22));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 190));
             return;
         }
         int reqMoney = xiangQianReqMoney(slotIndex);
@@ -662,11 +662,11 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         if (result)
         {
             _jiSiSelectedList.Clear();
-            addPopup("upLevel", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 15), expAdded, newLevel));
+            addPopup("upLevel", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 186), expAdded, newLevel));
         }
         else
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 23));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 191));
         }
     }
 
@@ -701,7 +701,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         _waitServerResult = false;
         if (!result)
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 23));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 191));
             return;
         }
 
@@ -720,11 +720,11 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
 
         if (upQualityResult > 0)
         {
-            addPopup("upQuality", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 16), newQuality + 1));
+            addPopup("upQuality", string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 187), newQuality + 1));
         }
         else
         {
-            addPopup("upQuality", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 20));
+            addPopup("upQuality", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 188));
         }
     }
 
@@ -749,11 +749,11 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         if (result)
         {
             _jiSiSelectedList.Clear();
-            addPopup("xiangQian", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 21));
+            addPopup("xiangQian", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 189));
         }
         else
         {
-            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 23));
+            addPopup("error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 191));
         }
     }
 
@@ -803,7 +803,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         if (compName == "jisiCount")
         {
             int require = _itemCharSupporterInfo != null ? requireJiSiCardCount() : 0;
-            GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 20), _jiSiSelectedList.Count, require), GUIMain._middleLeftLabel);
+            GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 97), _jiSiSelectedList.Count, require), GUIMain._middleLeftLabel);
             return true;
         }
         if (_itemCharSupporterInfo == null)
@@ -827,18 +827,18 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
             {
                 reqMoney = xiangQianReqMoney(Mathf.Max(xiangQianSlotIndex(), 0));
             }
-            string str = reqGoldcoin > 0 ? string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 17), reqGoldcoin) : string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 16), reqMoney);
+            string str = reqGoldcoin > 0 ? string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 94), reqGoldcoin) : string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 93), reqMoney);
             GUI.Label(rect, str, GUIMain._middleLeftLabel);
             return true;
         }
         if (compName == "expAdd")
         {
-            GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 18), upLevelExpAdd()), GUIMain._middleLeftLabel);
+            GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 95), upLevelExpAdd()), GUIMain._middleLeftLabel);
             return true;
         }
         if (compName == "percentage")
         {
-            GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 19), upQualityPercentage()), GUIMain._middleLeftLabel);
+            GUI.Label(rect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 96), upQualityPercentage()), GUIMain._middleLeftLabel);
             return true;
         }
 

@@ -210,7 +210,7 @@ public class CampTests
 
         Inv.cash = 100;
         host.Execute("press qiangFaShengJi btnUpLevel");
-        Assert.Contains(Label(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 13), 152)), host.Execute("screen"));
+        Assert.Contains(Label(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 184), 152)), host.Execute("screen"));
         Assert.Equal(100, Inv.cash);
         Assert.Equal(2, Inv.invItemDataArray.Count(d => d.itemInfo.itemId == 5001));
         host.Execute("press popupTips btn2");
@@ -218,6 +218,7 @@ public class CampTests
         Inv.cash = 2000;
         host.Execute("press qiangFaShengJi btnUpLevel");
         Assert.Equal(2000 - 152, Inv.cash);
+        Assert.Contains("\"Level up: ", host.Execute("screen"));
         InvItemData sword = Inv.invItemDataArray.Single(d => d.itemInfo.itemId == 5001);
         Assert.Equal(GUIQiangFaStateHandler.UP_LEVEL_CARD_EXP * (sword.itemInfo.rare + 1), sword.modExp + InvItemInfo.modExpTable.Take(sword.modLevel).Sum());
     }
