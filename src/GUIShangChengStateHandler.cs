@@ -942,7 +942,12 @@ public class GUIShangChengStateHandler : GUIStateHandler, PopupHandler
 
 	private void requestOrderProduct(string payMethod, string productIdentifier, string extraFlag)
 	{
-		if (payMethod == "360Pay")
+		// offline there is no game server to order from: the store is asked directly.
+		if (!GameConfig.OnlineMode)
+		{
+			_itemmallManager.orderProductResult(true, payMethod, productIdentifier, null, Guid.NewGuid().ToString(), 0, 0);
+		}
+		else if (payMethod == "360Pay")
 		{
 			GameOrder360ProductCmd cmd = new GameOrder360ProductCmd();
 			cmd._authorCode = extraFlag;
