@@ -154,3 +154,183 @@ public class ShopTests
         Assert.Equal(Inv.BattleEnergyMax, Inv.battleEnergy);
     }
 }
+
+// The same screens online, through the server stand-in (started here on a free 127.0.0.1 port).
+public class ShopOnlineTests : System.IDisposable
+{
+    readonly GameServer.Server _server = new GameServer.Server();
+
+    public ShopOnlineTests()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        _server.Start(port);
+    }
+
+    public void Dispose() { _server.Stop(); }
+
+    static void Fill(GameHost host, string group, string field, string text)
+    {
+        host.Execute("press " + group + " " + field);
+        host.Execute("type " + text);
+    }
+
+    // a player (registered first when new) logged in, in the camp with the lessons taken
+    GameHost Camp(string username, bool register = true)
+    {
+        var host = new GameHost(new[] { "--server", _server.Url, "--data", HostTests.NewDataFolder() });
+        host.Execute("wait");
+        if (host.Execute("press soundPage btnOpen") == "ok") host.Execute("wait");
+        host.Execute("press startPage btnPressToStart");
+        if (register) Register(host, username);
+        else
+        {
+            Fill(host, "login", "username", username);
+            Fill(host, "login", "password", "secret77");
+        }
+        host.Execute("press login btnLogin");
+        host.Execute("wait");
+        host.Execute("press bypassListA btnYes");
+        host.Execute("wait");
+        Assert.Equal("Rfo_chi_camp", host.Execute("level"));
+        NoLessonLeft(host);
+        return host;
+    }
+
+    static void Register(GameHost host, string username)
+    {
+        host.Execute("press login btnRegister");
+        host.Execute("press register btnReset");
+        Fill(host, "register", "nickname", username.Substring(0, 5));
+        Fill(host, "register", "username", username);
+        Fill(host, "register", "password", "secret77");
+        Fill(host, "register", "confirmPassword", "secret77");
+        Fill(host, "register", "email", username + "@mail.example");
+        host.Execute("press register btnRegister");
+        host.Execute("wait");
+        host.Execute("press popupTips btn2");
+    }
+
+    static Inventory Inv { get { return Inventory.mainInstance; } }
+    static GUIStateHandler Current { get { return GUIMainEventHandler.Instance.CurStateHandler; } }
+
+    // the lessons taken: the camp's screens are free
+    static void NoLessonLeft(GameHost host)
+    {
+        for (int i = 0; i < Inv.tutorFlags.Length; i++) Inv.tutorFlags[i] = true;
+        GUITutorStateHandler.Instance.finishedTutorMode(GUITutorStateHandler.TutorFlag.MAIN);
+        host.Execute("wait");
+    }
+
+    static void PressRow(GameHost host, string group, string component, int row, int col = 0)
+    {
+        GUIMain.GUIComponentGroup g = GUIMain.Instance.getGUIComponentGroup(group);
+        Rect r = GUIMain.Instance.getGUIComponent(g, component)._rect;
+        float x = g._groupRect.x + r.x + r.width / 2 + col * 458 + g._listItemDetail._scrolledX;
+        float y = g._groupRect.y + r.y + r.height / 2 + row * g._listItemDetail._nextItemDeltaY + g._listItemDetail._scrolledY;
+        host.Execute("click " + x + " " + y);
+    }
+
+    static string Popup(int id) { return "\"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, id) + "\""; }
+
+    [Fact]
+    public void ShangCheng_buys_on_the_server_and_shows_its_refusal()
+    {
+        var host = Camp("liubei01");
+        host.Execute("press menu btnShangCheng");
+        host.Execute("wait");
+        PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
+        host.Execute("press popupTips btn1");
+        host.Execute("wait");
+        Assert.Equal(1500, Inv.cash);
+        host.Execute("press popupTips btn2");
+
+        // the client believes in gold coins the server does not have
+        Inv.goldcoin = 100;
+        host.Execute("press shangChengRad radEgg");
+        PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
+        host.Execute("press popupTips btn1");
+        host.Execute("wait");
+        host.Execute("frames 200");
+        Assert.Contains(Popup(61), host.Execute("screen"));
+        Assert.Equal(1500, Inv.cash);
+    }
+
+    [Fact]
+    public void Ally_request_is_answered_and_the_ally_removed()
+    {
+        Camp("guanyu01");
+        var host = Camp("zhangfei");
+        host.Execute("press mainB btnAlly");
+        host.Execute("wait");
+        host.Execute("press allyOptionBtn radRequestAlly");
+        host.Execute("press allyA tips");
+        host.Execute("type guany");
+        host.Execute("press allyA btnSearch");
+        host.Execute("wait");
+        Assert.Contains("\"guany\"", host.Execute("screen"));
+        PressRow(host, "allyScrollList", "btnRequest", 0);
+        host.Execute("wait");
+        Assert.Contains(Popup(142), host.Execute("screen"));
+
+        host = Camp("guanyu01", false);
+        host.Execute("press mainB btnAlly");
+        host.Execute("wait");
+        host.Execute("press allyOptionBtn radRequestList");
+        host.Execute("wait");
+        Assert.Contains("\"zhang\"", host.Execute("screen"));
+        PressRow(host, "allyScrollList", "btnAccept", 0);
+        host.Execute("wait");
+        Assert.Contains(Popup(140), host.Execute("screen"));
+        host.Execute("press popupTips btn2");
+        host.Execute("press allyOptionBtn radAllyList");
+        Assert.Contains("\"zhang\"", host.Execute("screen"));
+        PressRow(host, "allyScrollList", "btnRemove", 0);
+        host.Execute("wait");
+        Assert.Contains(Popup(144), host.Execute("screen"));
+        host.Execute("press popupTips btn2");
+        Assert.DoesNotContain("\"zhang\"", host.Execute("screen"));
+    }
+
+    [Fact]
+    public void PaiHang_ranks_the_player_by_level_and_by_power()
+    {
+        Camp("caocao01");
+        var host = Camp("sunquan1");
+        host.Execute("press mainB btnPaiHang");
+        host.Execute("press paiHang radLevel");
+        host.Execute("wait");
+        Assert.Contains("label [287,195,90,30] \"sunqu\"", host.Execute("screen"));
+        host.Execute("press paiHang radZhanLi");
+        host.Execute("wait");
+        Assert.Contains("\"" + Inv.totalZhanLi + "\"", host.Execute("screen"));
+    }
+
+    [Fact]
+    public void TaoFa_lists_targets_and_one_is_chosen()
+    {
+        Camp("machao01");
+        var host = Camp("huangzh1");
+        host.Execute("press mainB btnTaoFa");
+        host.Execute("wait");
+        GUIMain.GUIComponentGroup list = GUIMain.Instance.getGUIComponentGroup("taoFaScrollList");
+        Assert.True(list._listItemDetail._curItemCount > 0);
+        PressRow(host, "taoFaScrollList", "select1", 0);
+        Assert.DoesNotContain("\"Fame0 Cash0\\nExp0\"", host.Execute("screen"));
+    }
+
+    [Fact]
+    public void RenWu_refuses_the_quick_play_of_a_stage_not_cleared()
+    {
+        var host = Camp("zhugeli1");
+        host.Execute("press mainB btnRenWu");
+        host.Execute("wait");
+        PressRow(host, "renWuExpVScroll", "btnTaoFa", 0);
+        host.Execute("wait");
+        Assert.Contains(Popup(17), host.Execute("screen"));
+        Assert.Equal(50, Inv.battleEnergy);
+        Assert.Equal(2000, Inv.cash);
+    }
+}
