@@ -28,7 +28,8 @@ public class GameHost
         LevelsFolder = FindFolder("host/levels");
         Engine.Reset(data, FindFolder("Assets/Resources"));
         Engine.OnOpenURL = url => Console.Error.WriteLine("open url: " + url);
-        if (offline) SetStatic("GameConfig", "OnlineMode", false);
+        // the mode asked, each run (the static outlives an earlier --offline run in the same process)
+        if (offline || Engine.FindType("GameConfig") != null) SetStatic("GameConfig", "OnlineMode", !offline);
         if (server != null) PointAtServer(server.EndsWith("/") ? server : server + "/");
         foreach (string dir in Directory.GetDirectories(LevelsFolder))
         {
