@@ -153,6 +153,29 @@ public class ShopTests
         Assert.Equal(0, Inv.goldcoin);
         Assert.Equal(Inv.BattleEnergyMax, Inv.battleEnergy);
     }
+    [Fact]
+    public void Shop_lesson_leads_to_the_shop_and_buys_its_goods_without_asking()
+    {
+        var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
+        Inventory inv = Inventory.mainInstance;
+        inv.playerName = "Tester";
+        for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = true;
+        inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL] = false;
+        inv.cash = 4000;
+        inv.saveGame();
+        host.Execute("press soundPage btnOpen");
+        host.Execute("press startPage btnPressToStart");
+        host.Execute("wait");
+        Assert.Contains(Label(TextResLang.get(GameConfig.TextResGroupEnum.GuiTutor, 21)), host.Execute("screen"));
+
+        host.Execute("press menu btnShangCheng");
+        Assert.IsType<GUIShangChengStateHandler>(Current);
+        host.Execute("press shangChengRad radItem");
+        PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
+        Assert.Equal(3500, Inv.cash);
+        Assert.True(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL]);
+        Assert.DoesNotContain(Popup(54), host.Execute("screen"));
+    }
 }
 
 // The same screens online, through the server stand-in (started here on a free 127.0.0.1 port).
