@@ -401,11 +401,8 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 		}
 	}
 
+	// 技能結束：接著緩衝的動作 (連段)，沒有時回到 IDLE
 	private void finishSkillAction() {
-		float actionTime = Time.time - actionStartTime;
-		if (nextSkillEventTime < float.MaxValue) {
-			executeSkillEvent(curSkillInfo, nextSkillEventTime, Mathf.Max(actionTime, actionDuration));
-		}
 		if (bufferedActionEnum != ActionEnum.NULL && !unitAttribComponent.IsDead) {
 			ActionEnum actionEnum = bufferedActionEnum;
 			SkillInfo skillInfo = bufferedSkillInfo;

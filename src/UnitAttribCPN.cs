@@ -321,11 +321,6 @@ public class UnitAttribCPN : MonoBehaviour
 			setModifierVectorOutdate();
 	}
 
-	public bool hasBuff( BuffInfo buffInfo )
-	{
-		return buffs.Exists(delegate(BuffRec buff) { return buff.buffInfo == buffInfo; });
-	}
-
 	//experience won in this battle (the battle adds it to the characters at its end)
 	public void gainExp( int exp, bool fromKill )
 	{
