@@ -1,7 +1,7 @@
-// The place of a resource's name in the Attribute group of the text table (TextResLang).
+// The attribute names' text ids (GameConfig.TextResGroupEnum.Attribute group) that the screens show by name.
 public enum Attribute
 {
-	EXP = 4,
-	CASH = 7,
-	FAME = 9,
+	FAME = 4,
+	EXP = 7,
+	CASH = 8,
 }

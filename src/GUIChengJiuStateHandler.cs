@@ -265,7 +265,7 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 		GameAchievementQuestData.Data questData = data._questData;
 		List<string> parts = new List<string>();
 		int[] values = new int[] {questData._rewardCash, questData._rewardGoldcoin, questData._rewardFame, questData._rewardExp};
-		int[] attributeIds = new int[] {7, 8, 9, 4};
+		int[] attributeIds = new int[] {8, 9, 4, 7};
 		for (int i = 0; i < values.Length; i ++)
 		{
 			if (values[i] > 0)

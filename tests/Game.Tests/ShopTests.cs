@@ -47,7 +47,7 @@ public class ShopTests
         Assert.IsType<GUIShangChengStateHandler>(Current);
         string screen = host.Execute("screen");
         Assert.Contains(Label("\u91d1\u521b\u836f"), screen);
-        Assert.Contains(Label("500 " + TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 7)), screen);
+        Assert.Contains(Label("500 " + TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8)), screen);
 
         int qty = Qty(5010);
         PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
