@@ -176,6 +176,30 @@ public class ShopTests
         Assert.True(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL]);
         Assert.DoesNotContain(Popup(54), host.Execute("screen"));
     }
+
+    [Fact]
+    public void RenWu_plays_a_stage_quickly_up_to_its_limit_and_resets_the_count()
+    {
+        var host = Camp();
+        host.Execute("press mainB btnRenWu");
+        Assert.IsType<GUIRenWuStateHandler>(Current);
+        StageInfo stage = Inv.stageInfoRes.stageInfoArray[0];
+        int energy = Inv.battleEnergy, cash = Inv.cash;
+        for (int i = 0; i < stage.reqQuickPlayLimit; i++)
+        {
+            PressRow(host, "renWuExpVScroll", "btnTaoFa", 0);
+            host.Execute("press popupTips btn2");
+        }
+        Assert.Equal(energy - stage.reqQuickPlayLimit * stage.payBattleEnergy, Inv.battleEnergy);
+        Assert.Equal(cash + stage.reqQuickPlayLimit * stage.quickPlayRewardCash, Inv.cash);
+        PressRow(host, "renWuExpVScroll", "btnTaoFa", 0);
+        Assert.Contains(Popup(17), host.Execute("screen"));
+        host.Execute("press popupTips btn2");
+
+        host.Execute("press renWuExpA btnRestart");
+        host.Execute("press popupTips btn1");
+        Assert.Equal(0, Inv.getStageProcess(stage.stageId).quickPlayCount);
+    }
 }
 
 // The same screens online, through the server stand-in (started here on a free 127.0.0.1 port).
@@ -345,15 +369,16 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
-    public void RenWu_refuses_the_quick_play_of_a_stage_not_cleared()
+    public void RenWu_quick_play_is_paid_and_rewarded_by_the_server()
     {
         var host = Camp("zhugeli1");
         host.Execute("press mainB btnRenWu");
         host.Execute("wait");
+        StageInfo stage = Inv.stageInfoRes.stageInfoArray[0];
         PressRow(host, "renWuExpVScroll", "btnTaoFa", 0);
         host.Execute("wait");
-        Assert.Contains(Popup(17), host.Execute("screen"));
-        Assert.Equal(50, Inv.battleEnergy);
-        Assert.Equal(2000, Inv.cash);
+        Assert.Equal(50 - stage.payBattleEnergy, Inv.battleEnergy);
+        Assert.Equal(2000 + stage.quickPlayRewardCash, Inv.cash);
+        Assert.Equal(1, Inv.getStageProcess(stage.stageId).quickPlayCount);
     }
 }
