@@ -732,6 +732,35 @@ public class GameConnectionEvent : GameConnectionEventBase
         {
             startStageEvent(result, stageInfoId, stageRecordId);
         }
+
+        if (result)
+        {
+            loadStageLevel(stageInfoId, stageRecordId);
+        }
+    }
+
+    // the stage the server started: its levels load, as ZhengTao loads them offline
+    private void loadStageLevel(int stageInfoId, long stageRecordId)
+    {
+        Inventory inv = Inventory.mainInstance;
+        StageInfo stageInfo = (inv != null) ? inv.stageInfoRes.getStage(stageInfoId) : null;
+        if (stageInfo == null)
+        {
+            return;
+        }
+
+        inv.battleStageInfo = stageInfo;
+        inv.battleEndLevelName = "Rfo_chi_camp";
+        inv.battleStageRecordId = stageRecordId;
+        if (!GameConfig.EnableLoadingScene)
+        {
+            Application.LoadLevel(stageInfo.levelName);
+            Application.LoadLevelAdditive(stageInfo.battleWaveName);
+        }
+        else
+        {
+            GUILoadindPageEventHandler.helpLoadZhengTaoLevel(stageInfo.levelName, stageInfo.battleWaveName);
+        }
     }
 
     private void onEndStage(bool result, long stageRecordId, int stageInfoId, Dictionary<string, GameConnectionData> endStageData, string backingPlayerId, int isAlly)
@@ -739,6 +768,8 @@ public class GameConnectionEvent : GameConnectionEventBase
         if (result)
         {
             applyEndStageData(endStageData);
+            // the helper of the battle, whom the camp offers to add as an ally
+            Inventory.mainInstance.battleGuestPlayerId = backingPlayerId;
         }
 
         if (endStageEvent != null)

@@ -381,4 +381,58 @@ public class ShopOnlineTests : System.IDisposable
         Assert.Equal(2000 + stage.quickPlayRewardCash, Inv.cash);
         Assert.Equal(1, Inv.getStageProcess(stage.stageId).quickPlayCount);
     }
+
+    [Fact]
+    public void ZhengTao_starts_a_stage_with_a_helper_who_is_then_offered_as_an_ally()
+    {
+        try
+        {
+            Camp("xuchu001");
+            var host = Camp("dianwei1");
+            host.Execute("press mainB btnZhengTao");
+            host.Execute("wait");
+            host.Execute("press zhengTaoA btnZhengTao");
+            host.Execute("wait");
+            Assert.IsType<GUIBackingStateHandler>(Current);
+            Assert.Contains("\"xuchu\"", host.Execute("screen"));
+            PressRow(host, "backingScrollList", "btnList", 0);
+            host.Execute("press backingA btnConfirm");
+            host.Execute("wait");
+            Assert.Equal(Inv.battleStageInfo.levelName, host.Execute("level"));
+            Assert.Equal(50 - Inv.battleStageInfo.payBattleEnergy, Inv.battleEnergy);
+            Assert.NotNull(Inv.battleGuestCharArray);
+
+            // the battle fought and won, the camp opens on the offer to add the helper
+            for (int i = 0; i < 6000 && BattleMain.findInstance != null && BattleMain.findInstance.State < BattleMain.InterfaceState.WINNING; i += 8)
+            {
+                if (Input.QueuedActions == 0) host.Execute("click 860 540");
+                host.Execute("frames 8");
+            }
+            for (int i = 0; i < 3000 && BattleMain.findInstance != null; i++)
+            {
+                if (i % 8 == 0 && Input.QueuedActions == 0)
+                {
+                    var buttons = System.Text.RegularExpressions.Regex.Matches(host.Execute("screen"), @"button \[(\d+),(\d+),(\d+),(\d+)\]");
+                    if (buttons.Count > 0)
+                    {
+                        var g = buttons[buttons.Count - 1].Groups;
+                        host.Execute("click " + (int.Parse(g[1].Value) + int.Parse(g[3].Value) / 2) + " " + (int.Parse(g[2].Value) + int.Parse(g[4].Value) / 2));
+                    }
+                    else host.Execute("click 480 320");
+                }
+                host.Execute("frames 1");
+            }
+            host.Execute("wait");
+            Assert.IsType<GUIAddAllyStateHandler>(Current);
+            Assert.Contains("\"xuchu\"", host.Execute("screen"));
+            host.Execute("press addAllyB btnYes");
+            host.Execute("wait");
+            Assert.Contains(Popup(142), host.Execute("screen"));
+            host.Execute("press popupTips btn2");
+            host.Execute("wait");
+            Assert.IsType<GUIZhengTaoStateHandler>(Current);
+        }
+        // the camp's next start (the game's next run) opens on its home screen
+        finally { GUIMainEventHandler.DefaultState(null); }
+    }
 }
