@@ -84,6 +84,8 @@ public class GUIMainEventHandler : GUIStateHandler
                 return (GUIStateHandler)attachComponentTo<GUIBuZhengStateHandler>(gameObject);
             case "QiangFa":
                 return (GUIStateHandler)attachComponentTo<GUIQiangFaStateHandler>(gameObject);
+            case "ShangCheng":
+                return (GUIStateHandler)attachComponentTo<GUIShangChengStateHandler>(gameObject);
             case "ZhengTao":
             {
                 EnterStateStringParam stringParam = new EnterStateStringParam();

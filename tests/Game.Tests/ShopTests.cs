@@ -7,6 +7,7 @@ public class ShopTests
 {
     static GameHost Camp()
     {
+        GUIMainEventHandler.DefaultState(null);		// a new run of the game: no screen asked for by an earlier battle
         var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
         Inventory inv = Inventory.mainInstance;
         inv.playerName = "Tester";
@@ -156,6 +157,7 @@ public class ShopTests
     [Fact]
     public void Shop_lesson_leads_to_the_shop_and_buys_its_goods_without_asking()
     {
+        GUIMainEventHandler.DefaultState(null);		// a new run of the game: no screen asked for by an earlier battle
         var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
         Inventory inv = Inventory.mainInstance;
         inv.playerName = "Tester";
@@ -227,6 +229,7 @@ public class ShopOnlineTests : System.IDisposable
     // a player (registered first when new) logged in, in the camp with the lessons taken
     GameHost Camp(string username, bool register = true)
     {
+        GUIMainEventHandler.DefaultState(null);		// a new run of the game: no screen asked for by an earlier battle
         var host = new GameHost(new[] { "--server", _server.Url, "--data", HostTests.NewDataFolder() });
         host.Execute("wait");
         if (host.Execute("press soundPage btnOpen") == "ok") host.Execute("wait");
