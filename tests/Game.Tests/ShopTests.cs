@@ -438,4 +438,22 @@ public class ShopOnlineTests : System.IDisposable
         // the camp's next start (the game's next run) opens on its home screen
         finally { GUIMainEventHandler.DefaultState(null); }
     }
+
+    [Fact]
+    public void Ally_shop_shows_its_egg_pool_and_wants_ally_points()
+    {
+        var host = Camp("simayi01");
+        host.Execute("press mainB btnAlly");
+        host.Execute("wait");
+        host.Execute("press allyOptionBtn radEgg");
+        PressRow(host, "allyShopScrollList", "btnContent", 0, 0);
+        Assert.IsType<GUIEggPoolStateHandler>(Current);
+        Assert.Equal(4, GUIMain.Instance.getGUIComponentGroup("eggPoolScrollList")._listItemDetail._curItemCount);
+
+        host.Execute("press eggPoolA btnBuy");
+        Assert.Contains(Popup(149), host.Execute("screen"));
+        host.Execute("press popupTips btn2");
+        host.Execute("press eggPoolA btnBack");
+        Assert.IsType<GUIAllyStateHandler>(Current);
+    }
 }
