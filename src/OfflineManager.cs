@@ -208,12 +208,12 @@ public class OfflineManager : MonoBehaviour {
 							buyItemmallData._data._newSupporterUID = (SupporterAttrib.nextUniqueId - 1).ToString();
 						}
 					}
-					if(boxItemFlag) {
-						callback(true, null, buyItemmallData);
-						Inventory.mainInstance.saveGame();
-						return;
-					}
 				}
+			}
+			if(boxItemFlag) {
+				callback(true, null, buyItemmallData);
+				Inventory.mainInstance.saveGame();
+				return;
 			}
 		}
 	}

@@ -202,6 +202,25 @@ public class ShopTests
         host.Execute("press popupTips btn1");
         Assert.Equal(0, Inv.getStageProcess(stage.stageId).quickPlayCount);
     }
+
+    [Fact]
+    public void Box_group_shows_and_gives_everything_it_holds()
+    {
+        var host = Camp();
+        Inv.goldcoin = 50;
+        int[] items = { 5001, 5002, 5003, 5004 };
+        int[] before = items.Select(Qty).ToArray();
+        host.Execute("press menu btnShangCheng");
+        host.Execute("press shangChengRad radEgg");
+        PressRow(host, "shangChengScroll", "btnContent", 1, 0);
+        Assert.IsType<GUIEggPoolStateHandler>(Current);
+        Assert.Equal(4, GUIMain.Instance.getGUIComponentGroup("eggPoolScrollList")._listItemDetail._curItemCount);
+
+        host.Execute("press eggPoolA btnBuy");
+        host.Execute("press popupTips btn1");
+        Assert.Equal(0, Inv.goldcoin);
+        for (int i = 0; i < items.Length; i++) Assert.Equal(before[i] + 1, Qty(items[i]));
+    }
 }
 
 // The same screens online, through the server stand-in (started here on a free 127.0.0.1 port).
@@ -455,5 +474,30 @@ public class ShopOnlineTests : System.IDisposable
         host.Execute("press popupTips btn2");
         host.Execute("press eggPoolA btnBack");
         Assert.IsType<GUIAllyStateHandler>(Current);
+    }
+
+    [Fact]
+    public void BingFu_gives_energy_in_its_hours_and_otherwise_offers_the_shops_energy()
+    {
+        var host = Camp("xunyu001");
+        host.Execute("press mainB btnBingFu");
+        host.Execute("wait");
+        Inv.battleEnergy = 10;
+        int hour = System.DateTime.Now.Hour;
+        host.Execute("press bingfuA btnBingFu");
+        host.Execute("wait");
+        if ((hour >= 12 && hour < 14) || (hour >= 18 && hour < 20))
+        {
+            Assert.Contains(Popup(154), host.Execute("screen"));
+            Assert.Equal(30, Inv.battleEnergy);
+        }
+        else if (hour < 18)
+        {
+            Assert.Contains(Popup(155), host.Execute("screen"));
+            host.Execute("press popupTips btn1");
+            Assert.IsType<GUIShangChengStateHandler>(Current);
+            Assert.Equal(10, Inv.battleEnergy);
+        }
+        else Assert.Equal(10, Inv.battleEnergy);
     }
 }
