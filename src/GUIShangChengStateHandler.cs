@@ -1042,7 +1042,7 @@ public class GUIShangChengStateHandler : GUIStateHandler, PopupHandler
 		{
 			if (_itemmallManager.IsWaitingPurchase())
 			{
-				if (!_purchasing)
+				if (!_purchasing && GUIMainEventHandler.Instance.CurStateHandler == this)
 				{
 					PopupInfo popupInfo = PopupInfo.Create(null, "waitPurchasing", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 58),
 					                                       PopupType.MANUAL_CANCEL, PopupButtonType.NONE, PopupButtonType.NONE, 1.0f);
