@@ -22,6 +22,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     public delegate void OnQiangFaUpLevelDelegate(bool result, int expAdded, int newLevel);
     public delegate void OnQiangFaUpQualityDelegate(bool result, InvItemData newItemData, int upQualityResult, int newQuality);
     public delegate void OnStartVersusPVPDelegate(bool result, int statusCode, Dictionary<string, GameConnectionData> versusDataList);
+    public delegate void OnEndVersusPVPBoxDelegate(bool result, int statusCode, int versusBoxId, GameEndStageRewardData reward);
     public delegate void OnProcessMessageFlagDelegate(bool result, Dictionary<string, GameConnectionData> processMessageFlagDataList);
     public delegate void OnDayLoginGiftDelegate(bool result, string statusCode, GameDayLoginGiftData dayLoginGiftData);
     public delegate void OnInvChangedDelegate();
@@ -46,6 +47,8 @@ public class GameConnectionEvent : GameConnectionEventBase
     public event OnQiangFaUpLevelDelegate qiangFaUpLevelEvent;
     public event OnQiangFaUpQualityDelegate qiangFaUpQualityEvent;
     public event OnStartVersusPVPDelegate startVersusPVPEvent;
+    public event OnEndVersusPVPBoxDelegate endVersusPVPRewardBoxEvent;
+    public event OnEndVersusPVPBoxDelegate endVersusPVPPaidBoxEvent;
     public event OnProcessMessageFlagDelegate processMessageFlagEvent;
     public event OnDayLoginGiftDelegate getDayLoginGiftEvent;
     public event OnDayLoginGiftDelegate getPayDayLoginGiftEvent;
@@ -135,6 +138,8 @@ public class GameConnectionEvent : GameConnectionEventBase
             GameConnection.qiangFaUpQualityEvent += onQiangFaUpQuality;
             GameConnection.qiangFaXiangQianEvent += onQiangFaXiangQian;
             GameConnection.startVersusPVPEvent += onStartVersusPVP;
+            GameConnection.endVersusPVPRewardBoxEvent += onEndVersusPVPRewardBox;
+            GameConnection.endVersusPVPPaidBoxEvent += onEndVersusPVPPaidBox;
             GameConnection.processMessageFlagEvent += onProcessMessageFlag;
             GameConnection.getDayLoginGiftEvent += onGetDayLoginGift;
             GameConnection.getPayDayLoginGiftEvent += onGetPayDayLoginGift;
@@ -167,6 +172,8 @@ public class GameConnectionEvent : GameConnectionEventBase
             GameConnection.qiangFaUpQualityEvent -= onQiangFaUpQuality;
             GameConnection.qiangFaXiangQianEvent -= onQiangFaXiangQian;
             GameConnection.startVersusPVPEvent -= onStartVersusPVP;
+            GameConnection.endVersusPVPRewardBoxEvent -= onEndVersusPVPRewardBox;
+            GameConnection.endVersusPVPPaidBoxEvent -= onEndVersusPVPPaidBox;
             GameConnection.processMessageFlagEvent -= onProcessMessageFlag;
             GameConnection.getDayLoginGiftEvent -= onGetDayLoginGift;
             GameConnection.getPayDayLoginGiftEvent -= onGetPayDayLoginGift;
@@ -832,9 +839,108 @@ public class GameConnectionEvent : GameConnectionEventBase
 
     private void onStartVersusPVP(bool result, int statusCode, Dictionary<string, GameConnectionData> versusDataList)
     {
+        if (result && Inventory.mainInstance != null)
+        {
+            loadVersusData(Inventory.mainInstance, versusDataList);
+        }
+
         if (startVersusPVPEvent != null)
         {
             startVersusPVPEvent(result, statusCode, versusDataList);
+        }
+    }
+
+    // the versus the server fought: the player on the left against the target, what the player wins or loses (added
+    // when VersusMain reports it), and the log VersusMain plays out
+    private void loadVersusData(Inventory inv, Dictionary<string, GameConnectionData> versusDataList)
+    {
+        GameVersusPVPPlayerInfoData.Data info = (get(versusDataList, "versusPVPPlayerInfo") as GameVersusPVPPlayerInfoData)._data;
+        List<GameVersusPVPCharInfoData.Data> charRows = (get(versusDataList, "versusPVPCharInfo") as GameVersusPVPCharInfoData)._dataList;
+
+        inv.versusEnergy = info._versusEnergy;
+        inv.syncLastGenVersusEnergyTime(info._lastGenVersusEnergyTime);
+        inv.versusPVPRecordId = info._versusPVPRecordId;
+        inv.versusMySide = 0;
+        inv.versusLeftPlayerName = inv.playerName;
+        inv.versusRightPlayerName = info._targetNickName;
+        loadVersusTeam(inv, charRows, new[] { info._charUID1, info._charUID2, info._charUID3 }, out inv.versusLeftChars, out inv.versusLeftAttribs);
+        loadVersusTeam(inv, charRows, new[] { info._targetCharUID1, info._targetCharUID2, info._targetCharUID3 }, out inv.versusRightChars, out inv.versusRightAttribs);
+        inv.versusLeftModifiers = null;
+        inv.versusRightModifiers = null;
+        inv.versusLeftSupporter = uid(inv.versusSupporterUniqueId) != null ? inv.getSupporterAttrib(inv.versusSupporterUniqueId) : null;
+        inv.versusRightSupporter = null;
+        inv.versusLeftCashToAdd = info._winLoseCash;
+        inv.versusLeftFameToAdd = info._winLoseFame;
+        inv.versusLeftExpToAdd = info._winLoseExp;
+        inv.versusRightCashToAdd = -info._winLoseCash;
+        inv.versusRightFameToAdd = 0;
+        inv.versusRightExpToAdd = 0;
+
+        if (GameConnectionDataPool.Instance != null)
+        {
+            GameConnectionDataPool.Instance._versusLogRecData = get(versusDataList, "versusLogRec") as GameVersusLogRecData;
+        }
+    }
+
+    // a side's cards (the player's own cards where it has them) and their versus values as the server counted them
+    private static void loadVersusTeam(Inventory inv, List<GameVersusPVPCharInfoData.Data> charRows, string[] charUIDs, out CharAttrib[] chars, out SoldierAttrib[] attribs)
+    {
+        List<CharAttrib> charList = new List<CharAttrib>();
+        List<SoldierAttrib> attribList = new List<SoldierAttrib>();
+        foreach (string charUID in charUIDs)
+        {
+            GameVersusPVPCharInfoData.Data row = uid(charUID) == null ? null : charRows.Find(r => r._id == charUID);
+            CharInfo charInfo = row == null ? null : inv.charInfoRes.getCharInfo(row._charInfoId);
+            if (charInfo == null)
+            {
+                continue;
+            }
+            CharAttrib charAttrib = inv.getCharAttrib(charUID);
+            if (charAttrib == null)
+            {
+                charAttrib = new CharAttrib();
+                charAttrib.charInfo = charInfo;
+                charAttrib.charUniqueId = charUID;
+                charAttrib.kingdomNameId = row._kingdomNameId;
+                charAttrib.level = row._level;
+            }
+            SoldierAttrib attrib = new SoldierAttrib();
+            attrib.spMax = row._spMax;
+            attrib.phyAtkLow = row._phyAtkLow;
+            attrib.phyAtkHigh = row._phyAtkHigh;
+            attrib.phyDef = row._phyDef;
+            attrib.critical = row._critical;
+            attrib.orderSpeed = row._orderSpeed;
+            charList.Add(charAttrib);
+            attribList.Add(attrib);
+        }
+        chars = charList.ToArray();
+        attribs = attribList.ToArray();
+    }
+
+    private void onEndVersusPVPRewardBox(bool result, int statusCode, int versusBoxId, Dictionary<string, GameConnectionData> versusDataList)
+    {
+        if (result)
+        {
+            applyEndStageData(versusDataList);
+        }
+
+        if (endVersusPVPRewardBoxEvent != null)
+        {
+            endVersusPVPRewardBoxEvent(result, statusCode, versusBoxId, get(versusDataList, "endStageReward") as GameEndStageRewardData);
+        }
+    }
+
+    private void onEndVersusPVPPaidBox(bool result, int statusCode, Dictionary<string, GameConnectionData> versusDataList)
+    {
+        if (result)
+        {
+            applyEndStageData(versusDataList);
+        }
+
+        if (endVersusPVPPaidBoxEvent != null)
+        {
+            endVersusPVPPaidBoxEvent(result, statusCode, -1, get(versusDataList, "endStageReward") as GameEndStageRewardData);
         }
     }
 

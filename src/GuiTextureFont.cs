@@ -7,6 +7,8 @@ public class GuiTextureFont : MonoBehaviour
     public string characters = "0123456789";
     public Vector2 charSize = new Vector2(16, 16);
     public float spacing;
+    // a texture for each of "characters", for strings shown on GUITextures (setString)
+    public Texture2D[] charTextures = new Texture2D[0];
 
     public void drawString(Rect rect, string text, float scaleX, float scaleY, TextAnchor anchor = TextAnchor.UpperLeft)
     {
@@ -52,6 +54,24 @@ public class GuiTextureFont : MonoBehaviour
                 GUI.DrawTextureWithTexCoords(new Rect(x, y, glyphWidth, glyphHeight), fontTexture, texCoords);
             }
             x += glyphWidth + spacing * scaleX;
+        }
+    }
+
+    // Shows text on the GUITextures, a character each (toInverseOrder: the last character on the first GUITexture, as
+    // right-aligned digits are laid out); the GUITextures left over are hidden. The glyphs are all charSize wide, so
+    // mono-spaced or not they keep the GUITextures' places.
+    public void setString(GUITexture[] digits, bool toMonoSpaced, string text, bool toInverseOrder)
+    {
+        for (int i = 0; i < digits.Length; i++)
+        {
+            int charIndex = toInverseOrder ? text.Length - 1 - i : i;
+            int glyph = (charIndex >= 0 && charIndex < text.Length) ? characters.IndexOf(text[charIndex]) : -1;
+            bool shown = glyph >= 0 && glyph < charTextures.Length;
+            digits[i].enabled = shown;
+            if (shown)
+            {
+                digits[i].texture = charTextures[glyph];
+            }
         }
     }
 }
