@@ -813,7 +813,7 @@ public class SoldierGroup : MonoBehaviour
 		case 0:
 			if (isAttacker && weaponDamageType == DamageType.PHY_MELEE)
 			{
-				float x = moveOrigin.x + Mathf.Sign(opponentGroup.position.x - position.x) * 0.01f;
+				float x = moveOrigin.x + Mathf.Sign(opponentGroup.position.x - this.position.x) * 0.01f;
 				Vector3 position = this.position;
 				if (!(Mathf.Abs(this.position.x - x) > num))
 				{

@@ -298,7 +298,9 @@ public class VersusMain : MonoBehaviour
 			sg.transform.rotation = groupSlots[i].rotation;
 			if (i < statSlots.Length)
 			{
-				sg.statDisplayRoot.position = statSlots[i].position;
+				sg.statDisplayRoot.parent = statSlots[i];
+				sg.statDisplayRoot.localPosition = Vector3.zero;
+				sg.statDisplayRoot.localRotation = Quaternion.identity;
 			}
 			int weaponType = (int)sg.getCurWeaponType();
 			sg.soldierCharInfo = charAttrib.charInfo;

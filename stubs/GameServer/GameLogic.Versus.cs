@@ -103,36 +103,46 @@ namespace GameServer
             return reply;
         }
 
-        class Fighter { public Player Owner; public string[] Card; public int[] V; public int Sp; }
+        class Fighter { public Player Owner; public string[] Card; public int[] V; public int Sp; public bool Right; public int Index; }
 
-        // the battle: by order speed each card strikes a standing card of the other side (damage from its attack range,
-        // less half the defence, doubled by a critical hit) until one side falls or 30 rounds pass (then the side with
-        // more troops left wins). Log rows: action 1 (strike), actionParam 1 for a critical hit, source/target uid,
-        // damage dealt/taken, sp changes and the sp left.
+        const uint DamageKill = 1u << 25, DamageCritical = 1u << 26;   // the client's DamageResult bits over the damage
+
+        // the battle, by the rules of the client's soldier groups (SoldierGroup.damageTarget, compareOrderSpeed, CompareTarget):
+        // the groups strike in order of speed (the attacker's side first on a tie, then by place), each the standing
+        // opponent nearest its own place (the weaker on a tie); damage (attack drawn between low and high * 2 - defence)
+        // * (troops left * 0.6 / troops + 0.7), at least 1, doubled by a critical hit (critical %, 1..80); until a side
+        // has fallen (past 1000 strikes: the side that kept the larger share of its troops wins). Log rows: action 1,
+        // source/target uid, what the source and the target suffered (the damage with the KILL and CRITICAL bits),
+        // the sp changes and the sp left.
         static bool Fight(Player p, Player t, List<string[]> charRows, List<string[]> log)
         {
             var fighters = new List<Fighter>();
             foreach (Player side in new[] { p, t })
-                foreach (string[] card in VersusTeam(side))
+            {
+                List<string[]> team = VersusTeam(side);
+                for (int i = 0; i < team.Count; i++)
                 {
-                    var fi = new Fighter { Owner = side, Card = card, V = VersusValues(side, card) };
+                    var fi = new Fighter { Owner = side, Card = team[i], V = VersusValues(side, team[i]), Right = side == t, Index = i };
                     fi.Sp = fi.V[0];
                     fighters.Add(fi);
-                    charRows.Add(new[] { side.Id, card[0], card[1], card[2] }.Concat(fi.V.Select(x => x.ToString())).Append(card[4]).ToArray());
+                    charRows.Add(new[] { side.Id, fi.Card[0], fi.Card[1], fi.Card[2] }.Concat(fi.V.Select(x => x.ToString())).Append(fi.Card[4]).ToArray());
                 }
-            var order = fighters.OrderByDescending(x => x.V[5]).ToList();
-            for (int round = 0; round < 30; round++)
+            }
+            var order = fighters.OrderByDescending(x => x.V[5]).ThenBy(x => x.Right).ThenBy(x => x.Index).ToList();
+            while (log.Count < 1000)
                 foreach (Fighter a in order)
                 {
                     if (a.Sp <= 0) continue;
-                    List<Fighter> foes = fighters.Where(x => x.Owner != a.Owner && x.Sp > 0).ToList();
-                    if (foes.Count == 0) goto done;
-                    Fighter d = foes[Rng.Next(foes.Count)];
-                    bool crit = Rng.Next(100) < a.V[4];
-                    int dmg = Math.Max(1, Rng.Next(a.V[1], a.V[2] + 1) - d.V[3] / 2) * (crit ? 2 : 1);
-                    dmg = Math.Min(dmg, d.Sp);
-                    d.Sp -= dmg;
-                    log.Add(new[] { "1", crit ? "1" : "0", a.Card[0], d.Card[0], dmg.ToString(), dmg.ToString(), "0", (-dmg).ToString(), a.Sp.ToString(), d.Sp.ToString() });
+                    Fighter d = fighters.Where(x => x.Right != a.Right && x.Sp > 0).OrderBy(x => Math.Abs(x.Index - a.Index)).ThenBy(x => x.Sp).FirstOrDefault();
+                    if (d == null) goto done;
+                    double atk = a.V[1] + Rng.NextDouble() * Math.Max(0, a.V[2] - a.V[1]);
+                    double dmg = (atk * 2 - d.V[3]) * (a.Sp * 0.6 / Math.Max(1, a.V[0]) + 0.7);
+                    bool crit = Math.Clamp(a.V[4], 1, 80) > Rng.Next(100);
+                    int damage = (int)Math.Round(Math.Clamp(dmg * (crit ? 2 : 1), 1, 999999));
+                    int spBefore = d.Sp;
+                    d.Sp = Math.Max(0, d.Sp - damage);
+                    uint result = (uint)damage | (crit ? DamageCritical : 0) | (d.Sp == 0 ? DamageKill : 0);
+                    log.Add(new[] { "1", "0", a.Card[0], d.Card[0], "0", result.ToString(), "0", (d.Sp - spBefore).ToString(), a.Sp.ToString(), d.Sp.ToString() });
                 }
             done:
             int mine = fighters.Where(x => x.Owner == p).Sum(x => x.Sp), theirs = fighters.Where(x => x.Owner == t).Sum(x => x.Sp);

@@ -28,6 +28,7 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return (Transform)m_components[0]; } }
         public Collider collider { get { return GetComponent<Collider>(); } }
+        public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy

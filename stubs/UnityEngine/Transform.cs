@@ -43,6 +43,7 @@ namespace UnityEngine
         public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
+        public int GetChildCount() { return m_children.Count; }
         public IEnumerator GetEnumerator() { return m_children.ToList().GetEnumerator(); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
         public void DetachChildren() { foreach (Transform c in m_children.ToList()) c.SetParent(null); }
