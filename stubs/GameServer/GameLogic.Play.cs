@@ -29,7 +29,7 @@ namespace GameServer
     }
 
     public class StageRecord { public int StageId; public string BackingPlayerId = "0"; public bool Ended, Won, PaidBox; }
-    public class VersusRecord { public bool Won, RewardBox, PaidBox; }
+    public class VersusRecord { public bool Won, RewardBox, PaidBox; public int Cash, Fame, Exp; }   // Cash, Fame, Exp: what the fight won
 
     public partial class GameLogic
     {

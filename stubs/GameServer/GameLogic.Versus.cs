@@ -19,9 +19,11 @@ namespace GameServer
         const int MaxVersusPerTarget = 3, MaxVersusBy = 10;
         const uint MsgVersus = 1, MsgResource = 2;    // msgFlag bits: a new versus record, resources changed by others
 
+        // cash, fame and exp of a reward box: percents of what the fight won (as the client's EndVersusMenu shows them)
         static readonly List<RewardRec> VersusRewardBox = new List<RewardRec> {
-            new RewardRec { ResourceType = 1, QtyMin = 200, QtyMax = 500, Probability = 40 },
-            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 30 },
+            new RewardRec { ResourceType = 1, QtyMin = 50, QtyMax = 100, Probability = 30 },
+            new RewardRec { ResourceType = 3, QtyMin = 50, QtyMax = 100, Probability = 20 },
+            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 20 },
             new RewardRec { Kind = "item", InfoId = 5010, QtyMin = 1, QtyMax = 2, Probability = 20 },
             new RewardRec { Kind = "item", InfoId = 5015, QtyMin = 1, QtyMax = 3, Probability = 10 } };
         static readonly List<RewardRec> VersusPaidBox = new List<RewardRec> {
@@ -183,7 +185,7 @@ namespace GameServer
             if (won) { Add(p, "totalVersusWinCount", 1); Add(p, "totalVersusWinCash", cash); Add(p, "totalVersusWinFame", fame); Add(t, "totalVersusByLoseCash", cash); }
             else Add(t, "totalVersusByWinCount", 1);
             long id = _nextRecordId++;
-            p.VersusRecords[id] = new VersusRecord { Won = won };
+            p.VersusRecords[id] = new VersusRecord { Won = won, Cash = cash, Fame = fame, Exp = exp };
             string[] message = { p.Id, p.Info["nickname"] as string, t.Id, t.Info["nickname"] as string, won ? "1" : "-1", cash.ToString(), fame.ToString(),
                 exp.ToString(), (-cash).ToString(), "0", "0", Server.Now().ToString() };   // the last: when (versusTimeDelta is its age)
             p.VersusMessages.Add(message);
@@ -220,7 +222,7 @@ namespace GameServer
         {
             if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.RewardBox) return Failed("-3");
             rec.RewardBox = true;
-            return VersusBox(p, VersusRewardBox);
+            return VersusBox(p, VersusRewardBox, rec);
         }
 
         // and may buy the paid box, once
@@ -229,13 +231,30 @@ namespace GameServer
             if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.PaidBox) return Failed("-3");
             if (!Pay(p, 0, VersusPaidBoxGoldcoin)) return Failed("-4");
             rec.PaidBox = true;
-            return VersusBox(p, VersusPaidBox);
+            return VersusBox(p, VersusPaidBox, null);
         }
 
-        Dictionary<string, object> VersusBox(Player p, List<RewardRec> box)
+        Dictionary<string, object> VersusBox(Player p, List<RewardRec> box, VersusRecord won)
         {
             Dictionary<string, object> reply = Ok();
-            int exp = GiveReward(p, box, reply, false);
+            RewardRec r = PickReward(box);
+            int exp;
+            int[] percentOf = won == null ? null : new[] { 0, won.Cash, 0, won.Fame, 0, 0, won.Exp };
+            if (r != null && r.Kind == null && percentOf != null && (r.ResourceType == 1 || r.ResourceType == 3 || r.ResourceType == 6))
+            {
+                int percent = RandomQty(r);
+                var pct = new RewardRec { ResourceType = r.ResourceType, QtyMin = percentOf[r.ResourceType] * percent / 100, Probability = 1 };
+                pct.QtyMax = pct.QtyMin;
+                exp = GiveReward(p, new List<RewardRec> { pct }, reply, false);
+                var reward = (Dictionary<string, object>)reply["reward"];
+                reward["rewardIndex"] = (box.IndexOf(r) + 1).ToString();
+                reward["randQty"] = percent.ToString();
+            }
+            else
+            {
+                exp = GiveReward(p, r == null ? new List<RewardRec>() : new List<RewardRec> { r }, reply, false);
+                if (r != null) ((Dictionary<string, object>)reply["reward"])["rewardIndex"] = (box.IndexOf(r) + 1).ToString();
+            }
             var levels = new List<string[]>();
             foreach (string[] card in VersusTeam(p))
             {

@@ -1,0 +1,194 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+
+// The versus (TaoFa PvP) level: the fight the server fought played out between the soldier groups, the report with
+// the winner's boxes, back to the camp; and the rules the fight rests on.
+public class VersusTests
+{
+    static readonly HttpClient Http = new HttpClient();
+
+    static string Post(string url, Dictionary<string, string> form)
+    {
+        return Http.PostAsync(url, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+    }
+
+    // an account on the server stand-in, signed in as the login screen does it
+    static void SignIn(string url, string name)
+    {
+        Post(url + "account/register.php", new Dictionary<string, string> { ["username"] = name, ["nickname"] = name, ["password"] = "pw", ["email"] = "" });
+        Post(url + "account/nonce.php", new Dictionary<string, string> { ["username"] = name });
+        string reply = Post(url + "account/login.php", new Dictionary<string, string> { ["username"] = name });
+        var fields = reply.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
+        LoginAccount.UserName = name;
+        LoginAccount.Token = fields["token"];
+        LoginAccount.TokenExpireTime = long.Parse(fields["tokenExpireTime"]);
+    }
+
+    static void GameLogin(GameHost host, string url, string name)
+    {
+        SignIn(url, name);
+        GameConnectionEvent.Instance.excuteCmd(new GameConnectionInitCmd { _gameIdentifier = GameConfig.GameIdentifier, _gameVersionCode = GameConfig.GameVersionCode });
+        GameConnectionEvent.Instance.excuteCmd(new GameConnectionLoginCmd { _bypassId = 1 });
+        host.Execute("wait");
+        host.Execute("frames 2");
+    }
+
+    [Fact]
+    public void A_versus_from_the_camp_plays_out_to_the_report_and_its_rewards_reach_the_inventory()
+    {
+        var server = new GameServer.Server();
+        int port = 20000 + new System.Random().Next(20000);
+        server.Start(port);
+        try
+        {
+            var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
+            host.Execute("frames 3");
+            GameLogin(host, server.Url, "vsTarget");
+            GameLogin(host, server.Url, "vsPlayer");
+            Application.LoadLevel("Rfo_chi_camp");
+            host.Execute("frames 3");
+            int cashBefore = Inventory.mainInstance.cash;
+            // the TaoFa screen: the targets of the realm, the first chosen, the versus asked for
+            GameVersusTargetData targets = null;
+            GameConnection.OnLoadVersusTargetDelegate onTargets = (ok, mode, start, end, data) => targets = data;
+            GameConnection.loadVersusTargetEvent += onTargets;
+            GameConnectionEvent.Instance.excuteCmd(new GameLoadVersusTargetCmd { _mode = 0, _startIndex = 0, _limitCount = 10 });
+            host.Execute("wait");
+            GameConnection.loadVersusTargetEvent -= onTargets;
+            var taoFa = new GameObject("TaoFa").AddComponent<GUITaoFaStateHandler>();
+            GameConnectionEvent.Instance.startVersusPVPEvent += taoFa.startVersusPVPResult;
+            GameConnectionEvent.Instance.excuteCmd(new GameStartVersusPVPCmd { _targetPlayerId = targets._dataList[0]._id, _mode = 0 });
+            host.Execute("wait");
+            host.Execute("frames 3");
+            Assert.Equal("Rfo_chi_versus", host.Execute("level"));
+            var versus = VersusMain.findInstance;
+            Assert.Equal(3, versus.LeftTeam.Count);
+            Assert.Equal(3, versus.RightTeam.Count);
+
+            // the fight plays out to the report: the side left standing is the winner the server found
+            for (int i = 0; i < 5000 && versus.State < VersusMain.InterfaceState.WIN_REPORT; i++) host.Execute("frames 1");
+            Inventory inv = Inventory.mainInstance;
+            bool serverWin = inv.versusLeftFameToAdd > 0;
+            Assert.Equal(serverWin ? VersusMain.InterfaceState.WIN_REPORT : VersusMain.InterfaceState.LOSE_REPORT, versus.State);
+            Assert.Equal(serverWin, versus.IsWin);
+            Assert.True(serverWin ? versus.RightTeam.All(g => g.IsDead) : versus.LeftTeam.All(g => g.IsDead));
+            int cashAfterFight = inv.cash;
+            Assert.Equal(inv.versusLeftCashToAdd, cashAfterFight - cashBefore);
+
+            // a click on the report: the winner picks the first reward box, the server's draw is shown after the roulette
+            host.Execute("click 100 300");
+            host.Execute("frames 1");
+            if (serverWin)
+            {
+                Assert.True(versus.reportMenu.versusBoxes.All(b => b.enabled && b.showOpenButton));
+                host.Execute("click 523 167");
+                host.Execute("wait");
+                host.Execute("frames 100");
+                ChestBoxState box = versus.reportMenu.versusBoxes[0];
+                Assert.True(box.hasRewardItem);
+                RewardItemReceived got = box.itemReceived;
+                Assert.True(got.itemData != null ? inv.invItemDataArray.Contains(got.itemData)
+                    : got.charData != null ? inv.charAttribArray.Contains(got.charData)
+                    : got.rewardItemQty > 0);
+                host.Execute("click 480 442");   // the box dialog's OK
+                host.Execute("frames 1");
+                Assert.True(versus.reportMenu.paidBox.enabled);
+            }
+            Assert.True(versus.reportMenu.showBackButton);
+            Assert.Empty(Engine.Errors);
+            host.Execute("click 872 51");        // back
+            host.Execute("frames 5");
+            Assert.Equal("Rfo_chi_camp", host.Execute("level"));
+            Assert.Equal(2, inv.versusEnergy);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    static SoldierAttrib Attrib(int sp, int atk, int def, int critical, int orderSpeed)
+    {
+        return new SoldierAttrib { spMax = sp, phyAtkLow = atk, phyAtkHigh = atk, phyDef = def, critical = critical, orderSpeed = orderSpeed };
+    }
+
+    // a soldier group of the versus level, full
+    static SoldierGroup Group(SoldierAttrib attrib)
+    {
+        SoldierGroup group = SoldierGroup.CreateInstance(Resources.Load<SoldierGroup>("versus/soldierGroup"));
+        group.charAttrib = new CharAttrib();
+        group.overrideCurAttrib(attrib);
+        group.restart();
+        return group;
+    }
+
+    [Fact]
+    public void A_strike_does_twice_the_attack_less_the_defence_scaled_by_the_troops_left_and_a_critical_doubles_it()
+    {
+        new GameHost(new[] { "--data", HostTests.NewDataFolder() });
+        SoldierGroup attacker = Group(Attrib(100, 50, 0, 80, 10));
+        bool sawCritical = false, sawNormal = false;
+        for (int i = 0; i < 60; i++)
+        {
+            SoldierGroup target = Group(Attrib(1000, 10, 20, 0, 10));
+            DamageResult sourceResult;
+            DamageResult result = attacker.damageTarget(target, out sourceResult);
+            int damage = (int)result & 0xFFFFFF;
+            bool critical = (result & DamageResult.CRITICAL) != 0;
+            Assert.Equal(critical ? 208 : 104, damage);      // (50 * 2 - 20) * (100 * 0.6 / 100 + 0.7), doubled
+            Assert.Equal(1000 - damage, target.CurSp);
+            Assert.Equal(DamageResult.NOEFFECT, sourceResult);
+            sawCritical |= critical;
+            sawNormal |= !critical;
+        }
+        Assert.True(sawCritical && sawNormal);
+
+        // a group at half its troops strikes with (0.3 + 0.7) of the attack; a strike that takes the last troops kills
+        SoldierGroup weakened = Group(Attrib(100, 50, 0, 0, 10));
+        weakened.CurSp = 50;
+        SoldierGroup last = Group(Attrib(1000, 10, 20, 0, 10));
+        last.CurSp = 80;
+        DamageResult unused;
+        DamageResult kill = weakened.damageTarget(last, out unused);
+        Assert.True(((int)kill & 0xFFFFFF) == 80 || ((int)kill & 0xFFFFFF) == 160);
+        Assert.True((kill & DamageResult.KILL) != 0 && last.IsDead && last.CurSp == 0);
+        Assert.Equal(DamageResult.NOEFFECT, weakened.damageTarget(last, out unused));
+    }
+
+    // the versus level with these teams and no server log: the groups fight it out by their own rules
+    static VersusMain Versus(GameHost host, SoldierAttrib left, SoldierAttrib right)
+    {
+        Inventory inv = Inventory.mainInstance;
+        CharInfo charInfo = inv.charInfoRes.getCharInfo(1001);
+        System.Func<string, CharAttrib> card = id => new CharAttrib { charInfo = charInfo, charUniqueId = id, kingdomNameId = 2 };
+        inv.versusMySide = 0;
+        inv.versusLeftChars = new[] { card("1"), card("2") };
+        inv.versusLeftAttribs = new[] { left, left };
+        inv.versusRightChars = new[] { card("3"), card("4") };
+        inv.versusRightAttribs = new[] { right, right };
+        inv.versusLeftModifiers = inv.versusRightModifiers = null;
+        GameConnectionDataPool.Instance._versusLogRecData = null;
+        Application.LoadLevel("Rfo_chi_versus");
+        host.Execute("frames 2");
+        VersusMain versus = VersusMain.findInstance;
+        for (int i = 0; i < 5000 && versus.State < VersusMain.InterfaceState.WIN_REPORT; i++) host.Execute("frames 1");
+        return versus;
+    }
+
+    [Fact]
+    public void The_side_left_standing_wins_and_the_stronger_side_is_the_one_left()
+    {
+        var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
+        VersusMain versus = Versus(host, Attrib(300, 60, 10, 5, 20), Attrib(100, 20, 5, 5, 10));
+        Assert.Equal(VersusMain.InterfaceState.WIN_REPORT, versus.State);
+        Assert.True(versus.IsWin && versus.RightTeam.All(g => g.IsDead) && versus.LeftTeam.Any(g => !g.IsDead));
+
+        versus = Versus(host, Attrib(100, 20, 5, 5, 10), Attrib(300, 60, 10, 5, 20));
+        Assert.Equal(VersusMain.InterfaceState.LOSE_REPORT, versus.State);
+        Assert.True(!versus.IsWin && versus.LeftTeam.All(g => g.IsDead));
+        Assert.Empty(Engine.Errors);
+    }
+}
