@@ -48,19 +48,21 @@ public class VersusTests
             host.Execute("frames 3");
             GameLogin(host, server.Url, "vsTarget");
             GameLogin(host, server.Url, "vsPlayer");
+            // a player past its tutorials and first battles (TaoFa asks for some exp at stake)
+            Inventory inv = Inventory.mainInstance;
+            for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = true;
+            inv.exp = 10;
             Application.LoadLevel("Rfo_chi_camp");
             host.Execute("frames 3");
-            int cashBefore = Inventory.mainInstance.cash;
-            // the TaoFa screen: the targets of the realm, the first chosen, the versus asked for
-            GameVersusTargetData targets = null;
-            GameConnection.OnLoadVersusTargetDelegate onTargets = (ok, mode, start, end, data) => targets = data;
-            GameConnection.loadVersusTargetEvent += onTargets;
-            GameConnectionEvent.Instance.excuteCmd(new GameLoadVersusTargetCmd { _mode = 0, _startIndex = 0, _limitCount = 10 });
+            int cashBefore = inv.cash;
+
+            // TaoFa: the targets of the realm listed, the first chosen, the versus asked for
+            host.Execute("press mainB btnTaoFa");
             host.Execute("wait");
-            GameConnection.loadVersusTargetEvent -= onTargets;
-            var taoFa = new GameObject("TaoFa").AddComponent<GUITaoFaStateHandler>();
-            GameConnectionEvent.Instance.startVersusPVPEvent += taoFa.startVersusPVPResult;
-            GameConnectionEvent.Instance.excuteCmd(new GameStartVersusPVPCmd { _targetPlayerId = targets._dataList[0]._id, _mode = 0 });
+            Assert.IsType<GUITaoFaStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
+            Assert.Contains("vsTarget", host.Execute("screen"));
+            host.Execute("press taoFaScrollList row");
+            host.Execute("press taoFaA btnTaoFa");
             host.Execute("wait");
             host.Execute("frames 3");
             Assert.Equal("Rfo_chi_versus", host.Execute("level"));
@@ -70,7 +72,6 @@ public class VersusTests
 
             // the fight plays out to the report: the side left standing is the winner the server found
             for (int i = 0; i < 5000 && versus.State < VersusMain.InterfaceState.WIN_REPORT; i++) host.Execute("frames 1");
-            Inventory inv = Inventory.mainInstance;
             bool serverWin = inv.versusLeftFameToAdd > 0;
             Assert.Equal(serverWin ? VersusMain.InterfaceState.WIN_REPORT : VersusMain.InterfaceState.LOSE_REPORT, versus.State);
             Assert.Equal(serverWin, versus.IsWin);
@@ -103,6 +104,8 @@ public class VersusTests
             host.Execute("frames 5");
             Assert.Equal("Rfo_chi_camp", host.Execute("level"));
             Assert.Equal(2, inv.versusEnergy);
+            Assert.IsType<GUITaoFaStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
+            Assert.Empty(Engine.Errors);
         }
         finally
         {
