@@ -19,9 +19,11 @@ namespace GameServer
         const int MaxVersusPerTarget = 3, MaxVersusBy = 10;
         const uint MsgVersus = 1, MsgResource = 2;    // msgFlag bits: a new versus record, resources changed by others
 
+        // cash, fame and exp of a reward box: percents of what the fight won (as the client's EndVersusMenu shows them)
         static readonly List<RewardRec> VersusRewardBox = new List<RewardRec> {
-            new RewardRec { ResourceType = 1, QtyMin = 200, QtyMax = 500, Probability = 40 },
-            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 30 },
+            new RewardRec { ResourceType = 1, QtyMin = 50, QtyMax = 100, Probability = 30 },
+            new RewardRec { ResourceType = 3, QtyMin = 50, QtyMax = 100, Probability = 20 },
+            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 20 },
             new RewardRec { Kind = "item", InfoId = 5010, QtyMin = 1, QtyMax = 2, Probability = 20 },
             new RewardRec { Kind = "item", InfoId = 5015, QtyMin = 1, QtyMax = 3, Probability = 10 } };
         static readonly List<RewardRec> VersusPaidBox = new List<RewardRec> {
@@ -103,36 +105,46 @@ namespace GameServer
             return reply;
         }
 
-        class Fighter { public Player Owner; public string[] Card; public int[] V; public int Sp; }
+        class Fighter { public Player Owner; public string[] Card; public int[] V; public int Sp; public bool Right; public int Index; }
 
-        // the battle: by order speed each card strikes a standing card of the other side (damage from its attack range,
-        // less half the defence, doubled by a critical hit) until one side falls or 30 rounds pass (then the side with
-        // more troops left wins). Log rows: action 1 (strike), actionParam 1 for a critical hit, source/target uid,
-        // damage dealt/taken, sp changes and the sp left.
+        const uint DamageKill = 1u << 25, DamageCritical = 1u << 26;   // the client's DamageResult bits over the damage
+
+        // the battle, by the rules of the client's soldier groups (SoldierGroup.damageTarget, compareOrderSpeed, CompareTarget):
+        // the groups strike in order of speed (the attacker's side first on a tie, then by place), each the standing
+        // opponent nearest its own place (the weaker on a tie); damage (attack drawn between low and high * 2 - defence)
+        // * (troops left * 0.6 / troops + 0.7), at least 1, doubled by a critical hit (critical %, 1..80); until a side
+        // has fallen (past 1000 strikes: the side that kept the larger share of its troops wins). Log rows: action 1,
+        // source/target uid, what the source and the target suffered (the damage with the KILL and CRITICAL bits),
+        // the sp changes and the sp left.
         static bool Fight(Player p, Player t, List<string[]> charRows, List<string[]> log)
         {
             var fighters = new List<Fighter>();
             foreach (Player side in new[] { p, t })
-                foreach (string[] card in VersusTeam(side))
+            {
+                List<string[]> team = VersusTeam(side);
+                for (int i = 0; i < team.Count; i++)
                 {
-                    var fi = new Fighter { Owner = side, Card = card, V = VersusValues(side, card) };
+                    var fi = new Fighter { Owner = side, Card = team[i], V = VersusValues(side, team[i]), Right = side == t, Index = i };
                     fi.Sp = fi.V[0];
                     fighters.Add(fi);
-                    charRows.Add(new[] { side.Id, card[0], card[1], card[2] }.Concat(fi.V.Select(x => x.ToString())).Append(card[4]).ToArray());
+                    charRows.Add(new[] { side.Id, fi.Card[0], fi.Card[1], fi.Card[2] }.Concat(fi.V.Select(x => x.ToString())).Append(fi.Card[4]).ToArray());
                 }
-            var order = fighters.OrderByDescending(x => x.V[5]).ToList();
-            for (int round = 0; round < 30; round++)
+            }
+            var order = fighters.OrderByDescending(x => x.V[5]).ThenBy(x => x.Right).ThenBy(x => x.Index).ToList();
+            while (log.Count < 1000)
                 foreach (Fighter a in order)
                 {
                     if (a.Sp <= 0) continue;
-                    List<Fighter> foes = fighters.Where(x => x.Owner != a.Owner && x.Sp > 0).ToList();
-                    if (foes.Count == 0) goto done;
-                    Fighter d = foes[Rng.Next(foes.Count)];
-                    bool crit = Rng.Next(100) < a.V[4];
-                    int dmg = Math.Max(1, Rng.Next(a.V[1], a.V[2] + 1) - d.V[3] / 2) * (crit ? 2 : 1);
-                    dmg = Math.Min(dmg, d.Sp);
-                    d.Sp -= dmg;
-                    log.Add(new[] { "1", crit ? "1" : "0", a.Card[0], d.Card[0], dmg.ToString(), dmg.ToString(), "0", (-dmg).ToString(), a.Sp.ToString(), d.Sp.ToString() });
+                    Fighter d = fighters.Where(x => x.Right != a.Right && x.Sp > 0).OrderBy(x => Math.Abs(x.Index - a.Index)).ThenBy(x => x.Sp).FirstOrDefault();
+                    if (d == null) goto done;
+                    double atk = a.V[1] + Rng.NextDouble() * Math.Max(0, a.V[2] - a.V[1]);
+                    double dmg = (atk * 2 - d.V[3]) * (a.Sp * 0.6 / Math.Max(1, a.V[0]) + 0.7);
+                    bool crit = Math.Clamp(a.V[4], 1, 80) > Rng.Next(100);
+                    int damage = (int)Math.Round(Math.Clamp(dmg * (crit ? 2 : 1), 1, 999999));
+                    int spBefore = d.Sp;
+                    d.Sp = Math.Max(0, d.Sp - damage);
+                    uint result = (uint)damage | (crit ? DamageCritical : 0) | (d.Sp == 0 ? DamageKill : 0);
+                    log.Add(new[] { "1", "0", a.Card[0], d.Card[0], "0", result.ToString(), "0", (d.Sp - spBefore).ToString(), a.Sp.ToString(), d.Sp.ToString() });
                 }
             done:
             int mine = fighters.Where(x => x.Owner == p).Sum(x => x.Sp), theirs = fighters.Where(x => x.Owner == t).Sum(x => x.Sp);
@@ -173,7 +185,7 @@ namespace GameServer
             if (won) { Add(p, "totalVersusWinCount", 1); Add(p, "totalVersusWinCash", cash); Add(p, "totalVersusWinFame", fame); Add(t, "totalVersusByLoseCash", cash); }
             else Add(t, "totalVersusByWinCount", 1);
             long id = _nextRecordId++;
-            p.VersusRecords[id] = new VersusRecord { Won = won };
+            p.VersusRecords[id] = new VersusRecord { Won = won, Cash = cash, Fame = fame, Exp = exp };
             string[] message = { p.Id, p.Info["nickname"] as string, t.Id, t.Info["nickname"] as string, won ? "1" : "-1", cash.ToString(), fame.ToString(),
                 exp.ToString(), (-cash).ToString(), "0", "0", Server.Now().ToString() };   // the last: when (versusTimeDelta is its age)
             p.VersusMessages.Add(message);
@@ -210,7 +222,7 @@ namespace GameServer
         {
             if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.RewardBox) return Failed("-3");
             rec.RewardBox = true;
-            return VersusBox(p, VersusRewardBox);
+            return VersusBox(p, VersusRewardBox, rec);
         }
 
         // and may buy the paid box, once
@@ -219,13 +231,30 @@ namespace GameServer
             if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.PaidBox) return Failed("-3");
             if (!Pay(p, 0, VersusPaidBoxGoldcoin)) return Failed("-4");
             rec.PaidBox = true;
-            return VersusBox(p, VersusPaidBox);
+            return VersusBox(p, VersusPaidBox, null);
         }
 
-        Dictionary<string, object> VersusBox(Player p, List<RewardRec> box)
+        Dictionary<string, object> VersusBox(Player p, List<RewardRec> box, VersusRecord won)
         {
             Dictionary<string, object> reply = Ok();
-            int exp = GiveReward(p, box, reply, false);
+            RewardRec r = PickReward(box);
+            int exp;
+            int[] percentOf = won == null ? null : new[] { 0, won.Cash, 0, won.Fame, 0, 0, won.Exp };
+            if (r != null && r.Kind == null && percentOf != null && (r.ResourceType == 1 || r.ResourceType == 3 || r.ResourceType == 6))
+            {
+                int percent = RandomQty(r);
+                var pct = new RewardRec { ResourceType = r.ResourceType, QtyMin = percentOf[r.ResourceType] * percent / 100, Probability = 1 };
+                pct.QtyMax = pct.QtyMin;
+                exp = GiveReward(p, new List<RewardRec> { pct }, reply, false);
+                var reward = (Dictionary<string, object>)reply["reward"];
+                reward["rewardIndex"] = (box.IndexOf(r) + 1).ToString();
+                reward["randQty"] = percent.ToString();
+            }
+            else
+            {
+                exp = GiveReward(p, r == null ? new List<RewardRec>() : new List<RewardRec> { r }, reply, false);
+                if (r != null) ((Dictionary<string, object>)reply["reward"])["rewardIndex"] = (box.IndexOf(r) + 1).ToString();
+            }
             var levels = new List<string[]>();
             foreach (string[] card in VersusTeam(p))
             {
