@@ -77,8 +77,10 @@ public class GUIMainEventHandler : GUIStateHandler
     GUIStateHandler getDefaultState(out EnterStateParam param)
     {
         param = null;
+        string defaultState = _defaultState;
+        _defaultState = null;
 
-        switch (_defaultState)
+        switch (defaultState)
         {
             case "BuZheng":
                 return (GUIStateHandler)attachComponentTo<GUIBuZhengStateHandler>(gameObject);
