@@ -69,9 +69,9 @@ public class ShopTests
         Assert.Contains(Label("US$0.99"), host.Execute("screen"));
 
         PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
-        host.Execute("frames 600");
+        host.Execute("frames 300");
         Assert.Equal(0, Inv.goldcoin);
-        Assert.False(ItemMallManager.Instance.IsWaitingPurchase());
+        Assert.Equal(ItemMallManager.ShopStepEnum.IDLE, ItemMallManager.Instance.shopStep);
     }
 
     [Fact]
@@ -325,6 +325,21 @@ public class ShopOnlineTests : System.IDisposable
         host.Execute("frames 200");
         Assert.Contains(Popup(61), host.Execute("screen"));
         Assert.Equal(1500, Inv.cash);
+    }
+
+    [Fact]
+    public void Charging_gold_coins_is_ordered_from_the_server_and_refused_by_the_unpaid_store()
+    {
+        var host = Camp("yuanshao");
+        host.Execute("press menu btnShangCheng");
+        host.Execute("wait");
+        host.Execute("press shangChengRad radGoldcoin");
+        PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
+        host.Execute("frames 300");
+        host.Execute("wait");
+        // the store was reached and its answer taken: the shop is idle again, with no gold coins
+        Assert.Equal(ItemMallManager.ShopStepEnum.IDLE, ItemMallManager.Instance.shopStep);
+        Assert.Equal(0, Inv.goldcoin);
     }
 
     [Fact]
