@@ -117,7 +117,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void Gift_gives_the_days_login_gift_once_and_sends_to_the_shop_for_the_paid_one()
+    public void Gift_gives_the_days_login_gifts_once_and_sends_to_the_shop_for_the_paid_one()
     {
         var host = Camp();
         host.Execute("press mainB btnGift");
@@ -134,6 +134,14 @@ public class ShopTests
         host.Execute("press popupTips btn1");
         Assert.IsType<GUIShangChengStateHandler>(Current);
         Assert.Contains(Label("US$0.99"), host.Execute("screen"));
+
+        Inv.goldcoin = GUIGiftStateHandler.PAY_GOLDCOIN;
+        host.Execute("press menu btnMain");
+        host.Execute("press mainB btnGift");
+        host.Execute("press giftOptionBtn radCharge");
+        host.Execute("press giftLogin btnPayGift");
+        Assert.Equal(1, Inv.gotPayDayLoginGiftCount);
+        Assert.Equal(20, Inv.goldcoin);		// paid 15, the first day's gift is 20
     }
 
     [Fact]
