@@ -351,6 +351,18 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
+    public void ChengJiu_lists_the_servers_achievements_with_no_reward_before_they_are_reached()
+    {
+        var host = Camp("yuanshu1");
+        host.Execute("press mainB btnChengJiu");
+        host.Execute("wait");
+        string screen = host.Execute("screen");
+        Assert.Contains("\"\u541b\u4e3b\u7b49\u7ea7\u8fbe\u5230 5\"", screen);
+        Assert.Contains("\"1/5\"", screen);
+        Assert.DoesNotContain("chengJiuScroll_btnGetReward", screen);
+    }
+
+    [Fact]
     public void Ally_request_is_answered_and_the_ally_removed()
     {
         Camp("guanyu01");
