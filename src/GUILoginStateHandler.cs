@@ -113,6 +113,15 @@ public class GUILoginStateHandler : GUIStateHandler, PopupHandler
 			return;
 		}
 
+		// offline: the local save keeps the player's name, and the start page goes to the camp with it
+		if (!GameConfig.OnlineMode)
+		{
+			Inventory.mainInstance.playerName = _username;
+			Inventory.mainInstance.saveGame();
+			Application.LoadLevel("Rfo_chi_camp");
+			return;
+		}
+
 		LoginDialog loginDialog = LoginDialog.instance();
 		loginDialog.username = _username;
 		loginDialog.password = _password;

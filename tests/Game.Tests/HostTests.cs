@@ -34,3 +34,33 @@ public class HostTests
         InputMapper.setTranslateButton("Fire1", "Fire1");
     }
 }
+
+public class OfflineStartTests
+{
+    [Fact]
+    public void Offline_the_login_names_the_new_player_and_the_next_start_goes_straight_to_the_camp()
+    {
+        string data = HostTests.NewDataFolder();
+        try
+        {
+            var host = new GameHost(new[] { "--offline", "--data", data });
+            host.Execute("press soundPage btnOpen");
+            host.Execute("press startPage btnPressToStart");
+            host.Execute("click 480 272");
+            host.Execute("type Zhaoyun");
+            host.Execute("click 480 342");
+            host.Execute("type secret");
+            host.Execute("press login btnLogin");
+            host.Wait();
+            Assert.Equal("Rfo_chi_camp", host.Execute("level"));
+
+            host = new GameHost(new[] { "--offline", "--data", data });
+            host.Execute("press soundPage btnOpen");
+            host.Execute("press startPage btnPressToStart");
+            host.Wait();
+            Assert.Equal("Rfo_chi_camp", host.Execute("level"));
+            Assert.Contains("\"Zhaoyun\"", host.Screen());
+        }
+        finally { GameConfig.OnlineMode = true; }
+    }
+}
