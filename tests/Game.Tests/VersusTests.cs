@@ -45,6 +45,7 @@ public class VersusTests
         try
         {
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
+            GameConfig.OnlineMode = true;     // not left offline by an earlier run
             host.Execute("frames 3");
             GameLogin(host, server.Url, "vsTarget");
             GameLogin(host, server.Url, "vsPlayer");
@@ -61,7 +62,7 @@ public class VersusTests
             host.Execute("wait");
             Assert.IsType<GUITaoFaStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
             Assert.Contains("vsTarget", host.Execute("screen"));
-            host.Execute("press taoFaScrollList row");
+            host.Execute("press taoFaScrollList select1");
             host.Execute("press taoFaA btnTaoFa");
             host.Execute("wait");
             host.Execute("frames 3");
@@ -110,6 +111,7 @@ public class VersusTests
         finally
         {
             server.Stop();
+            GUIMainEventHandler.DefaultState(null);   // the camp's next start is the home screen again
         }
     }
 
