@@ -26,6 +26,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     public delegate void OnProcessMessageFlagDelegate(bool result, Dictionary<string, GameConnectionData> processMessageFlagDataList);
     public delegate void OnDayLoginGiftDelegate(bool result, string statusCode, GameDayLoginGiftData dayLoginGiftData);
     public delegate void OnInvChangedDelegate();
+    public delegate void OnAchievementQuestRewardDelegate(bool result, string statusCode, int achievementId, GameAchievementQuestRewardData achievementQuestRewardData);
 
     public event OnResultStateDelegate resultStateEvent;
     public event OnCheckGameStatusDelegate checkGameStatusEvent;
@@ -56,6 +57,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     public event OnInvChangedDelegate invItemDataChangedEvent;
     public event OnInvChangedDelegate invCharAttribChangedEvent;
     public event OnInvChangedDelegate invSupporterAttribChangedEvent;
+    public event OnAchievementQuestRewardDelegate getAchievementQuestRewardEvent;
 
     private static GameConnectionEvent _instance;
 
@@ -148,6 +150,7 @@ public class GameConnectionEvent : GameConnectionEventBase
             GameConnection.dropCharEvent += onDropChar;
             GameConnection.dropSupporterEvent += onDropSupporter;
             GameConnection.setTutorFlagEvent += onSetTutorFlag;
+            GameConnection.getAchievementQuestRewardEvent += onGetAchievementQuestReward;
         }
         else
         {
@@ -182,6 +185,7 @@ public class GameConnectionEvent : GameConnectionEventBase
             GameConnection.dropCharEvent -= onDropChar;
             GameConnection.dropSupporterEvent -= onDropSupporter;
             GameConnection.setTutorFlagEvent -= onSetTutorFlag;
+            GameConnection.getAchievementQuestRewardEvent -= onGetAchievementQuestReward;
         }
     }
 
@@ -735,6 +739,35 @@ public class GameConnectionEvent : GameConnectionEventBase
         {
             startStageEvent(result, stageInfoId, stageRecordId);
         }
+
+        if (result)
+        {
+            loadStageLevel(stageInfoId, stageRecordId);
+        }
+    }
+
+    // the stage the server started: its levels load, as ZhengTao loads them offline
+    private void loadStageLevel(int stageInfoId, long stageRecordId)
+    {
+        Inventory inv = Inventory.mainInstance;
+        StageInfo stageInfo = (inv != null) ? inv.stageInfoRes.getStage(stageInfoId) : null;
+        if (stageInfo == null)
+        {
+            return;
+        }
+
+        inv.battleStageInfo = stageInfo;
+        inv.battleEndLevelName = "Rfo_chi_camp";
+        inv.battleStageRecordId = stageRecordId;
+        if (!GameConfig.EnableLoadingScene)
+        {
+            Application.LoadLevel(stageInfo.levelName);
+            Application.LoadLevelAdditive(stageInfo.battleWaveName);
+        }
+        else
+        {
+            GUILoadindPageEventHandler.helpLoadZhengTaoLevel(stageInfo.levelName, stageInfo.battleWaveName);
+        }
     }
 
     private void onEndStage(bool result, long stageRecordId, int stageInfoId, Dictionary<string, GameConnectionData> endStageData, string backingPlayerId, int isAlly)
@@ -742,6 +775,8 @@ public class GameConnectionEvent : GameConnectionEventBase
         if (result)
         {
             applyEndStageData(endStageData);
+            // the helper of the battle, whom the camp offers to add as an ally
+            Inventory.mainInstance.battleGuestPlayerId = backingPlayerId;
         }
 
         if (endStageEvent != null)
@@ -969,6 +1004,20 @@ public class GameConnectionEvent : GameConnectionEventBase
         if (getDayLoginGiftEvent != null)
         {
             getDayLoginGiftEvent(result, statusCode, get(dayLoginGiftData, "dayLoginGiftData") as GameDayLoginGiftData);
+        }
+    }
+
+    private void onGetAchievementQuestReward(bool result, string statusCode, int achievementId, Dictionary<string, GameConnectionData> achievementQuestRewardDataList)
+    {
+        if (result)
+        {
+            applyQuantityResource(get(achievementQuestRewardDataList, "quantityResource"));
+            addNewItemCharSupporter(achievementQuestRewardDataList);
+        }
+
+        if (getAchievementQuestRewardEvent != null)
+        {
+            getAchievementQuestRewardEvent(result, statusCode, achievementId, get(achievementQuestRewardDataList, "achievementQuestRewardData") as GameAchievementQuestRewardData);
         }
     }
 
