@@ -1,0 +1,63 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// The realm names come from the server in simplified Chinese; GameLangTranslator shows them in the game's language.
+public class LanguageTests : IDisposable
+{
+    readonly GameServer.Server _server = new GameServer.Server();
+
+    public LanguageTests()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        _server.Start(port);
+    }
+
+    public void Dispose()
+    {
+        _server.Stop();
+        GameConfig.GameLangVersion = GameConfig.LangVersion.CHS;
+    }
+
+    // register and log in: the screen then lists the realms
+    string RealmList(string username)
+    {
+        var host = new GameHost(new[] { "--server", _server.Url, "--data", HostTests.NewDataFolder() });
+        host.Execute("wait");
+        if (host.Execute("press soundPage btnOpen") == "ok") host.Execute("wait");
+        host.Execute("press startPage btnPressToStart");
+        host.Execute("press login btnRegister");
+        foreach (var f in new[] { ("nickname", username.Substring(0, 5)), ("username", username), ("password", "secret77"),
+                                  ("confirmPassword", "secret77"), ("email", username + "@mail.example") })
+        {
+            host.Execute("press register " + f.Item1);
+            host.Execute("type " + f.Item2);
+        }
+        host.Execute("press register btnRegister");
+        host.Execute("wait");
+        host.Execute("press popupTips btn2");
+        host.Execute("press login btnLogin");
+        host.Execute("wait");
+        return host.Execute("screen");
+    }
+
+    [Fact]
+    public void The_realm_names_show_in_simplified_and_then_in_traditional_chinese()
+    {
+        GameConfig.GameLangVersion = GameConfig.LangVersion.CHS;
+        string chs = RealmList("caocao01");
+        Assert.Contains("虎牢关", chs);
+        Assert.Contains("赤壁", chs);
+
+        GameConfig.GameLangVersion = GameConfig.LangVersion.CHT;
+        string cht = RealmList("sunquan01");
+        Assert.Contains("虎牢關", cht);
+        Assert.DoesNotContain("虎牢关", cht);
+        Assert.Contains("赤壁", cht);
+    }
+}
