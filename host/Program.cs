@@ -152,7 +152,10 @@ public class GameHost
     {
         Type t = Engine.FindType(typeName);
         if (t == null || !typeof(Component).IsAssignableFrom(t)) return "no component " + typeName;
-        new GameObject(typeName).AddComponent(t);
+        // a component that works with objects of its own (Assets/Resources/attach/<Component>.prefab) comes with them
+        GameObject withObjects = Resources.Load("attach/" + typeName, typeof(GameObject)) as GameObject;
+        if (withObjects != null) UnityEngine.Object.Instantiate(withObjects).name = typeName;
+        else new GameObject(typeName).AddComponent(t);
         Engine.Run(3);
         return "ok";
     }

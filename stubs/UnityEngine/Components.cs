@@ -67,6 +67,20 @@ namespace UnityEngine
         public float length = 1f;
         public WrapMode wrapMode;
         public float frameRate = 30f;
+        public AnimationEvent[] events = new AnimationEvent[0];
+        public void AddEvent(AnimationEvent evt) { events = events.Concat(new[] { evt }).ToArray(); }
+    }
+
+    // A call made on the animated object when its clip's time passes `time` (functionName with one of the parameters).
+    [Serializable]
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+        public string stringParameter;
+        public float floatParameter;
+        public int intParameter;
+        public Object objectReferenceParameter;
     }
 
     public class AnimationState
@@ -141,9 +155,14 @@ namespace UnityEngine
 
         internal void Advance(float dt)
         {
-            foreach (AnimationState s in m_states.Where(s => s.enabled))
+            foreach (AnimationState s in m_states.Where(s => s.enabled).ToList())
             {
+                float before = s.time;
                 s.time += dt * s.speed;
+                if (s.clip != null)
+                    foreach (AnimationEvent ev in s.clip.events.Where(ev => ev.time > before && ev.time <= s.time))
+                        gameObject.SendMessage(ev.functionName, ev.objectReferenceParameter != null ? ev.objectReferenceParameter
+                            : ev.stringParameter != null ? ev.stringParameter : (object)ev.intParameter, SendMessageOptions.DontRequireReceiver);
                 WrapMode mode = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
                 if (s.time >= s.length && mode != WrapMode.Loop && mode != WrapMode.PingPong && mode != WrapMode.ClampForever)
                 {
