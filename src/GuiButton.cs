@@ -113,6 +113,13 @@ public class GuiButton : MonoBehaviour
         refreshTexture();
     }
 
+    // a hidden button keeps no press for the time it shows again
+    void OnDisable()
+    {
+        _pressing = false;
+        _buttonDown = _buttonUp = _buttonPress = false;
+    }
+
     void Update()
     {
         _buttonDown = _buttonUp = _buttonPress = false;

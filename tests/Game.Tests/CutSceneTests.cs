@@ -1,0 +1,66 @@
+using UnityEngine;
+using Xunit;
+
+// The prologue cut scene (CutSceneProgramme1), attached in the title level with its own objects.
+public class CutSceneTests
+{
+    static GameHost Attached()
+    {
+        var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
+        host.Execute("wait");
+        if (host.Execute("press soundPage btnOpen") == "ok") host.Execute("wait");
+        Assert.Equal("ok", host.Execute("attach CutSceneProgramme1"));
+        host.Execute("frames 40");
+        return host;
+    }
+
+    [Fact]
+    public void The_prologue_plays_its_lines_with_portraits_and_ends_in_the_loading_dialog()
+    {
+        GameHost host = Attached();
+        int ended = 0;
+        CutSceneProgramme.cutSceneEndEvent += () => ended++;
+        string screen = host.Execute("screen");
+        Assert.Contains("<protrait_hero>", screen);
+        Assert.Contains("\"CutScene 1\"", screen);
+
+        host.Execute("click 480 100");                // tap: the fight plays, a hold runs it five times as fast
+        Assert.DoesNotContain("CutScene", host.Execute("screen"));
+        host.Execute("click 480 100");
+        Assert.Equal(5f, Time.timeScale);
+        host.Execute("frames 40");                    // the clip's event at 4 s moves on
+        screen = host.Execute("screen");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Contains("<protrait_mob>", screen);
+        Assert.Contains("\"CutScene 2\"", screen);
+
+        host.Execute("click 480 100");
+        Assert.Contains("\"CutScene 3\"", host.Execute("screen"));
+        Assert.Equal(0, ended);
+        host.Execute("click 480 100");
+        screen = host.Execute("screen");
+        Assert.DoesNotContain("CutScene", screen);
+        Assert.Contains("\"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 11) + "\"", screen);
+        Assert.DoesNotContain("<btn_yes>", screen);
+        Assert.Equal(1, ended);
+    }
+
+    [Fact]
+    public void Escape_asks_to_leave_pausing_the_scene_no_goes_on_and_yes_quits()
+    {
+        GameHost host = Attached();
+        host.Execute("key Escape");
+        string screen = host.Execute("screen");
+        Assert.Contains("\"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 50) + "\"", screen);
+        Assert.Equal(0f, Time.timeScale);
+
+        host.Execute("click 575 410");                // No
+        Assert.DoesNotContain("<btn_no>", host.Execute("screen"));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(Engine.QuitRequested);
+
+        host.Execute("key Escape");
+        host.Execute("click 385 410");                // Yes
+        Assert.True(Engine.QuitRequested);
+    }
+}
