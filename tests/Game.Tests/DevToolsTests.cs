@@ -30,3 +30,67 @@ public class DevToolsTests
         Assert.Equal((7, 1.5f, false, "三國", 'y'), (back.a, back.b, back.c, back.d, back.e));
     }
 }
+
+public class DevToolsAttachedTests
+{
+    static GameHost Title()
+    {
+        var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
+        host.Execute("wait");
+        if (host.Execute("press soundPage btnOpen") == "ok") host.Execute("wait");
+        return host;
+    }
+
+    [Fact]
+    public void guiTest_queues_game_service_commands_and_shows_their_answers_while_the_login_dialog_is_hidden()
+    {
+        GameHost host = Title();
+        Assert.Equal("ok", host.Execute("attach guiTest"));
+        Assert.Contains("button [0,50,200,50] \"report ach\"", host.Execute("screen"));
+
+        host.Execute("click 100 75");                             // report ach: waits while the login dialog shows
+        host.Execute("frames 120");
+        Assert.DoesNotContain("reportAchievement", host.Execute("screen"));
+
+        LoginDialog.instance().enabled = false;
+        host.Execute("frames 120");
+        Assert.Contains("\"Unity: reportAchievement {True} {0 }\"", host.Execute("screen"));
+        host.Execute("click 310 75");                             // ach list
+        host.Execute("frames 120");
+        Assert.Contains("\"com.albelix.test.ach1\"", host.Execute("screen"));
+        host.Execute("click 520 75");                             // report play pt, then get game pt
+        host.Execute("click 100 125");
+        host.Execute("frames 240");
+        Assert.Contains("\"Unity: getGamePoint {True} {0, 1 }\"", host.Execute("screen"));
+    }
+
+    [Fact]
+    public void AnimationViewer_plays_pauses_and_shows_the_clip_time()
+    {
+        GameHost host = Title();
+        Assert.Equal("ok", host.Execute("attach AnimationViewer"));
+        Assert.Contains("\"0.000/4.000\"", host.Execute("screen"));
+        host.Execute("click 40 125");                             // Play
+        host.Execute("frames 30");
+        host.Execute("click 120 125");                            // Pause
+        string time = host.Execute("screen");
+        host.Execute("frames 30");
+        Assert.Equal(time, host.Execute("screen"));
+        Assert.DoesNotContain("\"0.000/4.000\"", time);
+        Assert.Matches("\"1\\.[0-9]{3}/4\\.000\"", time);
+    }
+
+    [Fact]
+    public void SpeedMeter_measures_the_speed_of_its_object_and_captureScreenshot_leaves_at_once()
+    {
+        Title().Execute("attach SpeedMeter");
+        GameObject go = GameObject.Find("SpeedMeter");
+        go.transform.localPosition = new Vector3(3, 4, 0);
+        Engine.Run(1);
+        var meter = go.GetComponent<SpeedMeter>();
+        Assert.Equal(5f / Time.deltaTime, meter.speed1, 2);
+
+        new GameHost(new[] { "--data", HostTests.NewDataFolder() }).Execute("attach captureScreenshot");
+        Assert.Null(GameObject.Find("captureScreenshot"));
+    }
+}
