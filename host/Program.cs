@@ -83,6 +83,16 @@ public class GameHost
                 Settle();
                 return "ok";
             }
+            case "drag":
+            {
+                // drag x1 y1 x2 y2: the pointer goes down at the first point, moves to the second and is let go there
+                float[] p = rest.Split(' ').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                Input.Queue(new Input.Action { kind = Input.ActionKind.PointerDown, point = new Vector2(p[0], p[1]) });
+                Input.Queue(new Input.Action { kind = Input.ActionKind.PointerMove, point = new Vector2(p[2], p[3]) });
+                Input.Queue(new Input.Action { kind = Input.ActionKind.PointerUp, point = new Vector2(p[2], p[3]) });
+                Settle();
+                return "ok";
+            }
             case "press": return Press(rest.Split(' '));
             case "type": Input.QueueText(rest); Settle(); return "ok";
             case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Settle(); return "ok";

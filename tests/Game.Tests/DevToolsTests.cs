@@ -94,3 +94,30 @@ public class DevToolsAttachedTests
         Assert.Null(GameObject.Find("captureScreenshot"));
     }
 }
+
+public class UnitPreviewerTests
+{
+    [Fact]
+    public void Dragging_over_the_3D_general_turns_the_view_round_him()
+    {
+        var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
+        Inventory.mainInstance.playerName = "Tester";
+        for (int i = 0; i < Inventory.mainInstance.tutorFlags.Length; i++) Inventory.mainInstance.tutorFlags[i] = true;
+        Inventory.mainInstance.saveGame();
+        host.Execute("press soundPage btnOpen");
+        host.Execute("press startPage btnPressToStart");
+        host.Execute("wait");
+        host.Execute("press menu btnBuZheng");
+        host.Execute("press buZhengRadB btnCg3D");
+        host.Execute("frames 10");
+        GUIMain.GUIComponentGroup g = GUIMain.Instance.getGUIComponentGroup("buZhengA");
+        Rect r = GUIMain.Instance.getGUIComponent(g, "unitPreview")._rect;
+        float x = g._groupRect.x + r.center.x, y = g._groupRect.y + r.center.y;
+        Transform view = UnityEngine.Object.FindObjectOfType<UnitPreviewer>().transform;
+        Vector3 before = view.eulerAngles;
+
+        host.Execute(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", x, y, x + 50, y + 25));
+        Assert.Equal(Mathf.Repeat(before.y + 20, 360), view.eulerAngles.y, 2);
+        Assert.Equal(10f, view.eulerAngles.x, 2);
+    }
+}
