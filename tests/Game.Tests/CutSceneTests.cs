@@ -64,3 +64,23 @@ public class CutSceneTests
         Assert.True(Engine.QuitRequested);
     }
 }
+
+public class CutSceneConnectionTests
+{
+    [Fact]
+    public void A_command_without_a_login_stops_the_scene_with_the_log_in_again_dialog()
+    {
+        var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
+        host.Execute("wait");
+        if (host.Execute("press soundPage btnOpen") == "ok") host.Execute("wait");
+        host.Execute("attach CutSceneProgramme1");
+        GameConnectionEvent.Instance.excuteCmd(new GameConnectionInitCmd { _gameIdentifier = GameConfig.GameIdentifier, _gameVersionCode = GameConfig.GameVersionCode });
+        host.Execute("wait");
+        GameConnectionEvent.Instance.excuteCmd(new GameConnectionLoginCmd { _bypassId = 1 });
+        host.Execute("frames 2");
+        string screen = host.Execute("screen");
+        Assert.Contains("guitext [259.2,224,240,26] \"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 5) + "\"", screen);
+        Assert.Contains("<btn_yes>", screen);
+        Assert.Equal(0f, Time.timeScale);
+    }
+}
