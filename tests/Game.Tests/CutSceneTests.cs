@@ -68,7 +68,7 @@ public class CutSceneTests
 public class CutSceneConnectionTests
 {
     [Fact]
-    public void A_command_without_a_login_stops_the_scene_with_the_log_in_again_dialog()
+    public void A_command_without_a_login_stops_the_scene_yes_tries_again_and_escape_goes_back_to_the_title()
     {
         var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
         host.Execute("wait");
@@ -82,5 +82,15 @@ public class CutSceneConnectionTests
         Assert.Contains("guitext [259.2,224,240,26] \"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 5) + "\"", screen);
         Assert.Contains("<btn_yes>", screen);
         Assert.Equal(0f, Time.timeScale);
+
+        host.Execute("click 385 410");                // Yes: the command is sent again, and asks again
+        Assert.Contains("<btn_yes>", host.Execute("screen"));
+        Assert.Equal(0f, Time.timeScale);
+
+        host.Execute("key Escape");                   // log in again, from the title
+        host.Execute("wait");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Null(Object.FindObjectOfType<CutSceneProgramme>());
+        Assert.Equal("Rfo_chi_begin", host.Execute("level"));
     }
 }
