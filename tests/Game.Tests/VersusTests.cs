@@ -107,6 +107,18 @@ public class VersusTests
             Assert.Equal(2, inv.versusEnergy);
             Assert.IsType<GUITaoFaStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
             Assert.Empty(Engine.Errors);
+
+            // XiaoXi: the target finds the versus among its messages
+            GameLogin(host, server.Url, "vsTarget");
+            for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = true;
+            Application.LoadLevel("Rfo_chi_camp");
+            host.Execute("frames 3");
+            Assert.DoesNotContain("vsPlayer", host.Execute("screen"));
+            host.Execute("press mainB btnXiaoXi");
+            host.Execute("wait");
+            host.Execute("press xiaoXiA radVersus");
+            Assert.IsType<GUIXiaoXiStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
+            Assert.Contains("vsPlayer", host.Execute("screen"));
         }
         finally
         {
