@@ -1,4 +1,4 @@
-// Allies (list, requests, search, answer, remove, the backers one may take into a stage, ally info), the rankings of
+// Game-server stand-in: Allies (list, requests, search, answer, remove, the backers one may take into a stage, ally info), the rankings of
 // the realm, and the free "bing fu" energy of the day's windows.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The collection: dropping cards and items, equipping items and setting the battle team, supporter and battle items,
+// Game-server stand-in: The collection: dropping cards and items, equipping items and setting the battle team, supporter and battle items,
 // using battle items, the tutorial flags, and enhancing (level up, quality up, embedding: QiangFa).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The item mall (ShangCheng and the allies' egg machine), egg pools and box groups, buying with the player's cash, gold
+// Game-server stand-in: The item mall (ShangCheng and the allies' egg machine), egg pools and box groups, buying with the player's cash, gold
 // coins or ally points; the day and paid-day login gifts; the achievements and their rewards. The goods are those of
 // stubs/GameServer/data, the same files the offline mode reads signed (Assets/Resources/offline).
 // Goods (itemmall ids 4001...; 4001 is the one the shop tutorial buys) by type: "item", "char", "supporter" (one thing),

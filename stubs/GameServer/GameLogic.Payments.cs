@@ -1,4 +1,4 @@
-// Real money and keycodes: orders and receipt validations for Google Play, the App Store, 360, China Mobile, Unicom,
+// Game-server stand-in: Real money and keycodes: orders and receipt validations for Google Play, the App Store, 360, China Mobile, Unicom,
 // Play168 and GameView-MOL, 360 author codes and gift keycodes. No store or partner can be reached from here, so every
 // order is refused and every receipt, author code and keycode is invalid: nothing is granted for them.
 using System.Collections.Generic;

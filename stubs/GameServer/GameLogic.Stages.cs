@@ -1,4 +1,4 @@
-// King progression and the story stages: rank up, salary, starting and ending a stage (with its backer), its rewards
+// Game-server stand-in: King progression and the story stages: rank up, salary, starting and ending a stage (with its backer), its rewards
 // (first clear, replay, the random reward, the paid box), stage progress, quick play (sweep) and its weekly reset.
 // The rules are those the client keeps for offline play (Inventory, BattleMain), on the stage info the client loads.
 using System;

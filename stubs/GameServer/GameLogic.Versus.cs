@@ -1,4 +1,4 @@
-// PvP (TaoFa): targets among the other players of the realm, the versus team's values, an auto-battle fought here turn by
+// Game-server stand-in: PvP (TaoFa): targets among the other players of the realm, the versus team's values, an auto-battle fought here turn by
 // turn (its log goes to the client to be shown), the winner's reward box and paid box; the messages it leaves
 // (versus records, resources changed by others) and the message flag.
 using System;

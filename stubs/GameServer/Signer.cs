@@ -1,4 +1,4 @@
-// The signature of the game server's replies: RSA SHA1 PKCS#1 with the stand-in's own key, base64, as "|signature|json".
+// Game-server stand-in: the signature of the game server's replies: RSA SHA1 PKCS#1 with the stand-in's own key, base64, as "|signature|json".
 // The requests' checksums are RSA-encrypted md5s of their fields, opened with the same key.
 using System;
 using System.Security.Cryptography;

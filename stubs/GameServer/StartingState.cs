@@ -1,4 +1,4 @@
-// A new player's starting state, built from the same data the game has: the new-game fields of the Inventory that the
+// Game-server stand-in: A new player's starting state, built from the same data the game has: the new-game fields of the Inventory that the
 // title level holds (host/levels/Rfo_chi_begin: its starting cards, items, equipment, resources and stage) and the
 // item table it names (Assets/Resources/<invItemInfoRes>.prefab: each item's kind, level and slots).
 using System;
