@@ -109,15 +109,18 @@ namespace UnityEngine
 
         // The game's and the plugins' assemblies, loaded on first need as Unity loads the project's scripts.
         static readonly string[] ScriptAssemblies = { "Game", "Plugins" };
+        static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
 
         public static Type FindType(string name)
         {
-            foreach (string a in ScriptAssemblies)
-                try { Assembly.Load(a); } catch (IOException) { }
+            if (s_types.TryGetValue(name, out Type found)) return found;
+            if (s_types.Count == 0)
+                foreach (string a in ScriptAssemblies)
+                    try { Assembly.Load(a); } catch (IOException) { }
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = a.GetType(name);
-                if (t != null) return t;
+                if (t != null) return s_types[name] = t;
             }
             return null;
         }
