@@ -5,7 +5,7 @@ using System.Collections;
 [AddComponentMenu("staticRes/CharInfoRes")]
 public class CharInfoRes : MonoBehaviour, IIndexedInfoRes, IStoreAssetPath
 {
-	const int FIRST_INFO_ID = 1001;
+	const int FIRST_INFO_ID = 1029;
 	public CharInfo[] charInfoArray;
 	
 	public int firstInfoId = FIRST_INFO_ID;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 [AddComponentMenu("staticRes/InvItemInfoRes")]
 public class InvItemInfoRes : MonoBehaviour, IIndexedInfoRes {
-	private const int FIRST_INFO_ID = 5001;
+	private const int FIRST_INFO_ID = 4001;
 	public InvItemInfo[] invItemInfoArray;
 	public int firstInfoId = FIRST_INFO_ID;
 	

@@ -24,13 +24,13 @@ namespace GameServer
             new RewardRec { ResourceType = 1, QtyMin = 50, QtyMax = 100, Probability = 30 },
             new RewardRec { ResourceType = 3, QtyMin = 50, QtyMax = 100, Probability = 20 },
             new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 20 },
-            new RewardRec { Kind = "item", InfoId = 5010, QtyMin = 1, QtyMax = 2, Probability = 20 },
-            new RewardRec { Kind = "item", InfoId = 5015, QtyMin = 1, QtyMax = 3, Probability = 10 } };
+            new RewardRec { Kind = "item", InfoId = 4010, QtyMin = 1, QtyMax = 2, Probability = 20 },
+            new RewardRec { Kind = "item", InfoId = 4015, QtyMin = 1, QtyMax = 3, Probability = 10 } };
         static readonly List<RewardRec> VersusPaidBox = new List<RewardRec> {
             new RewardRec { ResourceType = 1, QtyMin = 1000, QtyMax = 3000, Probability = 50 },
-            new RewardRec { Kind = "item", InfoId = 5013, QtyMin = 1, QtyMax = 1, Probability = 30 },
-            new RewardRec { Kind = "item", InfoId = 5006, QtyMin = 1, QtyMax = 1, Probability = 15 },
-            new RewardRec { Kind = "char", InfoId = 1004, QtyMin = 0, QtyMax = 0, Probability = 5 } };
+            new RewardRec { Kind = "item", InfoId = 4013, QtyMin = 1, QtyMax = 1, Probability = 30 },
+            new RewardRec { Kind = "item", InfoId = 4006, QtyMin = 1, QtyMax = 1, Probability = 15 },
+            new RewardRec { Kind = "char", InfoId = 1032, QtyMin = 0, QtyMax = 0, Probability = 5 } };
         const int VersusPaidBoxGoldcoin = 10;
 
         IEnumerable<Player> Realm(Player p) { return _players.Values.Where(o => o.BypassId == p.BypassId); }

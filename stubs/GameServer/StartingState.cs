@@ -124,7 +124,7 @@ namespace GameServer
             return uid;
         }
 
-        // "info/charInfoRes#1001" -> 1001
+        // "info/charInfoRes#1029" -> 1029
         static int InfoId(string reference)
         {
             if (reference == null) return 0;

@@ -124,7 +124,7 @@ public class BattleTests
 
     static Unit Hero(Vector3 pos)
     {
-        CharInfo info = Resources.Load<CharInfoRes>("info/charInfoRes").getCharInfo(1001);
+        CharInfo info = Resources.Load<CharInfoRes>("info/charInfoRes").getCharInfo(1029);
         return Spawn("battle/units/guest", pos, t => t.GetComponent<CharAttribCPN>().charAttrib = new CharAttrib { charInfo = info, charUniqueId = "1", level = 1 });
     }
 

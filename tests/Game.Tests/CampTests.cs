@@ -106,7 +106,7 @@ public class CampTests
     {
         var host = Camp();
         CharAttrib first = Inv.getCharAttrib(Inv.battleCharUniqueIds[0]);
-        InvItemData sword = Inv.invItemDataArray.First(d => d.itemInfo.itemId == 5001);
+        InvItemData sword = Inv.invItemDataArray.First(d => d.itemInfo.itemId == 4001);
         host.Execute("press menu btnBuZheng");
         host.Execute("press buZhengRadEquip radWuQi");
         Assert.IsType<GUIZhuangBeiStateHandler>(Current);
@@ -117,7 +117,7 @@ public class CampTests
 
         // a blade of level 5 is not offered to a general of level 1
         CharAttrib second = Inv.getCharAttrib(Inv.battleCharUniqueIds[1]);
-        InvItemData blade = AddItem(5006);
+        InvItemData blade = AddItem(4006);
         host.Execute("press menu btnBuZheng");
         host.Execute("press buZhengHeadIcon btnHeadIcon2");
         host.Execute("press buZhengRadEquip radWuQi");
@@ -135,7 +135,7 @@ public class CampTests
     public void ZhuangBei_swaps_a_team_member_and_the_supporter_and_sets_a_battle_item()
     {
         var host = Camp();
-        CharAttrib archer = Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1004), 0, 1, true);
+        CharAttrib archer = Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1032), 0, 1, true);
         SupporterAttrib other = Inv.addSupporterAttrib(Inv.supporterInfoRes.getSupporterInfo(3002), 0, true);
         host.Execute("press menu btnBuZheng");
         host.Execute("press buZhengRadB btnChangeChar");
@@ -151,7 +151,7 @@ public class CampTests
         host.Execute("press menu btnBuZheng");
         host.Execute("press buZhengRadB btnItem1");
         host.Execute("press zhuangBeiScrollList btnEquip");
-        Assert.Equal(5010, Inv.battleItemIds[0]);
+        Assert.Equal(4010, Inv.battleItemIds[0]);
     }
 
     [Fact]
@@ -177,7 +177,7 @@ public class CampTests
         host.Execute("press cangKuScrollList btnSheQi");
         host.Execute("press popupTips btn1");
         Assert.Equal(count - 1, Inv.invItemDataArray.Count);
-        Assert.DoesNotContain(Inv.invItemDataArray, d => d.itemInfo.itemId == 5001);
+        Assert.DoesNotContain(Inv.invItemDataArray, d => d.itemInfo.itemId == 4001);
     }
 
     // menu QiangFa, a kind of card on the left, the first card of the filtered warehouse
@@ -204,7 +204,7 @@ public class CampTests
     public void QiangFa_raises_an_items_level_with_a_sacrificed_card_and_refuses_without_cash()
     {
         var host = Camp();
-        AddItem(5001);
+        AddItem(4001);
         ChooseTarget(host, "radShengJi", "btnWuQi");
         ChooseJiSi(host, "qiangFaShengJi", 1);
 
@@ -212,14 +212,14 @@ public class CampTests
         host.Execute("press qiangFaShengJi btnUpLevel");
         Assert.Contains(Label(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 184), 152)), host.Execute("screen"));
         Assert.Equal(100, Inv.cash);
-        Assert.Equal(2, Inv.invItemDataArray.Count(d => d.itemInfo.itemId == 5001));
+        Assert.Equal(2, Inv.invItemDataArray.Count(d => d.itemInfo.itemId == 4001));
         host.Execute("press popupTips btn2");
 
         Inv.cash = 2000;
         host.Execute("press qiangFaShengJi btnUpLevel");
         Assert.Equal(2000 - 152, Inv.cash);
         Assert.Contains("\"Level up: ", host.Execute("screen"));
-        InvItemData sword = Inv.invItemDataArray.Single(d => d.itemInfo.itemId == 5001);
+        InvItemData sword = Inv.invItemDataArray.Single(d => d.itemInfo.itemId == 4001);
         Assert.Equal(GUIQiangFaStateHandler.UP_LEVEL_CARD_EXP * (sword.itemInfo.rare + 1), sword.modExp + InvItemInfo.modExpTable.Take(sword.modLevel).Sum());
     }
 
@@ -229,8 +229,8 @@ public class CampTests
         var host = Camp();
         for (int i = 0; i < 3; i++)
         {
-            Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1002), 0, 1, true);
-            Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1003), 0, 1, true);
+            Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1030), 0, 1, true);
+            Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1031), 0, 1, true);
         }
         int count = Inv.charAttribArray.Count;
         ChooseTarget(host, "radShengXin", "btnWuJiang");
@@ -245,8 +245,8 @@ public class CampTests
     public void QiangFa_embeds_a_gem_in_a_weapons_slot()
     {
         var host = Camp();
-        InvItemData sword = Inv.invItemDataArray.First(d => d.itemInfo.itemId == 5001);
-        InvItemData gem = Inv.invItemDataArray.First(d => d.itemInfo.itemId == 5013);
+        InvItemData sword = Inv.invItemDataArray.First(d => d.itemInfo.itemId == 4001);
+        InvItemData gem = Inv.invItemDataArray.First(d => d.itemInfo.itemId == 4013);
         int gems = gem.qty;
         ChooseTarget(host, "radXiangQian", "btnWuQi");
         ChooseJiSi(host, "qiangFaXiangQian", 1);

@@ -30,8 +30,8 @@ public class DataTests
         {
             Inventory inv = StartOffline(data);
             Assert.Equal(new[] { "10000", "10001", "10002" }, inv.charAttribArray.Select(c => c.charUniqueId));
-            Assert.Equal(new[] { 5002, 5003 }, inv.charAttribArray[1].equipment.Where(e => e != null).Select(e => e.itemInfo.itemId));
-            Assert.Equal(5, inv.getItemQtyX(5010));
+            Assert.Equal(new[] { 4002, 4003 }, inv.charAttribArray[1].equipment.Where(e => e != null).Select(e => e.itemInfo.itemId));
+            Assert.Equal(5, inv.getItemQtyX(4010));
             Assert.True(inv.isItemEquiped(inv.charAttribArray[0].equipment[CharAttrib.HELMET_SLOT]));
             inv.playerName = "Cao Cao";
             string[] saved = SaveAndRead(inv, data);
@@ -77,14 +77,14 @@ public class DataTests
             var before = new UnitAttrib();
             liuBei.calcCurAttrib(before, null, null, null);
 
-            InvItemData armor = InvItemData.createItemData(inv.invItemInfoRes.getItemInfo(5003), 1, 0);
+            InvItemData armor = InvItemData.createItemData(inv.invItemInfoRes.getItemInfo(4003), 1, 0);
             InvItemData replaced;
             Assert.Equal(CharAttrib.BODY_ARMOR_SLOT, liuBei.equipItem(armor, -1, out replaced));
             var after = new UnitAttrib();
             liuBei.calcCurAttrib(after, null, null, null);
             Assert.Equal((before.hpMax + 30, before.phyDef + 6), (after.hpMax, after.phyDef));
 
-            InvItemData blade = InvItemData.createItemData(inv.invItemInfoRes.getItemInfo(5006), 1, 0); // a blade, level 5
+            InvItemData blade = InvItemData.createItemData(inv.invItemInfoRes.getItemInfo(4006), 1, 0); // a blade, level 5
             Assert.False(liuBei.canEquipItem(blade));
             Assert.False(inv.charAttribArray[1].canEquipItem(blade));
             inv.charAttribArray[1].level = 5;
@@ -123,22 +123,22 @@ public class DataTests
         try
         {
             Inventory inv = StartOffline(HostTests.NewDataFolder());
-            InvItemInfo bun = inv.invItemInfoRes.getItemInfo(5010), sword = inv.invItemInfoRes.getItemInfo(5001);
+            InvItemInfo bun = inv.invItemInfoRes.getItemInfo(4010), sword = inv.invItemInfoRes.getItemInfo(4001);
             int slots = inv.invItemDataArray.Count;
 
             Assert.Equal(4, inv.addInvItemQty(bun, 4, 0, false));
-            Assert.Equal((slots, 9), (inv.invItemDataArray.Count, inv.getItemQtyX(5010)));
+            Assert.Equal((slots, 9), (inv.invItemDataArray.Count, inv.getItemQtyX(4010)));
             Assert.Equal(2, inv.addInvItemQty(sword, 2, 0, false));
             Assert.Equal(slots + 2, inv.invItemDataArray.Count);
 
             inv.invBagSize = inv.charAttribArray.Count + inv.supporterAttribArray.Count + inv.invItemDataArray.Count;
             Assert.Equal(0, inv.addInvItemQty(sword, 1, 0, false));
             Assert.Equal(3, inv.addInvItemQty(bun, 3, 0, false));
-            Assert.Equal(12, inv.getItemQtyX(5010));
+            Assert.Equal(12, inv.getItemQtyX(4010));
             Assert.Equal(1, inv.addInvItemQty(sword, 1, 0, true));
 
             Assert.Equal(12, inv.removeInvItemQty(bun, 12, false));
-            Assert.False(inv.isItemExist(5010));
+            Assert.False(inv.isItemExist(4010));
         }
         finally { GameConfig.OnlineMode = true; }
     }

@@ -50,12 +50,12 @@ public class ShopTests
         Assert.Contains(Label("\u91d1\u521b\u836f"), screen);
         Assert.Contains(Label("500 " + TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8)), screen);
 
-        int qty = Qty(5010);
+        int qty = Qty(4010);
         PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
         Assert.Contains(Popup(54), host.Execute("screen"));
         host.Execute("press popupTips btn1");
         Assert.Equal(1500, Inv.cash);
-        Assert.Equal(qty + 5, Qty(5010));
+        Assert.Equal(qty + 5, Qty(4010));
     }
 
     [Fact]
@@ -216,7 +216,7 @@ public class ShopTests
     {
         var host = Camp();
         Inv.goldcoin = 50;
-        int[] items = { 5001, 5002, 5003, 5004 };
+        int[] items = { 4001, 4002, 4003, 4004 };
         int[] before = items.Select(Qty).ToArray();
         host.Execute("press menu btnShangCheng");
         host.Execute("press shangChengRad radEgg");

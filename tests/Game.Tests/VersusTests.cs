@@ -179,7 +179,7 @@ public class VersusTests
     static VersusMain Versus(GameHost host, SoldierAttrib left, SoldierAttrib right)
     {
         Inventory inv = Inventory.mainInstance;
-        CharInfo charInfo = inv.charInfoRes.getCharInfo(1001);
+        CharInfo charInfo = inv.charInfoRes.getCharInfo(1029);
         System.Func<string, CharAttrib> card = id => new CharAttrib { charInfo = charInfo, charUniqueId = id, kingdomNameId = 2 };
         inv.versusMySide = 0;
         inv.versusLeftChars = new[] { card("1"), card("2") };
