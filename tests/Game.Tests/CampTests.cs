@@ -135,7 +135,7 @@ public class CampTests
     public void ZhuangBei_swaps_a_team_member_and_the_supporter_and_sets_a_battle_item()
     {
         var host = Camp();
-        CharAttrib archer = Inv.addCharAttrib(Inv.charInfoRes.getCharInfo(1032), 0, 1, true);
+        CharAttrib archer = Inv.charAttribArray.Single(c => c.charInfo.charInfoId == 1032);
         SupporterAttrib other = Inv.addSupporterAttrib(Inv.supporterInfoRes.getSupporterInfo(3002), 0, true);
         host.Execute("press menu btnBuZheng");
         host.Execute("press buZhengRadB btnChangeChar");

@@ -29,7 +29,7 @@ public class DataTests
         try
         {
             Inventory inv = StartOffline(data);
-            Assert.Equal(new[] { "10000", "10001", "10002" }, inv.charAttribArray.Select(c => c.charUniqueId));
+            Assert.Equal(new[] { "10000", "10001", "10002", "10003" }, inv.charAttribArray.Select(c => c.charUniqueId));
             Assert.Equal(new[] { 4002, 4003 }, inv.charAttribArray[1].equipment.Where(e => e != null).Select(e => e.itemInfo.itemId));
             Assert.Equal(5, inv.getItemQtyX(4010));
             Assert.True(inv.isItemEquiped(inv.charAttribArray[0].equipment[CharAttrib.HELMET_SLOT]));
@@ -61,7 +61,7 @@ public class DataTests
 
             inv = StartOffline(data);
             Assert.Equal("", inv.playerName);
-            Assert.Equal(3, inv.charAttribArray.Count);
+            Assert.Equal(4, inv.charAttribArray.Count);
         }
         finally { GameConfig.OnlineMode = true; }
     }

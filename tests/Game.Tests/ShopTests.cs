@@ -47,15 +47,15 @@ public class ShopTests
         host.Execute("press menu btnShangCheng");
         Assert.IsType<GUIShangChengStateHandler>(Current);
         string screen = host.Execute("screen");
-        Assert.Contains(Label("\u91d1\u521b\u836f"), screen);
-        Assert.Contains(Label("500 " + TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8)), screen);
+        Assert.Contains(Label("\u5251"), screen);
+        Assert.Contains(Label("1500 " + TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 8)), screen);
 
-        int qty = Qty(4010);
+        int qty = Qty(4001);
         PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
         Assert.Contains(Popup(54), host.Execute("screen"));
         host.Execute("press popupTips btn1");
-        Assert.Equal(1500, Inv.cash);
-        Assert.Equal(qty + 5, Qty(4010));
+        Assert.Equal(500, Inv.cash);
+        Assert.Equal(qty + 1, Qty(4001));
     }
 
     [Fact]
@@ -182,7 +182,7 @@ public class ShopTests
         Assert.IsType<GUIShangChengStateHandler>(Current);
         host.Execute("press shangChengRad radItem");
         PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
-        Assert.Equal(3500, Inv.cash);
+        Assert.Equal(2500, Inv.cash);
         Assert.True(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL]);
         Assert.DoesNotContain(Popup(54), host.Execute("screen"));
     }
@@ -321,7 +321,7 @@ public class ShopOnlineTests : System.IDisposable
         PressRow(host, "shangChengScroll", "btnBuy", 0, 0);
         host.Execute("press popupTips btn1");
         host.Execute("wait");
-        Assert.Equal(1500, Inv.cash);
+        Assert.Equal(500, Inv.cash);
         host.Execute("press popupTips btn2");
 
         // the client believes in gold coins the server does not have
@@ -332,7 +332,7 @@ public class ShopOnlineTests : System.IDisposable
         host.Execute("wait");
         host.Execute("frames 200");
         Assert.Contains(Popup(61), host.Execute("screen"));
-        Assert.Equal(1500, Inv.cash);
+        Assert.Equal(500, Inv.cash);
     }
 
     [Fact]

@@ -86,7 +86,7 @@ public class SignInTests : IDisposable
         Assert.Equal("Rfo_chi_camp", host.Execute("level"));
         Inventory inv = Inventory.mainInstance;
         Assert.Equal("liube", inv.playerName);
-        Assert.Equal(3, inv.charAttribArray.Count);
+        Assert.Equal(4, inv.charAttribArray.Count);
         Assert.Single(inv.supporterAttribArray);
         Assert.NotEmpty(inv.invItemDataArray);
         Assert.NotEmpty(inv.stageProgressArray);
