@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -111,5 +113,89 @@ public class TutorTests
         host.Execute("press menu btnCangKu");
         Assert.IsType<GUICangKuStateHandler>(Current);
         Assert.False(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL]);
+    }
+
+    static readonly HttpClient Http = new HttpClient();
+
+    // a new player of the server stand-in signed in as the login screen does it, his state loaded from the server
+    static void GameLogin(GameHost host, string url, string name)
+    {
+        var forms = new[] { ("register", new Dictionary<string, string> { ["username"] = name, ["nickname"] = name, ["password"] = "pw", ["email"] = "" }),
+            ("nonce", new Dictionary<string, string> { ["username"] = name }), ("login", new Dictionary<string, string> { ["username"] = name }) };
+        string reply = null;
+        foreach (var (action, form) in forms)
+            reply = Http.PostAsync(url + "account/" + action + ".php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+        var fields = reply.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
+        LoginAccount.UserName = name;
+        LoginAccount.Token = fields["token"];
+        LoginAccount.TokenExpireTime = long.Parse(fields["tokenExpireTime"]);
+        GameConnectionEvent.Instance.excuteCmd(new GameConnectionInitCmd { _gameIdentifier = GameConfig.GameIdentifier, _gameVersionCode = GameConfig.GameVersionCode });
+        GameConnectionEvent.Instance.excuteCmd(new GameConnectionLoginCmd { _bypassId = 1 });
+        Run(host, "wait", "frames 2");
+    }
+
+    // QiangFa: the first kind of card on the left, the card of the warehouse that `find` points at
+    static void ChooseTarget(GameHost host, string mode, string kind, System.Func<GUICangKuStateHandler, int> find)
+    {
+        Run(host, "press menu btnQiangFa", "press qiangFaOptionBtn " + mode, "press qiangFaLeftPanelMenu " + kind);
+        int index = find(GUIMainEventHandler.Instance.GetComponent<GUICangKuStateHandler>());
+        PressRow(host, "cangKuScrollList", "btnQiangHua", index / 2, index % 2);
+        Assert.IsType<GUIQiangFaStateHandler>(Current);
+    }
+
+    static void ChooseJiSi(GameHost host, string group, int count)
+    {
+        host.Execute("press " + group + " btnChooseCard");
+        for (int i = 0; i < count; i++) PressRow(host, "jiSiScrollList", "chkBox", i);
+        host.Execute("press jiSiA btnConfirm");
+    }
+
+    [Fact]
+    public void QiangFa_online_levels_a_general_with_the_spare_card_and_raises_a_helmets_quality_on_the_server()
+    {
+        var server = new GameServer.Server();
+        server.Start(20000 + new System.Random().Next(20000));
+        try
+        {
+            var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
+            GameConfig.OnlineMode = true;
+            host.Execute("frames 3");
+            GameLogin(host, server.Url, "zhangfei");
+            for (int i = 0; i < Inv.tutorFlags.Length; i++) Inv.tutorFlags[i] = true;
+            Application.LoadLevel("Rfo_chi_camp");
+            host.Execute("frames 3");
+
+            // level up: the first general of the team takes the 1032 card, the one outside the team
+            CharAttrib liuBei = Inv.getCharAttrib(Inv.battleCharUniqueIds[0]);
+            ChooseTarget(host, "radShengJi", "btnWuJiang", c => c.findBattleCharIndex(liuBei.charInfo.charInfoId));
+            ChooseJiSi(host, "qiangFaShengJi", 1);
+            Run(host, "press qiangFaShengJi btnUpLevel", "wait");
+            Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE, Inv.cash);
+            Assert.DoesNotContain(Inv.charAttribArray, c => c.charInfo.charInfoId == 1032);
+            int exp = GUIQiangFaStateHandler.UP_LEVEL_CARD_EXP * 2;      // a card of rare 1 and level 1
+            Assert.Equal((1, exp), (liuBei.level, liuBei.exp));
+            host.Execute("press popupTips btn2");
+
+            // quality up: two helmets taken off (the server's charEquipItem) feed the one still worn
+            for (int slot = 1; slot <= 2; slot++)
+                Run(host, "press menu btnBuZheng", "press buZhengHeadIcon btnHeadIcon" + slot, "press buZhengRadEquip radTouKui",
+                    "press zhuangBeiEquiped btnUnequip", "wait");
+            ChooseTarget(host, "radShengXin", "btnTouKui", c => c.findItemEquipedIndex(4002));
+            InvItemData helmet = Inv.getCharAttrib(Inv.battleCharUniqueIds[2]).equipment[CharAttrib.HELMET_SLOT];
+            ChooseJiSi(host, "qiangFaShengXin", 2);
+            Run(host, "press qiangFaShengXin btnUpStar", "wait");
+            Assert.Equal(1, helmet.quality);
+            Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
+
+            // what the server keeps: a new sign-in loads the same
+            GameLogin(host, server.Url, "zhangfei");
+            Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
+            Assert.Equal(3, Inv.charAttribArray.Count);
+            Assert.Equal(exp, Inv.getCharAttrib(liuBei.charUniqueId).exp);
+            Assert.Single(Inv.invItemDataArray, d => d.itemInfo.itemId == 4002 && d.quality == 1);
+            Assert.Equal(2, Inv.invItemDataArray.Count(d => d.itemInfo.itemId == 4002));
+            Assert.Empty(Engine.Errors);
+        }
+        finally { server.Stop(); }
     }
 }
