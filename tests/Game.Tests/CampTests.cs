@@ -49,12 +49,12 @@ public class CampTests
         Assert.IsType<GUIMainStateHandler>(Current);
         Assert.Contains(Label("Tester"), screen);
         Assert.Contains(Label("2000"), screen);
-        Assert.Contains(Label("Char 1"), screen);
+        Assert.Contains(Label("Zhou Tai"), screen);
         Assert.Contains(Label("50/50"), screen);
         Assert.Contains(Label("3/3"), screen);
 
         host.Execute("press mainA headIcon3");
-        Assert.Contains(Label("Char 3"), host.Execute("screen"));
+        Assert.Contains(Label("Taishi Ci"), host.Execute("screen"));
         host.Execute("press mainCard card");
         Assert.Contains("<kingdomBackBg", host.Execute("screen"));
     }
@@ -93,7 +93,7 @@ public class CampTests
         host.Execute("press menu btnBuZheng");
         Assert.IsType<GUIBuZhengStateHandler>(Current);
         host.Execute("press buZhengHeadIcon btnHeadIcon2");
-        Assert.Contains(Label("Char 2"), host.Execute("screen"));
+        Assert.Contains(Label("Gan Ning"), host.Execute("screen"));
 
         host.Execute("press buZhengRadB btnCg3D");
         host.Execute("frames 10");
@@ -161,7 +161,7 @@ public class CampTests
         host.Execute("press menu btnCangKu");
         Assert.IsType<GUICangKuStateHandler>(Current);
         host.Execute("press cangKuOptionBtn radBinQi");
-        Assert.Contains(Label("Item 1"), host.Execute("screen"));
+        Assert.Contains(Label("Iron Sword"), host.Execute("screen"));
 
         host.Execute("press cangKuOptionBtn btnSort");
         Assert.Contains("<sortContent_btnOk0>", host.Execute("screen"));
@@ -306,7 +306,7 @@ public class CampTests
         Assert.IsType<GUIKingStateHandler>(Current);
 
         host.Execute("frames 5");
-        Assert.Contains(Label("GuiTutor 4"), host.Execute("screen"));
+        Assert.Contains(Label("Tap here to take your salary."), host.Execute("screen"));
         host.Execute("press kingDetail btnGainSalary");
         host.Execute("press popupTips btn2");
         host.Execute("frames 200");

@@ -22,24 +22,24 @@ public class CutSceneTests
         CutSceneProgramme.cutSceneEndEvent += () => ended++;
         string screen = host.Execute("screen");
         Assert.Contains("<protrait_hero>", screen);
-        Assert.Contains("\"CutScene 1\"", screen);
+        Assert.Contains("\"Bandits ahead! Follow me, men!\"", screen);
 
         host.Execute("click 480 100");                // tap: the fight plays, a hold runs it five times as fast
-        Assert.DoesNotContain("CutScene", host.Execute("screen"));
+        Assert.DoesNotContain("Bandits ahead!", host.Execute("screen"));
         host.Execute("click 480 100");
         Assert.Equal(5f, Time.timeScale);
         host.Execute("frames 40");                    // the clip's event at 4 s moves on
         screen = host.Execute("screen");
         Assert.Equal(1f, Time.timeScale);
         Assert.Contains("<protrait_mob>", screen);
-        Assert.Contains("\"CutScene 2\"", screen);
+        Assert.Contains("\"Who dares to get in our way? Get them!\"", screen);
 
         host.Execute("click 480 100");
-        Assert.Contains("\"CutScene 3\"", host.Execute("screen"));
+        Assert.Contains("\"Your raids end here!\"", host.Execute("screen"));
         Assert.Equal(0, ended);
         host.Execute("click 480 100");
         screen = host.Execute("screen");
-        Assert.DoesNotContain("CutScene", screen);
+        Assert.DoesNotContain("Your raids end here!", screen);
         Assert.Contains("\"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 11) + "\"", screen);
         Assert.DoesNotContain("<btn_yes>", screen);
         Assert.Equal(1, ended);
