@@ -1,6 +1,7 @@
 // The tables the game-logic stand-in plays by: the info tables the game itself loads (Assets/Resources/info/*.prefab:
 // items, characters, supporters, stages) and the server's own goods (stubs/GameServer/data/*.json: item mall, egg pools,
-// box groups, achievements, day and paid-day login gifts), which are also the offline files' sources.
+// box groups, achievements, day and paid-day login gifts), which are also the offline files' sources, and its notices
+// (systemmessage.json, read online only).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +31,7 @@ namespace GameServer
         public static readonly SortedDictionary<int, StageInfo> Stages = new SortedDictionary<int, StageInfo>();
         // the goods: each a reply object of the server ({"status":"ok", "<key>": [[header], [row], ...]})
         public static readonly Dictionary<string, JsonElement> Goods = new Dictionary<string, JsonElement>();
-        public static readonly string[] GoodsNames = { "itemmall", "itemmalleggpool", "itemmallboxgroup", "achievement", "daylogin", "paydaylogin" };
+        public static readonly string[] GoodsNames = { "itemmall", "itemmalleggpool", "itemmallboxgroup", "achievement", "daylogin", "paydaylogin", "systemmessage" };
 
         static readonly JsonDocumentOptions Options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
 
