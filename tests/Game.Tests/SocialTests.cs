@@ -146,5 +146,6 @@ public class SocialTests : System.IDisposable
         Assert.Equal(cash + 500, Inv.cash);
         host.Execute("press popupTips btn2");
         Assert.DoesNotContain("chengJiuScroll_btnGetReward", host.Execute("screen"));
+        Assert.Empty(Engine.Errors);
     }
 }
