@@ -19,18 +19,15 @@ namespace GameServer
         const int MaxVersusPerTarget = 3, MaxVersusBy = 10;
         const uint MsgVersus = 1, MsgResource = 2;    // msgFlag bits: a new versus record, resources changed by others
 
-        // cash, fame and exp of a reward box: percents of what the fight won (as the client's EndVersusMenu shows them)
+        // what the versus level's boxes hold (VersusMain.versusBoxRandomItems, paidBoxRandomItems): cash, fame and exp are
+        // percents of what the fight won, as the client's EndVersusMenu shows them
         static readonly List<RewardRec> VersusRewardBox = new List<RewardRec> {
-            new RewardRec { ResourceType = 1, QtyMin = 50, QtyMax = 100, Probability = 30 },
-            new RewardRec { ResourceType = 3, QtyMin = 50, QtyMax = 100, Probability = 20 },
-            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 20 },
-            new RewardRec { Kind = "item", InfoId = 4010, QtyMin = 1, QtyMax = 2, Probability = 20 },
-            new RewardRec { Kind = "item", InfoId = 4015, QtyMin = 1, QtyMax = 3, Probability = 10 } };
+            new RewardRec { ResourceType = 1, QtyMin = 50, QtyMax = 100, Probability = 40 },
+            new RewardRec { ResourceType = 3, QtyMin = 50, QtyMax = 100, Probability = 30 },
+            new RewardRec { ResourceType = 6, QtyMin = 50, QtyMax = 100, Probability = 30 } };
         static readonly List<RewardRec> VersusPaidBox = new List<RewardRec> {
             new RewardRec { ResourceType = 1, QtyMin = 1000, QtyMax = 3000, Probability = 50 },
-            new RewardRec { Kind = "item", InfoId = 4013, QtyMin = 1, QtyMax = 1, Probability = 30 },
-            new RewardRec { Kind = "item", InfoId = 4006, QtyMin = 1, QtyMax = 1, Probability = 15 },
-            new RewardRec { Kind = "char", InfoId = 1032, QtyMin = 0, QtyMax = 0, Probability = 5 } };
+            new RewardRec { ResourceType = 2, QtyMin = 1, QtyMax = 5, Probability = 50 } };
         const int VersusPaidBoxGoldcoin = 10;
 
         IEnumerable<Player> Realm(Player p) { return _players.Values.Where(o => o.BypassId == p.BypassId); }
@@ -155,8 +152,10 @@ namespace GameServer
 
         // statusCode on failure (as the TaoFa screen reads them): -3 no such target, -4 no versus energy, -42 today's
         // fights with this target are done, -44 the target was fought enough today, -7 no team.
-        // The winner takes the target's winnings (winCash from the loser, winFame, winExp); a loser pays its stake
-        // (the cash the TaoFa screen asks to have: min(kingLevel * 50, cash / 100)) to the one it attacked.
+        // What is won or lost is what the TaoFa screen shows for the chosen target (GUITaoFaStateHandler, "win" and "lose"):
+        // a win gives the target's winnings (winCash, winFame, winExp of its row) with the two kings' level and rank bonuses,
+        // the target losing its winCash; a loss costs the stake min((rank + 1) * 50, fame / 1000) fame,
+        // min(kingLevel * 50, cash / 100) cash (paid to the one attacked) and kingLevel * 10 exp (no more than the player has).
         Dictionary<string, object> StartVersusPVP(Player p, Dictionary<string, string> f)
         {
             Player t = PlayerById(f["targetPlayerId"]);
@@ -174,20 +173,33 @@ namespace GameServer
             var log = new List<string[]>();
             bool won = Fight(p, t, charRows, log);
             int[] win = Winnings(t);
-            int stake = Math.Min(Get(p, "kingLevel") * 50, Get(p, "cash") / 100);
-            int cash = won ? win[0] : -stake, fame = won ? win[1] : 0, exp = won ? win[2] : 0;
+            int level = Get(p, "kingLevel"), rank = Get(p, "rank"), cash, fame, exp, targetCash;
+            if (won)
+            {
+                fame = (rank + 1) * 2 + (Get(t, "rank") + 1) * 3 + win[1];
+                cash = level * 10 + Get(t, "kingLevel") * 15 + win[0];
+                exp = level * 5 + win[2];
+                targetCash = -win[0];
+            }
+            else
+            {
+                fame = -(int)Math.Min((rank + 1) * 50, Get(p, "fame") * 0.001f);
+                cash = -(int)Math.Min(level * 50, Get(p, "cash") * 0.01f);
+                exp = -Math.Min(level * 10, Get(p, "exp"));
+                targetCash = -cash;
+            }
             Add(p, "cash", cash);
             GainFame(p, fame);
             GainExp(p, exp);
-            Add(t, "cash", -cash);
+            Add(t, "cash", targetCash);
             Add(p, "totalVersusCount", 1);
             Add(t, "totalVersusByCount", 1);
-            if (won) { Add(p, "totalVersusWinCount", 1); Add(p, "totalVersusWinCash", cash); Add(p, "totalVersusWinFame", fame); Add(t, "totalVersusByLoseCash", cash); }
+            if (won) { Add(p, "totalVersusWinCount", 1); Add(p, "totalVersusWinCash", cash); Add(p, "totalVersusWinFame", fame); Add(t, "totalVersusByLoseCash", -targetCash); }
             else Add(t, "totalVersusByWinCount", 1);
             long id = _nextRecordId++;
             p.VersusRecords[id] = new VersusRecord { Won = won, Cash = cash, Fame = fame, Exp = exp };
             string[] message = { p.Id, p.Info["nickname"] as string, t.Id, t.Info["nickname"] as string, won ? "1" : "-1", cash.ToString(), fame.ToString(),
-                exp.ToString(), (-cash).ToString(), "0", "0", Server.Now().ToString() };   // the last: when (versusTimeDelta is its age)
+                exp.ToString(), targetCash.ToString(), "0", "0", Server.Now().ToString() };   // the last: when (versusTimeDelta is its age)
             p.VersusMessages.Add(message);
             t.VersusMessages.Add((string[])message.Clone());
             Set(t, "msgFlag", (uint)Get(t, "msgFlag") | MsgVersus | MsgResource);
@@ -231,7 +243,7 @@ namespace GameServer
             if (!p.VersusRecords.TryGetValue(L(f, "versusPVPRecordId"), out VersusRecord rec) || !rec.Won || rec.PaidBox) return Failed("-3");
             if (!Pay(p, 0, VersusPaidBoxGoldcoin)) return Failed("-4");
             rec.PaidBox = true;
-            return VersusBox(p, VersusPaidBox, null);
+            return VersusBox(p, VersusPaidBox, rec);
         }
 
         Dictionary<string, object> VersusBox(Player p, List<RewardRec> box, VersusRecord won)

@@ -43,6 +43,11 @@ namespace GameServer
             lock (_lock) _accounts.ExpireSessions();
         }
 
+        public bool GiveGoldCoin(string username, int qty)
+        {
+            lock (_lock) return _game.GiveGoldCoin(username, qty);
+        }
+
         public void Stop()
         {
             try { _listener?.Stop(); _listener?.Close(); } catch (ObjectDisposedException) { }

@@ -208,4 +208,141 @@ public class VersusTests
         Assert.True(!versus.IsWin && versus.LeftTeam.All(g => g.IsDead));
         Assert.Empty(Engine.Errors);
     }
+
+    [Fact]
+    public void A_bow_groups_soldiers_each_shoot_an_arrow_that_reaches_the_target_as_the_strike_lands()
+    {
+        var host = new GameHost(new[] { "--data", HostTests.NewDataFolder() });
+        Inventory inv = Inventory.mainInstance;
+        inv.versusMySide = 0;
+        inv.versusLeftChars = new[] { new CharAttrib { charInfo = inv.charInfoRes.getCharInfo(1032), charUniqueId = "1", kingdomNameId = 2 } };
+        inv.versusLeftAttribs = new[] { Attrib(300, 20, 5, 5, 20) };      // the archers strike first
+        inv.versusRightChars = new[] { new CharAttrib { charInfo = inv.charInfoRes.getCharInfo(1029), charUniqueId = "2", kingdomNameId = 2 } };
+        inv.versusRightAttribs = new[] { Attrib(300, 20, 5, 5, 10) };
+        inv.versusLeftModifiers = inv.versusRightModifiers = null;
+        GameConnectionDataPool.Instance._versusLogRecData = null;
+        Application.LoadLevel("Rfo_chi_versus");
+        host.Execute("frames 2");
+        VersusMain versus = VersusMain.findInstance;
+        SoldierGroup archers = versus.LeftTeam[0], target = versus.RightTeam[0];
+
+        Bullet[] arrows = new Bullet[0];
+        for (int i = 0; i < 2000 && arrows.Length == 0; i++)
+        {
+            host.Execute("frames 1");
+            arrows = Object.FindObjectsOfType<Bullet>();
+        }
+        Assert.True(arrows.Length > 1);
+        Assert.Equal(archers.GetComponentsInChildren<Soldier>().Length, arrows.Length);
+        Assert.True(arrows.All(a => a.transform.position.x < archers.transform.position.x + 3));
+        float shot = versus.time;
+        while (versus.time - shot < 0.3f) host.Execute("frames 1");
+        Assert.True(arrows.All(a => Mathf.Abs(a.transform.position.x - target.transform.position.x) < 4), string.Join(",", arrows.Select(a => a.transform.position.x)));
+        while (versus.time - shot < 0.52f) host.Execute("frames 1");
+        Assert.Empty(Object.FindObjectsOfType<Bullet>());
+        Assert.Empty(Engine.Errors);
+    }
+
+    // the player's versus team cut to its first card on the server (the other cards given up, as the camp's CangKu does)
+    static void KeepOneCard(GameHost host)
+    {
+        Inventory inv = Inventory.mainInstance;
+        foreach (string uid in inv.versusCharUniqueIds.Where(u => u != null).Skip(1).ToList())
+        {
+            GameConnectionEvent.Instance.excuteCmd(new GameDropCharCmd { _charUID = uid, _charInfoId = inv.getCharAttrib(uid).charInfo.charInfoId });
+            host.Execute("wait");
+        }
+    }
+
+    // the player in the camp past its lessons, on the TaoFa screen with the target of that name chosen: what the screen shows
+    static string TaoFa(GameHost host, string target)
+    {
+        Inventory inv = Inventory.mainInstance;
+        for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = true;
+        Application.LoadLevel("Rfo_chi_camp");
+        host.Execute("frames 3");
+        host.Execute("press mainB btnTaoFa");
+        host.Execute("wait");
+        var taoFa = (GUITaoFaStateHandler)GUIMainEventHandler.Instance.CurStateHandler;
+        int row = taoFa._versusTargetList.FindIndex(t => t._nickName == target);
+        GUIMain.GUIComponentGroup list = GUIMain.Instance.getGUIComponentGroup("taoFaScrollList");
+        Rect r = GUIMain.Instance.getGUIComponent(list, "select1")._rect;
+        host.Execute("click " + (list._groupRect.x + r.center.x + row * list._listItemDetail._nextItemDeltaX)
+            + " " + (list._groupRect.y + r.center.y + row * list._listItemDetail._nextItemDeltaY));
+        Assert.Equal(target, taoFa._selectedVersusTarget._nickName);
+        return host.Execute("screen");
+    }
+
+    // the fight asked for on the TaoFa screen, played out to its report
+    static VersusMain Fight(GameHost host)
+    {
+        host.Execute("press taoFaA btnTaoFa");
+        host.Execute("wait");
+        host.Execute("frames 3");
+        Assert.Equal("Rfo_chi_versus", host.Execute("level"));
+        VersusMain versus = VersusMain.findInstance;
+        for (int i = 0; i < 5000 && versus.State < VersusMain.InterfaceState.WIN_REPORT; i++) host.Execute("frames 1");
+        return versus;
+    }
+
+    // the numbers of a TaoFa label ("win" or "lose"): fame, cash, exp (0 where the label leaves one out)
+    static int[] Shown(string screen, bool win)
+    {
+        string[] names = new[] { Attribute.FAME, Attribute.CASH, Attribute.EXP }.Select(a => TextResLang.get(GameConfig.TextResGroupEnum.Attribute, (int)a)).ToArray();
+        string[] labels = System.Text.RegularExpressions.Regex.Matches(screen, "label \\[[^\\]]*\\] \"(.*)\"").Select(m => m.Groups[1].Value).ToArray();
+        int at = System.Array.FindIndex(labels, l => l.StartsWith(names[0]) && l.Contains(names[1]) && l.Contains(names[2]));
+        string label = labels[win ? at : at + 1];
+        return names.Select(n => { var m = System.Text.RegularExpressions.Regex.Match(label, n + "(\\d+)"); return m.Success ? int.Parse(m.Groups[1].Value) : 0; }).ToArray();
+    }
+
+    [Fact]
+    public void A_versus_the_weaker_side_loses_costs_the_stake_the_TaoFa_screen_showed_and_goes_back_to_the_camp()
+    {
+        var server = new GameServer.Server();
+        server.Start(20000 + new System.Random().Next(20000));
+        try
+        {
+            var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
+            GameConfig.OnlineMode = true;
+            host.Execute("frames 3");
+            GameLogin(host, server.Url, "loseWeak");
+            string weakId = Inventory.mainInstance.playerUniqueId;
+            KeepOneCard(host);
+            GameLogin(host, server.Url, "loseStrong");
+            // the player wins a first versus (three cards against one) for some exp, then gives up all but one card
+            GameLogin(host, server.Url, "loser");
+            GameConnectionEvent.Instance.excuteCmd(new GameStartVersusPVPCmd { _targetPlayerId = weakId });
+            host.Execute("wait");
+            GameLogin(host, server.Url, "loser");
+            KeepOneCard(host);
+            Inventory inv = Inventory.mainInstance;
+            Assert.True(inv.exp >= 10);
+            int[] lose = Shown(TaoFa(host, "loseStrong"), false);
+            Assert.Equal(new[] { 0, (int)(inv.cash * 0.01f), 10 }, lose);    // fame: a thousandth of none, a hundredth of the cash, kingLevel * 10 exp
+            int cash = inv.cash, fame = inv.fame, exp = inv.exp;
+
+            VersusMain versus = Fight(host);
+            Assert.Equal(VersusMain.InterfaceState.LOSE_REPORT, versus.State);
+            Assert.True(!versus.IsWin && versus.LeftTeam.All(g => g.IsDead) && versus.RightTeam.Any(g => !g.IsDead));
+            Assert.Equal(new[] { fame - lose[0], cash - lose[1], exp - lose[2] }, new[] { inv.fame, inv.cash, inv.exp });
+            host.Execute("click 100 300");
+            host.Execute("frames 1");
+            Assert.True(versus.reportMenu.showBackButton);
+            Assert.True(versus.reportMenu.versusBoxes.All(b => !b.enabled) && !versus.reportMenu.paidBox.enabled);
+            host.Execute("click 872 51");        // back
+            host.Execute("frames 5");
+            Assert.Equal("Rfo_chi_camp", host.Execute("level"));
+            Assert.IsType<GUITaoFaStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
+            Assert.Empty(Engine.Errors);
+
+            // the server took the same: signed in again, the player has what the report left
+            GameLogin(host, server.Url, "loser");
+            Assert.Equal(new[] { fame - lose[0], cash - lose[1], exp - lose[2] }, new[] { inv.fame, inv.cash, inv.exp });
+        }
+        finally
+        {
+            server.Stop();
+            GUIMainEventHandler.DefaultState(null);
+        }
+    }
 }
