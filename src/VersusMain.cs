@@ -840,6 +840,10 @@ public class VersusMain : MonoBehaviour
 		{
 			reportMenu.setPaidBoxRewardItemReceived(paidBoxItem);
 		}
+		else
+		{
+			reportMenu.closePaidRouletteDialog();
+		}
 		reportMenu.updateInventoryState();
 		reportMenu.showBackButton = true;
 	}

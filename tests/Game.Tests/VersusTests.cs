@@ -27,6 +27,18 @@ public class VersusTests
         LoginAccount.TokenExpireTime = long.Parse(fields["tokenExpireTime"]);
     }
 
+    // the server stand-in on a free port of 127.0.0.1
+    static GameServer.Server StartServer()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var server = new GameServer.Server();
+        server.Start(port);
+        return server;
+    }
+
     static void GameLogin(GameHost host, string url, string name)
     {
         SignIn(url, name);
@@ -298,8 +310,7 @@ public class VersusTests
     [Fact]
     public void A_versus_the_weaker_side_loses_costs_the_stake_the_TaoFa_screen_showed_and_goes_back_to_the_camp()
     {
-        var server = new GameServer.Server();
-        server.Start(20000 + new System.Random().Next(20000));
+        var server = StartServer();
         try
         {
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
@@ -338,6 +349,100 @@ public class VersusTests
             // the server took the same: signed in again, the player has what the report left
             GameLogin(host, server.Url, "loser");
             Assert.Equal(new[] { fame - lose[0], cash - lose[1], exp - lose[2] }, new[] { inv.fame, inv.cash, inv.exp });
+        }
+        finally
+        {
+            server.Stop();
+            GUIMainEventHandler.DefaultState(null);
+        }
+    }
+
+    // a won versus's report: the first reward box opened and its dialog closed, the paid box offered
+    static void OpenRewardBox(GameHost host, VersusMain versus)
+    {
+        Assert.Equal(VersusMain.InterfaceState.WIN_REPORT, versus.State);
+        host.Execute("click 100 300");
+        host.Execute("frames 1");
+        host.Execute("click 523 167");
+        host.Execute("wait");
+        host.Execute("frames 100");
+        host.Execute("click 480 442");
+        host.Execute("frames 1");
+        Assert.True(versus.reportMenu.paidBox.enabled && versus.reportMenu.paidBox.showOpenButton);
+    }
+
+    // the paid box bought: its button, the confirming dialog's Yes, the server's answer and the roulette
+    static void BuyPaidBox(GameHost host)
+    {
+        host.Execute("click 843 168");
+        host.Execute("frames 1");
+        host.Execute("click 355 560");
+        host.Execute("wait");
+        host.Execute("frames 100");
+    }
+
+    [Fact]
+    public void The_paid_box_costs_ten_gold_coins_the_server_refuses_it_without_them_and_gives_it_when_paid()
+    {
+        var server = StartServer();
+        try
+        {
+            var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
+            GameConfig.OnlineMode = true;
+            host.Execute("frames 3");
+            GameLogin(host, server.Url, "boxTarget");
+            KeepOneCard(host);
+            GameLogin(host, server.Url, "boxBuyer");
+            Inventory inv = Inventory.mainInstance;
+            inv.exp = 10;                   // the exp at stake (the client's own check)
+            int[] win = Shown(TaoFa(host, "boxTarget"), true);
+            int fame = inv.fame, cash = inv.cash, exp = inv.exp;
+
+            // the stronger side wins what the TaoFa screen showed
+            VersusMain versus = Fight(host);
+            Assert.True(versus.IsWin && versus.RightTeam.All(g => g.IsDead));
+            Assert.Equal(new[] { fame + win[0], cash + win[1], exp + win[2] }, new[] { inv.fame, inv.cash, inv.exp });
+            OpenRewardBox(host, versus);
+            ChestBoxState paidBox = versus.reportMenu.paidBox;
+            Assert.Equal(new[] { 0, 10 }, new[] { paidBox.costCash, paidBox.costGoldCoin });
+
+            // no gold coins: the report says so and sends nothing
+            Assert.Equal(0, inv.goldcoin);
+            host.Execute("click 843 168");
+            host.Execute("frames 1");
+            Assert.Contains("\"" + VersusMain.textResInstance.defLang[15][8] + "\"", host.Execute("screen"));
+            host.Execute("click 480 418");
+            host.Execute("frames 1");
+            // gold coins the client believes in and the server does not have: refused, given back, nothing received
+            inv.goldcoin = 10;
+            BuyPaidBox(host);
+            Assert.False(paidBox.hasRewardItem);
+            Assert.Equal(10, inv.goldcoin);
+            Assert.True(versus.reportMenu.showBackButton);
+            host.Execute("click 872 51");
+            host.Execute("frames 5");
+            Assert.Equal("Rfo_chi_camp", host.Execute("level"));
+
+            // ten gold coins on the server (what a paid order brings): the next versus's paid box is paid and given
+            Assert.True(server.GiveGoldCoin("boxBuyer", 10));
+            GameLogin(host, server.Url, "boxBuyer");
+            Assert.Equal(10, inv.goldcoin);
+            TaoFa(host, "boxTarget");
+            versus = Fight(host);
+            OpenRewardBox(host, versus);
+            paidBox = versus.reportMenu.paidBox;
+            cash = inv.cash;
+            BuyPaidBox(host);
+            Assert.True(paidBox.hasRewardItem);
+            RewardItemReceived got = paidBox.itemReceived;
+            bool coins = got.sourceRec.resourceType == Inventory.QuantityResourceEnum.GOLDCOIN;
+            Assert.True(coins || got.sourceRec.resourceType == Inventory.QuantityResourceEnum.CASH);
+            Assert.Equal(coins ? got.rewardItemQty : 0, inv.goldcoin);
+            Assert.Equal(cash + (coins ? 0 : versus.reportMenu.translateRewardQty(got.sourceRec, got.rewardItemQty)), inv.cash);
+            Assert.Empty(Engine.Errors);
+            cash = inv.cash;
+            GameLogin(host, server.Url, "boxBuyer");
+            Assert.Equal(new[] { coins ? got.rewardItemQty : 0, cash }, new[] { inv.goldcoin, inv.cash });
         }
         finally
         {
