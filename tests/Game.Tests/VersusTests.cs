@@ -255,7 +255,7 @@ public class VersusTests
         Assert.Empty(Engine.Errors);
     }
 
-    // the player's versus team cut to its first card on the server (the other cards given up, as the camp's CangKu does)
+    // the player's versus team cut to its first card: the other cards given up on the server
     static void KeepOneCard(GameHost host)
     {
         Inventory inv = Inventory.mainInstance;
