@@ -10,11 +10,13 @@ public class BattleTests
     const float ATTACK_X = 860, ATTACK_Y = 540;		// the attack button's centre (battle levels' HUD)
 
     // Offline start, then what ZhengTao does for a stage: the stage is the inventory's battle stage, its levels load.
-    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3)
+    // A player past the battle lessons unless told otherwise.
+    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true)
     {
         Random.seed = 1;
         var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
         inv = Inventory.mainInstance;
+        for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = lessonsTaken;
         inv.battleCharUniqueIds.RemoveRange(teamSize, inv.battleCharUniqueIds.Count - teamSize);
         inv.battleStageInfo = inv.stageInfoRes.getStage(stageId);
         inv.battleEndLevelName = "Rfo_chi_camp";
@@ -256,6 +258,85 @@ public class BattleTests
             EndStageMenu report = BattleMain.findInstance.reportMenu;
             Assert.Equal(5 * 5 + stage.replayRewardCash, report.cashToAdd);
             Assert.Equal(5 * 1 + stage.replayRewardFame, report.fameToAdd);
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    // ---- the battle lessons (TutorBattle of the battle HUD) and the floor's items
+
+    static string Lesson(int textId) { return "\"" + BattleMain.textResInstance.defLang[17][textId] + "\""; }
+
+    // Runs (tapping attack if told to) until a lesson stops the time; a lesson takes taps after half a second.
+    static void RunUntilLesson(GameHost host, bool attack)
+    {
+        for (int i = 0; i < 300 && Time.timeScale > 0; i++)
+        {
+            if (attack) host.Execute("click " + ATTACK_X + " " + ATTACK_Y);
+            host.Execute("frames 8");
+        }
+        Assert.Equal(0f, Time.timeScale);
+        host.Execute("frames 15");
+    }
+
+    [Fact]
+    public void A_new_players_first_stage_runs_the_battle_lessons_and_keeps_their_flags()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv, 3, false);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            BattleMain battle = BattleMain.findInstance;
+            bool[] flags = inv.tutorFlags;
+
+            // moving: only the joystick (and pause) work, the enemies wait; held 3 s it leads to attacking, then dashing
+            Assert.Contains(Lesson(4), host.Execute("screen"));
+            Assert.True(flags[(int)Inventory.TutorLesson.BASIC_CONTROL]);
+            Assert.Equal(BattleMain.InputControls.PAUSE | BattleMain.InputControls.JOYSTICK, battle.EnabledInputControls);
+            Assert.False(battle.enemySpawnerRoot.enabled);
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerDown, point = new Vector2(180, 520) });
+            host.Execute("frames 100");
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerUp, point = new Vector2(180, 520) });
+            host.Execute("frames 20");
+            Assert.Contains(Lesson(5), host.Execute("screen"));
+            host.Execute("click " + ATTACK_X + " " + ATTACK_Y);
+            host.Execute("frames 30");
+            Assert.Contains(Lesson(11), host.Execute("screen"));
+            host.Execute("click 870 410");		// dash
+            host.Execute("frames 30");
+
+            // the supporter's skill next (the team has one): the time stops until a tap
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Contains(Lesson(7), host.Execute("screen"));
+            Assert.True(flags[(int)Inventory.TutorLesson.SUPPORTER_SKILL]);
+            host.Execute("click 480 400");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(battle.enemySpawnerRoot.enabled);
+            Assert.DoesNotContain(Lesson(7), host.Execute("screen"));
+
+            // the hero's skill once the mp pays for it, the battle item once hurt
+            RunUntilLesson(host, true);
+            Assert.Contains(Lesson(6), host.Execute("screen"));
+            Assert.True(flags[(int)Inventory.TutorLesson.CHAR_SKILL]);
+            host.Execute("click 480 400");
+            RunUntilLesson(host, false);
+            Assert.Contains(Lesson(10), host.Execute("screen"));
+            Assert.True(flags[(int)Inventory.TutorLesson.USE_BATTLE_ITEM]);
+            host.Execute("click 480 400");
+            Assert.Contains(Lesson(9), host.Execute("screen"));
+            int food = inv.getItemQtyX(4010);
+            host.Execute("click 120 320");		// the item
+            Assert.Equal(food - 1, inv.getItemQtyX(4010));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(BattleMain.InputControls.ALL, battle.EnabledInputControls);
+            host.Execute("frames 2");
+            Assert.False(((TutorBattle)Object.FindObjectOfType(typeof(TutorBattle))).enabled);		// no lesson left
+
+            // the flags were saved: the next start of the game has them
+            new GameHost(new[] { "--offline", "--data", Application.persistentDataPath });
+            flags = Inventory.mainInstance.tutorFlags;
+            Assert.True(flags[(int)Inventory.TutorLesson.BASIC_CONTROL] && flags[(int)Inventory.TutorLesson.CHAR_SKILL]
+                && flags[(int)Inventory.TutorLesson.SUPPORTER_SKILL] && flags[(int)Inventory.TutorLesson.USE_BATTLE_ITEM]);
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
     }
