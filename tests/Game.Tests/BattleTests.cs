@@ -340,4 +340,39 @@ public class BattleTests
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
     }
+
+    [Fact]
+    public void The_chest_a_stage_drops_is_picked_up_by_walking_onto_it_and_its_item_reaches_the_inventory()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            ItemOnFloor chest = null;
+            for (int i = 0; i < 300 && chest == null; i++)		// the second wave brings it
+            {
+                host.Execute("frames 1");
+                chest = (ItemOnFloor)Object.FindObjectOfType(typeof(ItemOnFloor));
+            }
+            Assert.NotNull(chest);
+            Assert.Equal(4010, chest.prizeItemInfo.itemId);
+            int food = inv.getItemQtyX(4010);
+
+            // the joystick held towards the chest until the hero stands on it
+            Unit hero = BattleMain.findInstance.PlayerUnit;
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerDown, point = new Vector2(120, 520) });
+            for (int i = 0; i < 200 && chest != null; i++)
+            {
+                Vector3 to = chest.transform.position - hero.transform.position;
+                to = new Vector3(to.x, 0, to.z).normalized;
+                Input.Queue(new Input.Action { kind = Input.ActionKind.PointerMove, point = new Vector2(120 + to.x * 60, 520 - to.z * 60) });
+                host.Execute("frames 5");
+            }
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerUp, point = new Vector2(120, 520) });
+            Assert.True(chest == null);		// taken off the floor
+            Assert.Equal(food + 2, inv.getItemQtyX(4010));
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
 }
