@@ -375,4 +375,36 @@ public class BattleTests
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
     }
+
+    static bool OffScreen(Unit u)
+    {
+        Vector3 vp = Camera.main.WorldToViewportPoint(u.transform.position);
+        return vp.x < 0 || vp.x > 1 || vp.y < 0 || vp.y > 1;
+    }
+
+    [Fact]
+    public void An_enemy_off_screen_is_marked_at_the_screen_edge_towards_it_until_it_comes_into_view()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            host.Execute("frames 5");
+            Unit enemy = Unit.livingUnits.Single(u => u.sideId == 1 && OffScreen(u));		// of the first two soldiers
+            Vector3 vp = Camera.main.WorldToViewportPoint(enemy.transform.position);
+            MatchCollection marks = Regex.Matches(host.Execute("screen"), @"guitexture \[([-\d.]+),([-\d.]+),([\d.]+),([\d.]+)\] <radar_");
+            Assert.Single(marks);
+            float[] r = Enumerable.Range(1, 4).Select(i => float.Parse(marks[0].Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.True(r[0] <= 0.5f || r[0] + r[2] >= Screen.width - 0.5f || r[1] <= 0.5f || r[1] + r[3] >= Screen.height - 0.5f);		// on an edge
+            Vector2 toMark = new Vector2(r[0] + r[2] / 2 - Screen.width / 2, r[1] + r[3] / 2 - Screen.height / 2);
+            Vector2 toEnemy = new Vector2((vp.x - 0.5f) * Screen.width, (0.5f - vp.y) * Screen.height);
+            float angle = Mathf.Atan2(toMark.x * toEnemy.y - toMark.y * toEnemy.x, Vector2.Dot(toMark, toEnemy));
+            Assert.True(Mathf.Abs(angle) < 0.05f);		// the way to the enemy from the screen's middle
+
+            for (int i = 0; i < 100 && OffScreen(enemy); i++) host.Execute("frames 5");
+            Assert.False(OffScreen(enemy));
+            Assert.DoesNotContain("<radar_", host.Execute("screen"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
 }
