@@ -262,7 +262,7 @@ public class BattleTests
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
     }
 
-    // ---- the battle lessons (TutorBattle of the battle HUD) and the floor's items
+    // ---- the battle lessons (TutorBattle of the battle HUD), the floor's chests, the off-screen enemy marks
 
     static string Lesson(int textId) { return "\"" + BattleMain.textResInstance.defLang[17][textId] + "\""; }
 
@@ -387,7 +387,7 @@ public class BattleTests
     {
         try
         {
-            GameHost host = StartStage(401, out Inventory inv);
+            GameHost host = StartStage(401, out _);
             RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
             host.Execute("frames 5");
             Unit enemy = Unit.livingUnits.Single(u => u.sideId == 1 && OffScreen(u));		// of the first two soldiers
