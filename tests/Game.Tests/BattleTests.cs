@@ -266,6 +266,9 @@ public class BattleTests
 
     static string Lesson(int textId) { return "\"" + BattleMain.textResInstance.defLang[17][textId] + "\""; }
 
+    // The screen with the lesson dialog's wrapped lines joined again.
+    static string LessonScreen(GameHost host) { return host.Execute("screen").Replace("\\n", " "); }
+
     // Runs (tapping attack if told to) until a lesson stops the time; a lesson takes taps after half a second.
     static void RunUntilLesson(GameHost host, bool attack)
     {
@@ -289,7 +292,7 @@ public class BattleTests
             bool[] flags = inv.tutorFlags;
 
             // moving: only the joystick (and pause) work, the enemies wait; held 3 s it leads to attacking, then dashing
-            Assert.Contains(Lesson(4), host.Execute("screen"));
+            Assert.Contains(Lesson(4), LessonScreen(host));
             Assert.True(flags[(int)Inventory.TutorLesson.BASIC_CONTROL]);
             Assert.Equal(BattleMain.InputControls.PAUSE | BattleMain.InputControls.JOYSTICK, battle.EnabledInputControls);
             Assert.False(battle.enemySpawnerRoot.enabled);
@@ -297,32 +300,32 @@ public class BattleTests
             host.Execute("frames 100");
             Input.Queue(new Input.Action { kind = Input.ActionKind.PointerUp, point = new Vector2(180, 520) });
             host.Execute("frames 20");
-            Assert.Contains(Lesson(5), host.Execute("screen"));
+            Assert.Contains(Lesson(5), LessonScreen(host));
             host.Execute("click " + ATTACK_X + " " + ATTACK_Y);
             host.Execute("frames 30");
-            Assert.Contains(Lesson(11), host.Execute("screen"));
+            Assert.Contains(Lesson(11), LessonScreen(host));
             host.Execute("click 870 410");		// dash
             host.Execute("frames 30");
 
             // the supporter's skill next (the team has one): the time stops until a tap
             Assert.Equal(0f, Time.timeScale);
-            Assert.Contains(Lesson(7), host.Execute("screen"));
+            Assert.Contains(Lesson(7), LessonScreen(host));
             Assert.True(flags[(int)Inventory.TutorLesson.SUPPORTER_SKILL]);
             host.Execute("click 480 400");
             Assert.Equal(1f, Time.timeScale);
             Assert.True(battle.enemySpawnerRoot.enabled);
-            Assert.DoesNotContain(Lesson(7), host.Execute("screen"));
+            Assert.DoesNotContain(Lesson(7), LessonScreen(host));
 
             // the hero's skill once the mp pays for it, the battle item once hurt
             RunUntilLesson(host, true);
-            Assert.Contains(Lesson(6), host.Execute("screen"));
+            Assert.Contains(Lesson(6), LessonScreen(host));
             Assert.True(flags[(int)Inventory.TutorLesson.CHAR_SKILL]);
             host.Execute("click 480 400");
             RunUntilLesson(host, false);
-            Assert.Contains(Lesson(10), host.Execute("screen"));
+            Assert.Contains(Lesson(10), LessonScreen(host));
             Assert.True(flags[(int)Inventory.TutorLesson.USE_BATTLE_ITEM]);
             host.Execute("click 480 400");
-            Assert.Contains(Lesson(9), host.Execute("screen"));
+            Assert.Contains(Lesson(9), LessonScreen(host));
             int food = inv.getItemQtyX(4010);
             host.Execute("click 120 320");		// the item
             Assert.Equal(food - 1, inv.getItemQtyX(4010));
