@@ -10,11 +10,13 @@ public class BattleTests
     const float ATTACK_X = 860, ATTACK_Y = 540;		// the attack button's centre (battle levels' HUD)
 
     // Offline start, then what ZhengTao does for a stage: the stage is the inventory's battle stage, its levels load.
-    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3)
+    // A player past the battle lessons unless told otherwise.
+    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true)
     {
         Random.seed = 1;
         var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
         inv = Inventory.mainInstance;
+        for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = lessonsTaken;
         inv.battleCharUniqueIds.RemoveRange(teamSize, inv.battleCharUniqueIds.Count - teamSize);
         inv.battleStageInfo = inv.stageInfoRes.getStage(stageId);
         inv.battleEndLevelName = "Rfo_chi_camp";
@@ -256,6 +258,155 @@ public class BattleTests
             EndStageMenu report = BattleMain.findInstance.reportMenu;
             Assert.Equal(5 * 5 + stage.replayRewardCash, report.cashToAdd);
             Assert.Equal(5 * 1 + stage.replayRewardFame, report.fameToAdd);
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    // ---- the battle lessons (TutorBattle of the battle HUD), the floor's chests, the off-screen enemy marks
+
+    static string Lesson(int textId) { return "\"" + BattleMain.textResInstance.defLang[17][textId] + "\""; }
+
+    // The screen with the lesson dialog's wrapped lines joined again.
+    static string LessonScreen(GameHost host) { return host.Execute("screen").Replace("\\n", " "); }
+
+    // Runs (tapping attack if told to) until a lesson stops the time; a lesson takes taps after half a second.
+    static void RunUntilLesson(GameHost host, bool attack)
+    {
+        for (int i = 0; i < 300 && Time.timeScale > 0; i++)
+        {
+            if (attack) host.Execute("click " + ATTACK_X + " " + ATTACK_Y);
+            host.Execute("frames 8");
+        }
+        Assert.Equal(0f, Time.timeScale);
+        host.Execute("frames 15");
+    }
+
+    [Fact]
+    public void A_new_players_first_stage_runs_the_battle_lessons_and_keeps_their_flags()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv, 3, false);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            BattleMain battle = BattleMain.findInstance;
+            bool[] flags = inv.tutorFlags;
+
+            // moving: only the joystick (and pause) work, the enemies wait; held 3 s it leads to attacking, then dashing
+            Assert.Contains(Lesson(4), LessonScreen(host));
+            Assert.True(flags[(int)Inventory.TutorLesson.BASIC_CONTROL]);
+            Assert.Equal(BattleMain.InputControls.PAUSE | BattleMain.InputControls.JOYSTICK, battle.EnabledInputControls);
+            Assert.False(battle.enemySpawnerRoot.enabled);
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerDown, point = new Vector2(180, 520) });
+            host.Execute("frames 100");
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerUp, point = new Vector2(180, 520) });
+            host.Execute("frames 20");
+            Assert.Contains(Lesson(5), LessonScreen(host));
+            host.Execute("click " + ATTACK_X + " " + ATTACK_Y);
+            host.Execute("frames 30");
+            Assert.Contains(Lesson(11), LessonScreen(host));
+            host.Execute("click 870 410");		// dash
+            host.Execute("frames 30");
+
+            // the supporter's skill next (the team has one): the time stops until a tap
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Contains(Lesson(7), LessonScreen(host));
+            Assert.True(flags[(int)Inventory.TutorLesson.SUPPORTER_SKILL]);
+            host.Execute("click 480 400");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(battle.enemySpawnerRoot.enabled);
+            Assert.DoesNotContain(Lesson(7), LessonScreen(host));
+
+            // the hero's skill once the mp pays for it, the battle item once hurt
+            RunUntilLesson(host, true);
+            Assert.Contains(Lesson(6), LessonScreen(host));
+            Assert.True(flags[(int)Inventory.TutorLesson.CHAR_SKILL]);
+            host.Execute("click 480 400");
+            RunUntilLesson(host, false);
+            Assert.Contains(Lesson(10), LessonScreen(host));
+            Assert.True(flags[(int)Inventory.TutorLesson.USE_BATTLE_ITEM]);
+            host.Execute("click 480 400");
+            Assert.Contains(Lesson(9), LessonScreen(host));
+            int food = inv.getItemQtyX(4010);
+            host.Execute("click 120 320");		// the item
+            Assert.Equal(food - 1, inv.getItemQtyX(4010));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(BattleMain.InputControls.ALL, battle.EnabledInputControls);
+            host.Execute("frames 2");
+            Assert.False(((TutorBattle)Object.FindObjectOfType(typeof(TutorBattle))).enabled);		// no lesson left
+
+            // the flags were saved: the next start of the game has them
+            new GameHost(new[] { "--offline", "--data", Application.persistentDataPath });
+            flags = Inventory.mainInstance.tutorFlags;
+            Assert.True(flags[(int)Inventory.TutorLesson.BASIC_CONTROL] && flags[(int)Inventory.TutorLesson.CHAR_SKILL]
+                && flags[(int)Inventory.TutorLesson.SUPPORTER_SKILL] && flags[(int)Inventory.TutorLesson.USE_BATTLE_ITEM]);
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    [Fact]
+    public void The_chest_a_stage_drops_is_picked_up_by_walking_onto_it_and_its_item_reaches_the_inventory()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            ItemOnFloor chest = null;
+            for (int i = 0; i < 300 && chest == null; i++)		// the second wave brings it
+            {
+                host.Execute("frames 1");
+                chest = (ItemOnFloor)Object.FindObjectOfType(typeof(ItemOnFloor));
+            }
+            Assert.NotNull(chest);
+            Assert.Equal(4010, chest.prizeItemInfo.itemId);
+            int food = inv.getItemQtyX(4010);
+
+            // the joystick held towards the chest until the hero stands on it
+            Unit hero = BattleMain.findInstance.PlayerUnit;
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerDown, point = new Vector2(120, 520) });
+            for (int i = 0; i < 200 && chest != null; i++)
+            {
+                Vector3 to = chest.transform.position - hero.transform.position;
+                to = new Vector3(to.x, 0, to.z).normalized;
+                Input.Queue(new Input.Action { kind = Input.ActionKind.PointerMove, point = new Vector2(120 + to.x * 60, 520 - to.z * 60) });
+                host.Execute("frames 5");
+            }
+            Input.Queue(new Input.Action { kind = Input.ActionKind.PointerUp, point = new Vector2(120, 520) });
+            Assert.True(chest == null);		// taken off the floor
+            Assert.Equal(food + 2, inv.getItemQtyX(4010));
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    static bool OffScreen(Unit u)
+    {
+        Vector3 vp = Camera.main.WorldToViewportPoint(u.transform.position);
+        return vp.x < 0 || vp.x > 1 || vp.y < 0 || vp.y > 1;
+    }
+
+    [Fact]
+    public void An_enemy_off_screen_is_marked_at_the_screen_edge_towards_it_until_it_comes_into_view()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out _);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            host.Execute("frames 5");
+            Unit enemy = Unit.livingUnits.Single(u => u.sideId == 1 && OffScreen(u));		// of the first two soldiers
+            Vector3 vp = Camera.main.WorldToViewportPoint(enemy.transform.position);
+            MatchCollection marks = Regex.Matches(host.Execute("screen"), @"guitexture \[([-\d.]+),([-\d.]+),([\d.]+),([\d.]+)\] <radar_");
+            Assert.Single(marks);
+            float[] r = Enumerable.Range(1, 4).Select(i => float.Parse(marks[0].Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.True(r[0] <= 0.5f || r[0] + r[2] >= Screen.width - 0.5f || r[1] <= 0.5f || r[1] + r[3] >= Screen.height - 0.5f);		// on an edge
+            Vector2 toMark = new Vector2(r[0] + r[2] / 2 - Screen.width / 2, r[1] + r[3] / 2 - Screen.height / 2);
+            Vector2 toEnemy = new Vector2((vp.x - 0.5f) * Screen.width, (0.5f - vp.y) * Screen.height);
+            float angle = Mathf.Atan2(toMark.x * toEnemy.y - toMark.y * toEnemy.x, Vector2.Dot(toMark, toEnemy));
+            Assert.True(Mathf.Abs(angle) < 0.05f);		// the way to the enemy from the screen's middle
+
+            for (int i = 0; i < 100 && OffScreen(enemy); i++) host.Execute("frames 5");
+            Assert.False(OffScreen(enemy));
+            Assert.DoesNotContain("<radar_", host.Execute("screen"));
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
     }
