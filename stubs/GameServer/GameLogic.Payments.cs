@@ -21,7 +21,7 @@ namespace GameServer
 
         Dictionary<string, object> UseKeycodeProduct(Player p, Dictionary<string, string> f) { return Failed(Unpaid); }
 
-        // the operator's grant (stdin "goldcoin USERNAME N"): gold coins a paid order would have brought, to the user's
+        // a test's own grant (in-process only): gold coins a paid order would have brought, to the user's
         // players of every realm, told to the client with its next reply; false when the user has no player
         public bool GiveGoldCoin(string username, int qty)
         {

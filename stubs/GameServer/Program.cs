@@ -1,8 +1,8 @@
 // Stand-in for the account server and the game-logic server: one console program on 127.0.0.1 that keeps its players in memory.
 //   GameServer --port PORT [--maintain] [--min-version CODE] [--token-life SECONDS]
 //       serves account/<action>.php and gamelogic/<action>.php; on stdin it takes "maintain", "open",
-//       "min-version CODE" and "token-life SECONDS" to change those settings while it runs, "expire" to end every session,
-//       and "goldcoin USERNAME N" to give a user's players N gold coins (what a paid order would bring).
+//       "min-version CODE" and "token-life SECONDS" to change those settings while it runs, "expire" to end every session;
+//       it runs until "quit" or the end of its standard input.
 //   GameServer --sign FILE [--out FILE]
 //       prints (or writes) the signed "|signature|json" form of a JSON file, as the offline data files hold it.
 using System;
@@ -54,10 +54,6 @@ namespace GameServer
                 else if (w[0] == "min-version" && w.Length > 1) server.MinVersionCode = int.Parse(w[1]);
                 else if (w[0] == "token-life" && w.Length > 1) server.TokenLifeTime = int.Parse(w[1]);
                 else if (w[0] == "expire") server.ExpireSessions();
-                else if (w[0] == "goldcoin" && w.Length > 2 && int.TryParse(w[2], out int qty))
-                {
-                    if (!server.GiveGoldCoin(w[1], qty)) { Console.WriteLine("no player: " + w[1]); continue; }
-                }
                 else if (w[0] == "quit") break;
                 else { Console.WriteLine("unknown command: " + w[0]); continue; }
                 Console.WriteLine("ok");
