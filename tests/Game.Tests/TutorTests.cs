@@ -104,6 +104,23 @@ public class TutorTests
     }
 
     [Fact]
+    public void TaoFa_lesson_leads_through_the_campaign_to_the_first_stage()
+    {
+        var host = Camp(null, Inventory.TutorLesson.GUI_TAO_FA);
+        Run(host, "press menu btnMain", "press mainB btnZhengTao", "wait", "press zhengTaoB btnStageType");
+        Assert.Contains(Tip(42), host.Execute("screen"));
+        Run(host, "press zhengTaoB btnStageType", "frames 3", "press zhengTaoVScroll btnSelectStage");
+        Assert.Contains(Tip(44), host.Execute("screen"));
+        Assert.False(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_TAO_FA]);
+
+        host.Execute("press zhengTaoA btnZhengTao");
+        Assert.Equal("Rfo_chi_battle01", host.Execute("level"));
+        Assert.Equal(401, Inv.battleStageInfo.stageId);
+        Assert.True(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_TAO_FA]);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
     public void Shop_lesson_waits_for_its_cash_and_leaves_the_camp_free()
     {
         var host = Camp(() => Inv.cash = 3499, Inventory.TutorLesson.GUI_BUY_ITEMMALL, Inventory.TutorLesson.GUI_UP_LEVEL);
