@@ -115,6 +115,37 @@ public class BattleTests
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
     }
 
+    [Fact]
+    public void A_team_members_button_switches_the_hero_and_retiring_from_the_pause_loses_the_stage()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            BattleMain battle = BattleMain.findInstance;
+            Unit first = battle.PlayerUnit;
+            host.Execute("click 52 232");		// the second member's button
+            host.Execute("frames 2");
+            Assert.Same(battle.TeamUnits[1], battle.PlayerUnit);
+            Assert.NotSame(first, battle.PlayerUnit);
+
+            host.Execute("click 910 50");		// pause
+            host.Execute("frames 2");
+            Assert.Equal(BattleMain.InterfaceState.PAUSED, battle.State);
+            Assert.Equal(0, Time.timeScale);
+            host.Execute("click 480 310");		// retire, then yes
+            host.Execute("frames 2");
+            Assert.Equal(BattleMain.InterfaceState.CONFIRMING, battle.State);
+            host.Execute("click 375 420");
+            host.Execute("frames 2");
+            Assert.Equal(BattleMain.InterfaceState.LOSING, battle.State);
+            FinishReport(host, false);
+            Assert.False(inv.isStageCleared(401));
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
     // ---- the rules
 
     static Unit Spawn(string prefab, Vector3 pos, System.Action<Transform> setup)
