@@ -166,8 +166,8 @@ namespace GameServer
         }
 
         // InvItemSubClass in its order: a slot item fits the equipment whose subclass lies in its [applyItemSubClassMin, applyItemSubClassMax]
-        public static readonly string[] SubClasses = { "NONE", "WEAPON", "HELMET", "BODY_ARMOR", "LEG_ARMOR", "ACCESSORY", "SUPPORTER_WEAPON",
-            "SUPPORTER_ACCESSORY", "SHIELD", "FOOD_HP", "FOOD_MP", "FOOD_REVIVE", "SLOT_ITEM" };
+        public static readonly string[] SubClasses = { "NONE", "WEAPON", "HELMET", "BODY_ARMOR", "LEG_ARMOR", "ACCESSORY", "SHIELD",
+            "SUPPORTER_WEAPON", "SUPPORTER_ACCESSORY", "FOOD_HP", "FOOD_MP", "FOOD_REVIVE", "SLOT_ITEM" };
 
         public static bool Fits(ItemInfo slotItem, ItemInfo equipment)
         {

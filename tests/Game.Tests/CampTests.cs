@@ -129,6 +129,15 @@ public class CampTests
         host.Execute("press buZhengRadEquip radWuQi");
         host.Execute("press zhuangBeiScrollList btnEquip");
         Assert.Same(blade, second.equipment[CharAttrib.WEAPON_SLOT]);
+
+        // the strategist's weapon tab offers his weapon, not his accessory
+        AddItem(4009);
+        InvItemData fan = AddItem(4008);
+        host.Execute("press menu btnBuZheng");
+        host.Execute("press buZhengHeadIcon btnHeadIcon4");
+        host.Execute("press buZhengRadEquipSupporter radSupporterWuQi");
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        Assert.Same(fan, Inv.getSupporterAttrib(Inv.battleSupporterUniqueId).equipment[SupporterAttrib.WEAPON_SLOT]);
     }
 
     [Fact]
