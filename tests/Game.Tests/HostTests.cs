@@ -6,6 +6,18 @@ using Xunit;
 
 public class HostTests
 {
+    // the server stand-in started on a free port of 127.0.0.1
+    internal static GameServer.Server StartServer()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var server = new GameServer.Server();
+        server.Start(port);
+        return server;
+    }
+
     internal static string NewDataFolder()
     {
         string d = Path.Combine(Path.GetTempPath(), "tk-test-" + System.Guid.NewGuid().ToString("N"));

@@ -1,22 +1,12 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
 // The realm names come from the server in simplified Chinese; GameLangTranslator shows them in the game's language.
 public class LanguageTests : IDisposable
 {
-    readonly GameServer.Server _server = new GameServer.Server();
+    readonly GameServer.Server _server = HostTests.StartServer();
 
-    public LanguageTests()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        _server.Start(port);
-    }
 
     public void Dispose()
     {

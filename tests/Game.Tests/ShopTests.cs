@@ -234,16 +234,8 @@ public class ShopTests
 // The same screens online, through the server stand-in (started here on a free 127.0.0.1 port).
 public class ShopOnlineTests : System.IDisposable
 {
-    readonly GameServer.Server _server = new GameServer.Server();
+    readonly GameServer.Server _server = HostTests.StartServer();
 
-    public ShopOnlineTests()
-    {
-        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        _server.Start(port);
-    }
 
     public void Dispose() { _server.Stop(); }
 

@@ -9,13 +9,8 @@ using Xunit;
 // Sign-in through the host against the server stand-in (started here, in this process, on a free 127.0.0.1 port).
 public class SignInTests : IDisposable
 {
-    readonly GameServer.Server _server = new GameServer.Server();
+    readonly GameServer.Server _server = HostTests.StartServer();
     HttpListener _proxy;
-
-    public SignInTests()
-    {
-        _server.Start(FreePort());
-    }
 
     public void Dispose()
     {

@@ -10,16 +10,8 @@ using Xunit;
 public class SocialTests : System.IDisposable
 {
     static readonly HttpClient Http = new HttpClient();
-    readonly GameServer.Server _server = new GameServer.Server();
+    readonly GameServer.Server _server = HostTests.StartServer();
 
-    public SocialTests()
-    {
-        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        _server.Start(port);
-    }
 
     public void Dispose() { _server.Stop(); }
 

@@ -170,8 +170,7 @@ public class TutorTests
     [Fact]
     public void QiangFa_online_levels_a_general_with_the_spare_card_and_raises_a_helmets_quality_on_the_server()
     {
-        var server = new GameServer.Server();
-        server.Start(20000 + new System.Random().Next(20000));
+        var server = HostTests.StartServer();
         try
         {
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });

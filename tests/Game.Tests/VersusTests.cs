@@ -27,18 +27,6 @@ public class VersusTests
         LoginAccount.TokenExpireTime = long.Parse(fields["tokenExpireTime"]);
     }
 
-    // the server stand-in on a free port of 127.0.0.1
-    static GameServer.Server StartServer()
-    {
-        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        var server = new GameServer.Server();
-        server.Start(port);
-        return server;
-    }
-
     static void GameLogin(GameHost host, string url, string name)
     {
         SignIn(url, name);
@@ -51,9 +39,7 @@ public class VersusTests
     [Fact]
     public void A_versus_from_the_camp_plays_out_to_the_report_and_its_rewards_reach_the_inventory()
     {
-        var server = new GameServer.Server();
-        int port = 20000 + new System.Random().Next(20000);
-        server.Start(port);
+        var server = HostTests.StartServer();
         try
         {
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
@@ -310,7 +296,7 @@ public class VersusTests
     [Fact]
     public void A_versus_the_weaker_side_loses_costs_the_stake_the_TaoFa_screen_showed_and_goes_back_to_the_camp()
     {
-        var server = StartServer();
+        var server = HostTests.StartServer();
         try
         {
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
@@ -384,7 +370,7 @@ public class VersusTests
     [Fact]
     public void The_paid_box_costs_ten_gold_coins_the_server_refuses_it_without_them_and_gives_it_when_paid()
     {
-        var server = StartServer();
+        var server = HostTests.StartServer();
         try
         {
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
