@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -132,25 +131,6 @@ public class TutorTests
         Assert.False(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL]);
     }
 
-    static readonly HttpClient Http = new HttpClient();
-
-    // a new player of the server stand-in signed in as the login screen does it, his state loaded from the server
-    static void GameLogin(GameHost host, string url, string name)
-    {
-        var forms = new[] { ("register", new Dictionary<string, string> { ["username"] = name, ["nickname"] = name, ["password"] = "pw", ["email"] = "" }),
-            ("nonce", new Dictionary<string, string> { ["username"] = name }), ("login", new Dictionary<string, string> { ["username"] = name }) };
-        string reply = null;
-        foreach (var (action, form) in forms)
-            reply = Http.PostAsync(url + "account/" + action + ".php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-        var fields = reply.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
-        LoginAccount.UserName = name;
-        LoginAccount.Token = fields["token"];
-        LoginAccount.TokenExpireTime = long.Parse(fields["tokenExpireTime"]);
-        GameConnectionEvent.Instance.excuteCmd(new GameConnectionInitCmd { _gameIdentifier = GameConfig.GameIdentifier, _gameVersionCode = GameConfig.GameVersionCode });
-        GameConnectionEvent.Instance.excuteCmd(new GameConnectionLoginCmd { _bypassId = 1 });
-        Run(host, "wait", "frames 2");
-    }
-
     // QiangFa: the first kind of card on the left, the card of the warehouse that `find` points at
     static void ChooseTarget(GameHost host, string mode, string kind, System.Func<GUICangKuStateHandler, int> find)
     {
@@ -176,7 +156,7 @@ public class TutorTests
             var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
             GameConfig.OnlineMode = true;
             host.Execute("frames 3");
-            GameLogin(host, server.Url, "zhangfei");
+            VersusTests.GameLogin(host, server.Url, "zhangfei");
             for (int i = 0; i < Inv.tutorFlags.Length; i++) Inv.tutorFlags[i] = true;
             Application.LoadLevel("Rfo_chi_camp");
             host.Execute("frames 3");
@@ -204,7 +184,7 @@ public class TutorTests
             Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
 
             // what the server keeps: a new sign-in loads the same
-            GameLogin(host, server.Url, "zhangfei");
+            VersusTests.GameLogin(host, server.Url, "zhangfei");
             Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
             Assert.Equal(3, Inv.charAttribArray.Count);
             Assert.Equal(exp, Inv.getCharAttrib(liuBei.charUniqueId).exp);

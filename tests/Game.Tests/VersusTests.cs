@@ -27,7 +27,8 @@ public class VersusTests
         LoginAccount.TokenExpireTime = long.Parse(fields["tokenExpireTime"]);
     }
 
-    static void GameLogin(GameHost host, string url, string name)
+    // a new player (or a known one) signed in and his state loaded from the server
+    internal static void GameLogin(GameHost host, string url, string name)
     {
         SignIn(url, name);
         GameConnectionEvent.Instance.excuteCmd(new GameConnectionInitCmd { _gameIdentifier = GameConfig.GameIdentifier, _gameVersionCode = GameConfig.GameVersionCode });
