@@ -170,9 +170,10 @@ namespace GameServer
             {
                 level = int.Parse(item[7]);
                 exp = int.Parse(item[6]) + expAdd;
-                while (level < ModExpTable.Length && exp >= ModExpTable[level]) { exp -= ModExpTable[level]; level++; }
+                while (level + 1 < ModExpTable.Length && exp >= ModExpTable[level]) { exp -= ModExpTable[level]; level++; }
                 item[6] = exp.ToString();
                 item[7] = level.ToString();
+                level++;        // the reply counts an equipment's levels from 1, as the game shows them (its modLevel + 1)
             }
             UpdateZhanLi(p);
             Dictionary<string, object> reply = OkWith(p);

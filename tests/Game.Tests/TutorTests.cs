@@ -148,7 +148,7 @@ public class TutorTests
     }
 
     [Fact]
-    public void QiangFa_online_levels_a_general_with_the_spare_card_and_raises_a_helmets_quality_on_the_server()
+    public void QiangFa_online_levels_a_general_with_the_spare_card_and_raises_a_helmets_quality_and_level_on_the_server()
     {
         var server = HostTests.StartServer();
         try
@@ -183,13 +183,23 @@ public class TutorTests
             Assert.Equal(1, helmet.quality);
             Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
 
+            // level up of an equipment: the server counts its levels from 1 as the game shows them
+            host.Execute("press popupTips btn2");
+            ChooseTarget(host, "radShengJi", "btnTouKui", c => c.findItemEquipedIndex(4002));
+            ChooseJiSi(host, "qiangFaShengJi", 1);
+            Run(host, "press qiangFaShengJi btnUpLevel", "wait", "frames 2");
+            Assert.Equal(0, helmet.modLevel);
+            Assert.True(helmet.modExp > 0);
+            int modExp = helmet.modExp;
+            host.Execute("press popupTips btn2");
+
             // what the server keeps: a new sign-in loads the same
             VersusTests.GameLogin(host, server.Url, "zhangfei");
-            Assert.Equal(2000 - 2 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
+            Assert.Equal(modExp, Inv.invItemDataArray.Single(d => d.itemInfo.itemId == 4002 && d.quality == 1).modExp);
+            Assert.Equal(2000 - 4 * GUIQiangFaStateHandler.UP_LEVEL_UNIT_PRICE - GUIQiangFaStateHandler.UP_QUALITY_UNIT_PRICE, Inv.cash);
             Assert.Equal(3, Inv.charAttribArray.Count);
             Assert.Equal(exp, Inv.getCharAttrib(liuBei.charUniqueId).exp);
-            Assert.Single(Inv.invItemDataArray, d => d.itemInfo.itemId == 4002 && d.quality == 1);
-            Assert.Equal(2, Inv.invItemDataArray.Count(d => d.itemInfo.itemId == 4002));
+            Assert.Single(Inv.invItemDataArray, d => d.itemInfo.itemId == 4002);		// the other helmet fed the level-up
             Assert.Empty(Engine.Errors);
         }
         finally { server.Stop(); }
