@@ -62,16 +62,11 @@ public class VersusTests
             Assert.IsType<GUITaoFaStateHandler>(GUIMainEventHandler.Instance.CurStateHandler);
             Assert.Contains("vsTarget", host.Execute("screen"));
             host.Execute("press taoFaScrollList select1");
-            host.Execute("press taoFaA btnTaoFa");
-            host.Execute("wait");
-            host.Execute("frames 3");
-            Assert.Equal("Rfo_chi_versus", host.Execute("level"));
-            var versus = VersusMain.findInstance;
-            Assert.Equal(3, versus.LeftTeam.Count);
-            Assert.Equal(3, versus.RightTeam.Count);
 
             // the fight plays out to the report: the side left standing is the winner the server found
-            for (int i = 0; i < 5000 && versus.State < VersusMain.InterfaceState.WIN_REPORT; i++) host.Execute("frames 1");
+            var versus = Fight(host);
+            Assert.Equal(3, versus.LeftTeam.Count);
+            Assert.Equal(3, versus.RightTeam.Count);
             bool serverWin = inv.versusLeftFameToAdd > 0;
             Assert.Equal(serverWin ? VersusMain.InterfaceState.WIN_REPORT : VersusMain.InterfaceState.LOSE_REPORT, versus.State);
             Assert.Equal(serverWin, versus.IsWin);
