@@ -108,6 +108,21 @@ public class SignInTests : IDisposable
     }
 
     [Fact]
+    public void A_register_refusal_closes_on_a_tap_and_the_corrected_form_registers()
+    {
+        GameHost host = Title(_server.Url);
+        Register(host, "zhang", "zhang");
+        Assert.Contains(Text(GameConfig.TextKey.REGISTER_USERNAME_WRONG_FORMAT), host.Execute("screen"));
+
+        // the refusal has no button: the player's tap on it closes it, and the form answers again
+        Assert.Equal("ok", host.Execute("press popupTips tips"));
+        Fill(host, "register", "username", "fei1");
+        host.Execute("press register btnRegister");
+        host.Execute("wait");
+        Assert.Contains(Text(GameConfig.TextKey.REGISTER_OK), host.Execute("screen"));
+    }
+
+    [Fact]
     public void Maintenance_and_a_new_version_stop_the_game_login_with_their_popups()
     {
         _server.MinVersionCode = 1000;
