@@ -155,8 +155,8 @@ public class GUIPopupStateHandler : GUIStateHandler
             {
                 Texture2D texture = component._texture2DList[1];
                 GUIMain.Instance.drawScaleTexture(rect, texture);
-                // a MANUAL_CANCEL popup without buttons closes on a tap on it; the wait for a purchase only by its id
-                if (popupInfo._popupType == PopupType.MANUAL_CANCEL && popupInfo._btnType1 == PopupButtonType.NONE && popupInfo._popupId != "waitPurchasing" && GUIMain.Instance.drawDummyButton(rect))
+                // a MANUAL_CANCEL popup without buttons closes on a tap on it
+                if (popupInfo._popupType == PopupType.MANUAL_CANCEL && popupInfo._btnType1 == PopupButtonType.NONE && GUIMain.Instance.drawDummyButton(rect))
                 {
                     this.removePopup();
                 }
