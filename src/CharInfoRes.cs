@@ -39,12 +39,6 @@ public class CharInfoRes : MonoBehaviour, IIndexedInfoRes, IStoreAssetPath
 			return null;
 		return charInfoArray[charInfoId-firstInfoId];
 	}
-	
-	[ContextMenu("Sort charInfoArray")]
-	public void sortCharInfoArray()
-	{
-		CharBaseInfo.sortInfoArray(this);
-	}
 
 
 	public IEnumerator loadRes()

@@ -28,9 +28,4 @@ public class InvItemInfoRes : MonoBehaviour, IIndexedInfoRes {
 		}
 		return invItemInfoArray[itemInfoId - firstInfoId];
 	}
-	
-	[ContextMenu("Sort invItemInfoArray")]
-	public void sortInvItemInfoArray() {
-		CharBaseInfo.sortInfoArray(this);
-	}
 }
