@@ -63,6 +63,24 @@ public class EnterFromGUIStateParam : EnterStateParam
     public GUIStateHandler _stateHandler;
 }
 
+public class EnterStateEggPoolListParam : EnterStateParam
+{
+    public string _backToStateHandler;
+    public GUIShangChengStateHandler.ItemmallSlot _itemmallSlot;
+    public List<ItemCharSupporterInfo> _eggPoolList;
+    public GameConnectionEvent.OnBuyItemmallDelegate _buyItemmallResultCallBack;
+    public GUIPopupEggListStateHandler.BuyItemmallDelegate _buyItemmallDegate;
+}
+
+public class EnterStateBoxGroupListParam : EnterStateParam
+{
+    public string _backToStateHandler;
+    public GUIShangChengStateHandler.ItemmallSlot _itemmallSlot;
+    public List<ItemCharSupporterInfo> _boxGroupList;
+    public GameConnectionEvent.OnBuyItemmallDelegate _buyItemmallResultCallBack;
+    public GUIPopupEggListStateHandler.BuyItemmallDelegate _buyItemmallDegate;
+}
+
 public class GUIStateHandler : MonoBehaviour
 {
     protected GUIStateHandler _curStateHandler;
