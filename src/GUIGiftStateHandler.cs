@@ -62,9 +62,7 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler {
 
         _selectedMode = Mode.DAY_LOGIN_GIFT;
 
-        if ( GameConfig.OnlineMode ) {
-            getDayLoginGiftList();
-        }
+        getDayLoginGiftList();
         getPayDayLoginGiftList();
 
         _giftOptionBtnGroup = GUIMain.Instance.getGUIComponentGroup( "giftOptionBtn" );

@@ -124,6 +124,9 @@ public class ShopTests
         Assert.IsType<GUIGiftStateHandler>(Current);
         host.Execute("press giftLogin btnGetGift");
         Assert.Equal(1, Inv.gotDayLoginGiftCount);
+        Assert.Equal(3000, Inv.cash);		// the first day's gift is 1000 cash
+        Assert.Contains("<giftLogin_tick1>", host.Execute("screen"));
+        host.Execute("press popupTips btn1");
         host.Execute("press giftLogin btnGetGift");
         Assert.Equal(1, Inv.gotDayLoginGiftCount);
 
