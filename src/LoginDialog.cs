@@ -1442,12 +1442,14 @@ public class LoginDialog : LanguageUI
     {
         if( enabled == false ) {
             _mode = Mode.LOGIN_MODE;
+            enabled = true;
         }
     }
     
     public void hide()
     {
         _displayNotice = false;
+        enabled = false;
     }
     
     public bool isShow()

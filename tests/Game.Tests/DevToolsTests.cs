@@ -52,7 +52,8 @@ public class DevToolsAttachedTests
         host.Execute("frames 120");
         Assert.DoesNotContain("reportAchievement", host.Execute("screen"));
 
-        LoginDialog.instance().enabled = false;
+        host.Execute("click 100 25");                             // show, then hide the login dialog
+        host.Execute("click 100 25");
         host.Execute("frames 120");
         Assert.Contains("\"Unity: reportAchievement {True} {0 }\"", host.Execute("screen"));
         host.Execute("click 310 75");                             // ach list
