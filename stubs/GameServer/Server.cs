@@ -73,9 +73,8 @@ namespace GameServer
                     Console.Error.WriteLine("GameServer: " + e);
                     body = "error";
                 }
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                byte[] bytes = Encoding.UTF8.GetBytes(body ?? "not found");
                 ctx.Response.StatusCode = body == null ? 404 : 200;
-                if (body == null) bytes = Encoding.UTF8.GetBytes("not found");
                 ctx.Response.ContentType = "text/plain; charset=utf-8";
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
