@@ -42,13 +42,11 @@ namespace GameServer
             p.VersusByCountToday = 0;
         }
 
-        // the versus team: the versus cards, else the battle team
+        // the versus team: the battle team, the one the TaoFa screen shows (no screen sets the versus cards)
         static List<string[]> VersusTeam(Player p)
         {
             var team = new List<string[]>();
-            for (int i = 1; i <= 3; i++) { string[] c = Find(p.Chars, p.Info["versusCharUID" + i] as string); if (c != null) team.Add(c); }
-            if (team.Count == 0)
-                for (int i = 1; i <= 3; i++) { string[] c = Find(p.Chars, p.Info["battleCharUID" + i] as string); if (c != null) team.Add(c); }
+            for (int i = 1; i <= 3; i++) { string[] c = Find(p.Chars, p.Info["battleCharUID" + i] as string); if (c != null) team.Add(c); }
             return team;
         }
 
@@ -72,9 +70,12 @@ namespace GameServer
         Dictionary<string, object> LoadVersusTarget(Player p, Dictionary<string, string> f)
         {
             NewVersusDay(p);
-            int power = Get(p, "totalZhanLi");
+            int power = Get(p, "totalZhanLi"), mode = N(f, "mode");
             var rows = new List<string[]>();
-            foreach (Player t in Realm(p).Where(o => o != p && VersusTeam(o).Count > 0).OrderBy(o => Math.Abs(Get(o, "totalZhanLi") - power)).ThenBy(o => o.Id)
+            // mode 0: the players nearest one's power; 1: those who beat the player, 2: those he beat (from his versus records, the latest first)
+            IEnumerable<Player> targets = mode == 0 ? Realm(p).Where(o => o != p).OrderBy(o => Math.Abs(Get(o, "totalZhanLi") - power)).ThenBy(o => o.Id)
+                : Ids(p.VersusMessages.Where(m => (m[4] == "1") == (m[0] == p.Id) == (mode == 2)).Select(m => m[0] == p.Id ? m[2] : m[0]).Reverse().Distinct());
+            foreach (Player t in targets.Where(o => VersusTeam(o).Count > 0)
                 .Skip(Math.Max(0, N(f, "startIndex"))).Take(N(f, "limitCount") > 0 ? N(f, "limitCount") : 10))
             {
                 NewVersusDay(t);
@@ -92,7 +93,7 @@ namespace GameServer
         Dictionary<string, object> LoadVersusCharStatus(Player p, Dictionary<string, string> f)
         {
             var rows = new List<string[]>();
-            foreach (string[] card in p.Chars)
+            foreach (string[] card in VersusTeam(p))
             {
                 int[] v = VersusValues(p, card);
                 rows.Add(new[] { card[0] }.Concat(v.Select(x => x.ToString())).ToArray());
