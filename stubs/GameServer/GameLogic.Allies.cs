@@ -10,7 +10,7 @@ namespace GameServer
     {
         const int MaxAllies = 20, AllyBackingPoint = 10, NonAllyBackingPoint = 5;
 
-        // playerList, charList (their battle team) and itemList (what those cards wear), as the ally screens read them
+        // playerList, charList (each one's leader: the first card of his battle team) and itemList (what it wears), as the ally screens read them
         Dictionary<string, object> AllyTables(Player p, IEnumerable<Player> players)
         {
             var list = new List<string[]>();
@@ -20,10 +20,8 @@ namespace GameServer
             {
                 list.Add(new[] { o.Id, Get(o, "rank").ToString(), Get(o, "kingLevel").ToString(), o.Info["nickname"] as string, Get(o, "totalZhanLi").ToString(),
                     p.Allies.Contains(o.Id) ? "1" : "0" });
-                for (int i = 1; i <= 3; i++)
+                foreach (string[] card in VersusTeam(o).Take(1))
                 {
-                    string[] card = Find(o.Chars, o.Info["battleCharUID" + i] as string);
-                    if (card == null) continue;
                     chars.Add(new[] { card[0], o.Id, card[1], card[3], card[4] });
                     for (int k = 19; k < 24; k++)
                     {
@@ -130,12 +128,20 @@ namespace GameServer
             string type = f["rankingType"];
             List<Player> all = Realm(p).ToList();
             Dictionary<string, object> reply = Ok();
+            // row 0: the viewer, its id his place on the board (0 when not on it); the board from row 1
+            List<string[]> Board(IOrderedEnumerable<Player> order, Func<Player, string[]> row)
+            {
+                List<Player> board = order.ThenBy(o => o.Id).Take(50).ToList();
+                List<string[]> rows = board.Prepend(p).Select(row).ToList();
+                rows[0][0] = (board.IndexOf(p) + 1).ToString();
+                return rows;
+            }
             if (type == "taoFa")
             {
                 reply["rankingTaoFaInfo"] = Table(new[] { "id", "nickname", "totalVersusWinCount", "totalVersusByWinCount", "sumVersusCount", "totalZhanLi" },
-                    all.OrderByDescending(o => Get(o, "totalVersusWinCount") + Get(o, "totalVersusByWinCount")).ThenBy(o => o.Id).Take(50)
-                    .Select(o => new[] { o.Id, o.Info["nickname"] as string, Get(o, "totalVersusWinCount").ToString(), Get(o, "totalVersusByWinCount").ToString(),
-                        (Get(o, "totalVersusCount") + Get(o, "totalVersusByCount")).ToString(), Get(o, "totalZhanLi").ToString() }).ToList());
+                    Board(all.OrderByDescending(o => Get(o, "totalVersusWinCount") + Get(o, "totalVersusByWinCount")),
+                    o => new[] { o.Id, o.Info["nickname"] as string, Get(o, "totalVersusWinCount").ToString(), Get(o, "totalVersusByWinCount").ToString(),
+                        (Get(o, "totalVersusCount") + Get(o, "totalVersusByCount")).ToString(), Get(o, "totalZhanLi").ToString() }));
                 return reply;
             }
             Func<Player, long> key = type switch
@@ -148,8 +154,8 @@ namespace GameServer
             };
             if (key == null) return Failed("-3");
             reply["rankingInfo"] = Table(new[] { "id", "nickname", "kingLevel", "rank", "totalAchievementPoint", "totalZhanLi" },
-                all.OrderByDescending(key).ThenBy(o => o.Id).Take(50).Select(o => new[] { o.Id, o.Info["nickname"] as string, Get(o, "kingLevel").ToString(),
-                    Get(o, "rank").ToString(), Get(o, "totalAchievementPoint").ToString(), Get(o, "totalZhanLi").ToString() }).ToList());
+                Board(all.OrderByDescending(key), o => new[] { o.Id, o.Info["nickname"] as string, Get(o, "kingLevel").ToString(),
+                    Get(o, "rank").ToString(), Get(o, "totalAchievementPoint").ToString(), Get(o, "totalZhanLi").ToString() }));
             return reply;
         }
 
