@@ -276,21 +276,49 @@ namespace GameServer
             return new[] { sp * (10 + quality) / 10, atk * (10 + quality) / 10, def, crit, order };
         }
 
-        // the power of the battle team
+        static readonly int[] QualityMulti = { 100, 110, 120, 135, 150, 170 };    // UnitAttrib.qualityMultiTable
+
+        // an equipment's modifiers by its quality and level, with its slot items' (InvItemData.postToModifierVector)
+        static void EquipMods(Player p, string uid, Dictionary<string, int> mods)
+        {
+            string[] item = Find(p.Items, uid);
+            if (item == null || !Tables.Items.TryGetValue(int.Parse(item[1]), out ItemInfo info)) return;
+            int percent = info.Class == "EQUIP" ? QualityMulti[Math.Clamp(int.Parse(item[3]), 0, 5)] * (100 + int.Parse(item[7]) * 5) / 100 : 100;
+            foreach (var m in info.Mods) mods[m.Type] = mods.GetValueOrDefault(m.Type) + m.Value * percent / 100;
+            for (int s = 0; s < Math.Min(3, int.Parse(item[8])); s++)
+                if (Tables.Items.TryGetValue(int.Parse(item[9 + s]), out ItemInfo gem)) foreach (var m in gem.Mods) mods[m.Type] = mods.GetValueOrDefault(m.Type) + m.Value;
+        }
+
+        // the power of the battle team as the game counts it (Inventory.calcTeamTotalPower over CharAttrib.calcCurAttrib with the
+        // battle supporter and the king's rank modifiers for cards of his kingdom; the info tables give no teammate modifiers)
         static void UpdateZhanLi(Player p)
         {
-            int power = 0;
-            for (int i = 1; i <= 3; i++)
+            int power = 0, rank = Get(p, "rank");
+            string[] sup = Find(p.Supporters, p.Info["battleSupportCharUID1"] as string);
+            Tables.Supporters.TryGetValue(sup == null ? 0 : int.Parse(sup[1]), out CharInfo supInfo);
+            var ability = supInfo?.Abilities[int.Parse(sup[3]) >= Math.Min(supInfo.DefaultQuality + 2, Math.Max(3, supInfo.DefaultQuality)) ? 1 : 0];
+            foreach (string[] card in VersusTeam(p))
             {
-                string[] card = Find(p.Chars, p.Info["battleCharUID" + i] as string);
-                if (card == null) continue;
-                int[] v = Fighting(card);
-                power += v[0] / 10 + v[1] * 2 + v[2] + v[3];
-                for (int k = 19; k < 24; k++)
+                if (!Tables.Chars.TryGetValue(int.Parse(card[1]), out CharInfo info)) continue;
+                int ups = Math.Max(0, int.Parse(card[4]) - 1), q = QualityMulti[Math.Clamp(int.Parse(card[3]), 0, 5)];
+                int[] a = new int[4], u = new int[9];   // str vit dex lead; hpMax mpMax spMax phyAtk phyDef critical atkSpeed moveSpeed orderSpeed
+                for (int k = 0; k < 4; k++) a[k] = (info.Primary[k] + info.LevelUp[k] * ups) * q / 100 + int.Parse(card[6 + k]) + (ability?.Gain[k] ?? 0);
+                for (int k = 0; k < 9; k++) u[k] = info.Unit[k] + int.Parse(card[10 + k]);
+                u[0] += a[1] * 10 + a[0] * 2; u[3] += a[0] * 2; u[4] += a[1]; u[2] += a[3] * 2;
+                var mods = new Dictionary<string, int>();
+                for (int k = 19; k < 24; k++) EquipMods(p, card[k], mods);
+                if (ability != null) { foreach (var m in ability.Value.Mods) mods[m.Type] = mods.GetValueOrDefault(m.Type) + m.Value; EquipMods(p, sup[4], mods); EquipMods(p, sup[5], mods); }
+                if (rank > 0 && card[2] != "0" && card[2] == Get(p, "kingdomNameId").ToString())
                 {
-                    string[] item = Find(p.Items, card[k]);
-                    if (item != null) power += 10 * (1 + int.Parse(item[3])) + 5 * int.Parse(item[7]);
+                    mods["PHY_ATK_ADD"] = mods.GetValueOrDefault("PHY_ATK_ADD") + 10 + (rank - 1) * 15;
+                    mods["PHY_DEF_ADD"] = mods.GetValueOrDefault("PHY_DEF_ADD") + (rank - 1) * 10;
                 }
+                int M(string type) => mods.GetValueOrDefault(type);   // UnitAttrib.applyModifier
+                int atk = u[3] + M("PHY_ATK_ADD") + (M("PHY_ATK_MIN") + M("PHY_ATK_MAX")) / 2 + (M("PHY_ATK_ADD_LOW") + M("PHY_ATK_ADD_HIGH")) / 2;
+                int hpMax = Math.Max(1, (u[0] + M("HP_MAX_ADD")) * (100 + M("HP_MAX_GAIN")) / 100), spMax = Math.Max(1, u[2] + M("SP_MAX_ADD"));
+                int phyAtk = Math.Max(1, atk * (100 + M("PHY_ATK_PERCENT_MODIFIER")) / 100), phyDef = Math.Max(0, (u[4] + M("PHY_DEF_ADD")) * (100 + M("PHY_DEF_PERCENT_MODIFIER")) / 100);
+                int atkSpeed = Math.Max(1, u[6] * (100 + M("ATK_SPEED_GAIN")) / 100), moveSpeed = Math.Max(1, u[7] * (100 + M("MOVE_SPEED_GAIN")) / 100);
+                power = power + (int)(0.15f * hpMax + 1.25f * phyAtk * (1.0f / atkSpeed) + 1.25f * phyDef + 0.2f * spMax + 0.87f * moveSpeed);
             }
             Set(p, "totalZhanLi", power);
         }

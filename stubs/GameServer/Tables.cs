@@ -5,12 +5,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 namespace GameServer
 {
-    public class ItemInfo { public int Id, Rare, MinLevel, MaxQuality, MaxSlot; public string Class = "EQUIP", SubClass = "NONE", WeaponType, ApplyMin, ApplyMax; }
-    public class CharInfo { public int Id, KingdomNameId, DefaultQuality, InitLevel = 1; public bool Supporter; public int[] Base = { 300, 20, 5, 5, 10 }; public List<string> Weapons = new List<string>(); }
+    public class ItemInfo { public int Id, Rare, MinLevel, MaxQuality, MaxSlot; public string Class = "EQUIP", SubClass = "NONE", WeaponType, ApplyMin, ApplyMax; public List<(string Type, int Value)> Mods; }
+    public class CharInfo { public int Id, KingdomNameId, DefaultQuality, InitLevel = 1; public bool Supporter; public int[] Base = { 300, 20, 5, 5, 10 }; public List<string> Weapons = new List<string>();
+        public int[] Primary, LevelUp, Unit; public (int[] Gain, List<(string Type, int Value)> Mods)[] Abilities; }   // as the game counts power: str vit dex lead, UnitAttrib's nine
 
     // one random reward of a stage: a quantity resource (Inventory.QuantityResourceEnum: 1 cash ... 6 exp) or a thing
     public class RewardRec { public int ResourceType, InfoId, QtyMin, QtyMax, Probability; public string Kind; }
@@ -43,11 +45,14 @@ namespace GameServer
                 ForEachInfo(Path.Combine(resources, "info", "invItemInfoRes.prefab"), f => {
                     var i = new ItemInfo { Id = Int(f, "itemId"), Rare = Int(f, "rare"), MinLevel = Int(f, "minLevel"),
                         MaxQuality = Int(f, "maxQuality"), MaxSlot = Int(f, "maxSlot"), Class = Str(f, "itemClass") ?? "EQUIP", SubClass = Str(f, "itemSubClass") ?? "NONE",
-                        WeaponType = Str(f, "weaponType"), ApplyMin = Str(f, "applyItemSubClassMin"), ApplyMax = Str(f, "applyItemSubClassMax") };
+                        WeaponType = Str(f, "weaponType"), ApplyMin = Str(f, "applyItemSubClassMin"), ApplyMax = Str(f, "applyItemSubClassMax"), Mods = Mods(f, "unitAttribModifiers") };
                     Items[i.Id] = i;
                 });
                 ForEachInfo(Path.Combine(resources, "info", "charInfoRes.prefab"), f => {
                     var c = new CharInfo { Id = Int(f, "charInfoId"), KingdomNameId = Int(f, "kingdomNameId"), DefaultQuality = Int(f, "defaultQuality"), InitLevel = Math.Max(1, Int(f, "initLevel")) };
+                    c.Primary = Ints(f, "initCharPrimaryAttrib", PrimaryNames);
+                    c.LevelUp = Ints(f, "levelUpCharPrimaryAttrib", PrimaryNames);
+                    c.Unit = Ints(f, "initUnitAttrib", "hpMax", "mpMax", "spMax", "phyAtk", "phyDef", "critical", "atkSpeed", "moveSpeed", "orderSpeed");
                     if (f.TryGetProperty("initUnitAttrib", out JsonElement u))   // hpMax, phyAtk, phyDef, critical, orderSpeed
                         c.Base = new[] { Int(u, "hpMax"), Int(u, "phyAtk"), Int(u, "phyDef"), Int(u, "critical"), Int(u, "orderSpeed") };
                     if (f.TryGetProperty("weaponCategories", out JsonElement weapons) && weapons.ValueKind == JsonValueKind.Array)
@@ -56,6 +61,8 @@ namespace GameServer
                 });
                 ForEachInfo(Path.Combine(resources, "info", "supporterInfoRes.prefab"), f => {
                     var c = new CharInfo { Id = Int(f, "charInfoId"), KingdomNameId = Int(f, "kingdomNameId"), DefaultQuality = Int(f, "defaultQuality"), Supporter = true };
+                    c.Abilities = new[] { "normalAbility", "maxQualityAbility" }.Select(a => f.TryGetProperty(a, out JsonElement e)
+                        ? (Ints(e, "unitCharPrimaryAttribGain", PrimaryNames), Mods(e, "unitAttribModifiers")) : (new int[4], new List<(string, int)>())).ToArray();
                     Supporters[c.Id] = c;
                 });
                 ForEachInfo(Path.Combine(resources, "info", "stageInfoRes.prefab"), f => {
@@ -121,6 +128,23 @@ namespace GameServer
                 }
                 if (rec.ResourceType > 0 || rec.InfoId > 0) list.Add(rec);
             }
+        }
+
+        static readonly string[] PrimaryNames = { "str", "vit", "dex", "lead" };
+
+        // these fields of the object of that name (0 where missing)
+        static int[] Ints(JsonElement e, string name, params string[] fields)
+        {
+            return fields.Select(n => e.TryGetProperty(name, out JsonElement o) && o.ValueKind == JsonValueKind.Object ? Int(o, n) : 0).ToArray();
+        }
+
+        // a list of UnitAttribModifierInfo: modifierType, modifierValue
+        static List<(string, int)> Mods(JsonElement e, string name)
+        {
+            var mods = new List<(string, int)>();
+            if (e.TryGetProperty(name, out JsonElement arr) && arr.ValueKind == JsonValueKind.Array)
+                foreach (JsonElement m in arr.EnumerateArray()) mods.Add((Str(m, "modifierType"), Int(m, "modifierValue")));
+            return mods;
         }
 
         public static int Int(JsonElement e, string name)
