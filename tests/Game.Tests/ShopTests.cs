@@ -380,8 +380,12 @@ public class ShopOnlineTests : System.IDisposable
         PressRow(host, "allyScrollList", "btnAccept", 0);
         host.Execute("wait");
         Assert.Contains(Popup(140), host.Execute("screen"));
-        host.Execute("press popupTips btn2");
-        host.Execute("press allyOptionBtn radAllyList");
+
+        // the list as the server sends it: the ally is one row, and gone once removed
+        host = Camp("guanyu01", false);
+        host.Execute("press mainB btnAlly");
+        host.Execute("wait");
+        Assert.Contains("\"1/20\"", host.Execute("screen"));
         Assert.Contains("\"zhang\"", host.Execute("screen"));
         PressRow(host, "allyScrollList", "btnRemove", 0);
         host.Execute("wait");
@@ -391,16 +395,20 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
-    public void PaiHang_ranks_the_player_by_level_and_by_power()
+    public void PaiHang_boards_list_every_player_with_the_players_own_place_on_top()
     {
         Camp("caocao01");
         var host = Camp("sunquan1");
         host.Execute("press mainB btnPaiHang");
-        host.Execute("press paiHang radLevel");
-        host.Execute("wait");
-        Assert.Contains("label [287,195,90,30] \"sunqu\"", host.Execute("screen"));
-        host.Execute("press paiHang radZhanLi");
-        host.Execute("wait");
+        foreach (string board in new[] { "radTaoFa", "radLevel", "radZhanLi" })
+        {
+            host.Execute("press paiHang " + board);
+            host.Execute("wait");
+            string screen = host.Execute("screen");
+            Assert.Contains("label [193,100,90,40] \"2\"", screen);
+            Assert.Matches("label \\[\\d+,195,90,30\\] \"caoca\"", screen);
+            Assert.Matches("label \\[\\d+,235,90,30\\] \"sunqu\"", screen);
+        }
         Assert.Contains("\"" + Inv.totalZhanLi + "\"", host.Execute("screen"));
     }
 

@@ -339,6 +339,51 @@ public class VersusTests
         }
     }
 
+    [Fact]
+    public void TaoFa_fights_with_the_battle_team_it_shows_and_its_tabs_list_those_beaten_and_those_who_won()
+    {
+        var server = HostTests.StartServer();
+        try
+        {
+            var host = new GameHost(new[] { "--data", HostTests.NewDataFolder(), "--server", server.Url });
+            GameConfig.OnlineMode = true;
+            host.Execute("frames 3");
+            GameLogin(host, server.Url, "tabWeak");
+            KeepOneCard(host);
+            GameLogin(host, server.Url, "tabOther");
+            GameLogin(host, server.Url, "tabPlayer");
+            Inventory inv = Inventory.mainInstance;
+            TaoFa(host, "tabWeak");
+            // BuZheng: the card outside the team takes the second place
+            foreach (string c in new[] { "press menu btnBuZheng", "press buZhengHeadIcon btnHeadIcon2", "press buZhengRadB btnChangeChar",
+                "press zhuangBeiScrollList btnEquip", "wait" }) host.Execute(c);
+            string[] team = inv.battleCharUniqueIds.ToArray();
+            inv.exp = 10;                   // the exp at stake (the client's own check)
+            string shown = TaoFa(host, "tabWeak");
+
+            VersusMain versus = Fight(host);
+            Assert.Equal(team, versus.LeftTeam.Select(g => g.charAttrib.charUniqueId));
+            Assert.Contains("label [5,89,100,40] \"" + inv.versusLeftAttribs.Sum(a => a.spMax) + "\"", shown);
+            Assert.True(versus.IsWin);
+
+            // the tabs: those the player beat, those who beat him (none yet)
+            TaoFa(host, "tabWeak");
+            host.Execute("press taoFaA radTaoFaList3");
+            host.Execute("wait");
+            string beaten = host.Execute("screen");
+            host.Execute("press taoFaA radTaoFaList2");
+            host.Execute("wait");
+            string won = host.Execute("screen");
+            Assert.True(beaten.Contains("\"tabWeak\"") && !beaten.Contains("\"tabOther\"") && !won.Contains("\"tabWeak\""));
+            Assert.Empty(Engine.Errors);
+        }
+        finally
+        {
+            server.Stop();
+            GUIMainEventHandler.DefaultState(null);
+        }
+    }
+
     // a won versus's report: the first reward box opened and its dialog closed, the paid box offered
     static void OpenRewardBox(GameHost host, VersusMain versus)
     {
