@@ -263,7 +263,7 @@ namespace GameServer
             return reply;
         }
 
-        // ---- a card's fighting values, as the versus battle and the power ranking use them ----
+        // ---- a card's fighting values, as the versus battle uses them, and the power of the battle team ----
 
         // spMax, phyAtk, phyDef, critical, orderSpeed of a card: its info's values, its own added values and its level
         static int[] Fighting(string[] card)
