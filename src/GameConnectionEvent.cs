@@ -304,7 +304,7 @@ public class GameConnectionEvent : GameConnectionEventBase
         addPlayerSupporters(inv, playerData["playerCharSupport"] as GameLoginPlayerCharSupportData);
         updateStageProgress(inv, playerData["playerStageProgress"] as GameLoginPlayerStageProgressData);
 
-        inv.battleCharUniqueIds = new List<string> { uid(info._battleCharUID1), uid(info._battleCharUID2), uid(info._battleCharUID3) };
+        inv.battleCharUniqueIds = new List<string> { uid(info._battleCharUID1), uid(info._battleCharUID2), uid(info._battleCharUID3) }.FindAll(id => id != null);
         inv.battleSupporterUniqueId = uid(info._battleSupportCharUID1);
         inv.battleItemIds = new List<int> { info._battleItemID1, info._battleItemID2, info._battleItemID3 };
         inv.versusCharUniqueIds = new List<string> { uid(info._versusCharUID1), uid(info._versusCharUID2), uid(info._versusCharUID3) };
@@ -634,7 +634,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     {
         if (result && Inventory.mainInstance != null)
         {
-            Inventory.mainInstance.battleCharUniqueIds = new List<string> { uid(charUID1), uid(charUID2), uid(charUID3) };
+            Inventory.mainInstance.battleCharUniqueIds = new List<string> { uid(charUID1), uid(charUID2), uid(charUID3) }.FindAll(id => id != null);
             applyQuantityResource(quantityResourceData);
         }
 

@@ -504,6 +504,28 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
+    public void ZhuangBei_online_changes_the_team_twice_after_taking_a_member_out()
+    {
+        var host = Camp("sunce001");
+        string archer = Inv.charAttribArray.Single(c => c.charInfo.charInfoId == 1032).charUniqueId;
+        host.Execute("press menu btnBuZheng");
+        host.Execute("press buZhengHeadIcon btnHeadIcon3");
+        host.Execute("press buZhengRadB btnChangeChar");
+        host.Execute("press zhuangBeiEquiped btnUnequip");
+        host.Execute("wait");
+        Assert.Equal(2, Inv.battleCharUniqueIds.Count);
+
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("wait");
+        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("wait");
+        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
+        Assert.Contains(archer, Inv.battleCharUniqueIds);
+        Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+    }
+
+    [Fact]
     public void BingFu_gives_energy_in_its_hours_and_otherwise_offers_the_shops_energy()
     {
         var host = Camp("xunyu001");
