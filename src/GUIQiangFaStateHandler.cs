@@ -728,7 +728,7 @@ public class GUIQiangFaStateHandler : GUIStateHandler, PopupHandler
         }
     }
 
-    // the server's answer: the item with its new slots comes back (applied by GameConnectionEvent); the gem is gone
+    // the server's answer: the gem takes the slot and leaves the bag here, as offline (GameConnectionEvent applies the cash)
     void xiangQianServerResult(bool result, GameConnectionData quantityResourceData, GameLoginPlayerItemData playerItemData, int mode, int xiangQianResult)
     {
         if (!_waitServerResult)

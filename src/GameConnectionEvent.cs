@@ -867,7 +867,6 @@ public class GameConnectionEvent : GameConnectionEventBase
         if (result && Inventory.mainInstance != null)
         {
             applyQuantityResource(quantityResourceData);
-            addPlayerItems(Inventory.mainInstance, playerItemData);
             raiseInvChanged();
         }
     }

@@ -224,41 +224,27 @@ namespace GameServer
             return reply;
         }
 
-        // mode 1: a slot item (embedItemUID, one of its stack) goes into slot slotIndex of the equipment itemUID;
-        // mode 0: the slot item in that slot comes out, back to the bag (newItemUID)
+        // a slot item (embedItemUID, one of its stack) goes into slot slotIndex of the equipment itemUID, paid with
+        // reqMoney cash and reqGoldcoin gold coins (the game's mode: GUIQiangFaStateHandler's cost mode, CUI_LIAN_NORMAL)
         Dictionary<string, object> QiangFaXiangQian(Player p, Dictionary<string, string> f)
         {
             string[] item = Find(p.Items, f["itemUID"]);
             int slot = N(f, "slotIndex"), cash = N(f, "reqMoney"), goldcoin = N(f, "reqGoldcoin");
             if (item == null || slot < 0 || slot >= Math.Min(3, int.Parse(item[8]))) return Failed("-3");
             if (Get(p, "cash") < cash || Get(p, "goldCoin") < goldcoin) return Failed("-4");
-            string newItemUID = "0";
             var changed = new List<string[]> { item };
-            if (N(f, "mode") == 1)
-            {
-                string[] gem = Find(p.Items, f["embedItemUID"]);
-                if (gem == null || !Tables.Items.TryGetValue(int.Parse(gem[1]), out ItemInfo gemInfo) || gemInfo.Class != "SLOT_ITEM"
-                    || (Tables.Items.TryGetValue(int.Parse(item[1]), out ItemInfo itemInfo) && !Tables.Fits(gemInfo, itemInfo))) return Failed("-5");
-                if (item[9 + slot] != "0") return Failed("-6");
-                Pay(p, cash, goldcoin);
-                item[9 + slot] = gem[1];
-                Remove(p, gem[0]);
-                if (p.Items.Contains(gem)) changed.Add(gem);
-            }
-            else
-            {
-                int gemId = int.Parse(item[9 + slot]);
-                if (gemId == 0) return Failed("-5");
-                Pay(p, cash, goldcoin);
-                item[9 + slot] = "0";
-                List<string[]> back = Give(p, "item", gemId, 0, 1);
-                if (back != null) { newItemUID = back[0][0]; changed.AddRange(back); }
-            }
-            if (newItemUID == "0") newItemUID = item[0];
+            string[] gem = Find(p.Items, f["embedItemUID"]);
+            if (gem == null || !Tables.Items.TryGetValue(int.Parse(gem[1]), out ItemInfo gemInfo) || gemInfo.Class != "SLOT_ITEM"
+                || (Tables.Items.TryGetValue(int.Parse(item[1]), out ItemInfo itemInfo) && !Tables.Fits(gemInfo, itemInfo))) return Failed("-5");
+            if (item[9 + slot] != "0") return Failed("-6");
+            Pay(p, cash, goldcoin);
+            item[9 + slot] = gem[1];
+            Remove(p, gem[0]);
+            if (p.Items.Contains(gem)) changed.Add(gem);
             UpdateZhanLi(p);
             Dictionary<string, object> reply = OkWith(p);
             reply["xiangQianResult"] = "1";
-            reply["newItemUID"] = newItemUID;
+            reply["newItemUID"] = item[0];
             reply["playerItem"] = Table(StartingState.ItemColumns, changed);
             return reply;
         }

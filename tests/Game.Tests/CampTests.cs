@@ -190,7 +190,7 @@ public class CampTests
     }
 
     // menu QiangFa, a kind of card on the left, the first card of the filtered warehouse
-    static void ChooseTarget(GameHost host, string mode, string kind)
+    internal static void ChooseTarget(GameHost host, string mode, string kind)
     {
         host.Execute("press menu btnQiangFa");
         Assert.IsType<GUIQiangFaStateHandler>(Current);
@@ -200,7 +200,7 @@ public class CampTests
         Assert.IsType<GUIQiangFaStateHandler>(Current);
     }
 
-    static void ChooseJiSi(GameHost host, string group, int count)
+    internal static void ChooseJiSi(GameHost host, string group, int count)
     {
         host.Execute("press " + group + " btnChooseCard");
         Assert.IsType<GUIJiSiStateHandler>(Current);

@@ -526,6 +526,45 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
+    public void ZhuangBei_online_changes_the_team_twice_after_taking_a_member_out()
+    {
+        var host = Camp("sunce001");
+        string archer = Inv.charAttribArray.Single(c => c.charInfo.charInfoId == 1032).charUniqueId;
+        host.Execute("press menu btnBuZheng");
+        host.Execute("press buZhengHeadIcon btnHeadIcon3");
+        host.Execute("press buZhengRadB btnChangeChar");
+        host.Execute("press zhuangBeiEquiped btnUnequip");
+        host.Execute("wait");
+        Assert.Equal(2, Inv.battleCharUniqueIds.Count);
+
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("wait");
+        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("wait");
+        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
+        Assert.Contains(archer, Inv.battleCharUniqueIds);
+        Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+    }
+
+    [Fact]
+    public void QiangFa_online_embeds_a_ruby_which_leaves_the_bag_once()
+    {
+        var host = Camp("sunquan2");
+        int rubies = Inv.getItemQtyX(4013);
+        CampTests.ChooseTarget(host, "radXiangQian", "btnWuQi");
+        CampTests.ChooseJiSi(host, "qiangFaXiangQian", 1);
+        host.Execute("press qiangFaXiangQian btnXiangQian");
+        host.Execute("wait");
+        Assert.Contains(Popup(189), host.Execute("screen"));
+        Assert.Equal(rubies - 1, Inv.getItemQtyX(4013));
+
+        Camp("sunquan2", false);
+        Assert.Equal(rubies - 1, Inv.getItemQtyX(4013));
+        Assert.Contains(Inv.invItemDataArray, d => d.slotItemInfos.Any(i => i != null && i.itemId == 4013));
+    }
+
+    [Fact]
     public void BingFu_gives_energy_in_its_hours_and_otherwise_offers_the_shops_energy()
     {
         var host = Camp("xunyu001");
