@@ -998,6 +998,8 @@ public class GameConnectionEvent : GameConnectionEventBase
         {
             applyQuantityResource(get(dayLoginGiftData, "quantityResource"));
             addNewItemCharSupporter(dayLoginGiftData);
+            Inventory.mainInstance.gotDayLoginGiftCount++;
+            Inventory.mainInstance.canGotDayLoginGiftFlag = 0;
         }
 
         if (getDayLoginGiftEvent != null)
@@ -1026,6 +1028,8 @@ public class GameConnectionEvent : GameConnectionEventBase
         {
             applyQuantityResource(get(dayLoginGiftData, "quantityResource"));
             addNewItemCharSupporter(dayLoginGiftData);
+            Inventory.mainInstance.gotPayDayLoginGiftCount++;
+            Inventory.mainInstance.canGotPayDayLoginGiftFlag = 0;
         }
 
         if (getPayDayLoginGiftEvent != null)

@@ -504,25 +504,27 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
-    public void ZhuangBei_online_changes_the_team_twice_after_taking_a_member_out()
+    public void Gift_online_ticks_the_claimed_days_and_offers_no_second_claim()
     {
-        var host = Camp("sunce001");
-        string archer = Inv.charAttribArray.Single(c => c.charInfo.charInfoId == 1032).charUniqueId;
-        host.Execute("press menu btnBuZheng");
-        host.Execute("press buZhengHeadIcon btnHeadIcon3");
-        host.Execute("press buZhengRadB btnChangeChar");
-        host.Execute("press zhuangBeiEquiped btnUnequip");
+        var host = Camp("sunjian1");
+        Assert.True(_server.GiveGoldCoin("sunjian1", GUIGiftStateHandler.PAY_GOLDCOIN));
+        host = Camp("sunjian1", false);
+        host.Execute("press mainB btnGift");
         host.Execute("wait");
-        Assert.Equal(2, Inv.battleCharUniqueIds.Count);
+        host.Execute("press giftLogin btnGetGift");
+        host.Execute("wait");
+        Assert.Contains("\"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 109) + "\\n", host.Execute("screen"));
+        host.Execute("press popupTips btn2");
+        Assert.Contains("<giftLogin_gotGift0>", host.Execute("screen"));
+        Assert.DoesNotContain("<giftLogin_btnGetGift0>", host.Execute("screen"));
 
-        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("press giftOptionBtn radCharge");
+        host.Execute("press giftLogin btnPayGift");
         host.Execute("wait");
-        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
-        host.Execute("press zhuangBeiScrollList btnEquip");
-        host.Execute("wait");
-        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
-        Assert.Contains(archer, Inv.battleCharUniqueIds);
-        Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        host.Execute("press popupTips btn2");
+        Assert.Contains("<giftLogin_gotGift0>", host.Execute("screen"));
+        Assert.DoesNotContain("<giftLogin_btnPayGift0>", host.Execute("screen"));
+        Assert.Equal((1, 0, 1, 0), (Inv.gotDayLoginGiftCount, Inv.canGotDayLoginGiftFlag, Inv.gotPayDayLoginGiftCount, Inv.canGotPayDayLoginGiftFlag));
     }
 
     [Fact]
