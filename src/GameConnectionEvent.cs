@@ -809,18 +809,9 @@ public class GameConnectionEvent : GameConnectionEventBase
         addNewItemCharSupporter(endStageData);
     }
 
+    // BattleMain.useItem took the item from the bag before it asked
     private void onUseBattleItem(bool result, string itemUniqueId, int itemId)
     {
-        Inventory inv = Inventory.mainInstance;
-        if (result && inv != null)
-        {
-            InvItemData itemData = inv.getItemData(itemUniqueId);
-            if (itemData != null)
-            {
-                inv.removeInvItemQtyAtSlot(itemData, 1, true);
-            }
-        }
-
         if (useBattleItemEvent != null)
         {
             useBattleItemEvent(result, itemUniqueId, itemId);

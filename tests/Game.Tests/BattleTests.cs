@@ -9,12 +9,13 @@ public class BattleTests
 {
     const float ATTACK_X = 860, ATTACK_Y = 540;		// the attack button's centre (battle levels' HUD)
 
-    // Offline start, then what ZhengTao does for a stage: the stage is the inventory's battle stage, its levels load.
-    // A player past the battle lessons unless told otherwise.
-    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true)
+    // Offline start (or a sign-in to the server at `server`), then what ZhengTao does for a stage: the stage is the
+    // inventory's battle stage, its levels load. A player past the battle lessons unless told otherwise.
+    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true, string server = null)
     {
         Random.seed = 1;
-        var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
+        var host = new GameHost(server == null ? new[] { "--offline", "--data", HostTests.NewDataFolder() } : new[] { "--server", server, "--data", HostTests.NewDataFolder() });
+        if (server != null) VersusTests.GameLogin(host, server, "huanggai");
         inv = Inventory.mainInstance;
         for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = lessonsTaken;
         inv.battleCharUniqueIds.RemoveRange(teamSize, inv.battleCharUniqueIds.Count - teamSize);
@@ -373,6 +374,29 @@ public class BattleTests
             Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    [Fact]
+    public void A_battle_item_used_online_is_one_fewer_on_screen_and_on_the_server()
+    {
+        var server = HostTests.StartServer();
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv, server: server.Url);
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            BattleMain battle = BattleMain.findInstance;
+            for (int i = 0; i < 300 && battle.TeamUnits.All(u => u.unitAttribComponent.CurHp == u.unitAttribComponent.CurAttrib.hpMax); i++)
+                host.Execute("frames 10");		// till someone is hurt: the food heals
+            int food = inv.getItemQtyX(4010);
+            host.Execute("click 120 320");		// the item
+            host.Execute("wait");
+            Assert.Equal(food - 1, inv.getItemQtyX(4010));
+            Assert.Contains("\"" + (food - 1) + "\"", host.Execute("screen"));
+
+            VersusTests.GameLogin(host, server.Url, "huanggai");
+            Assert.Equal(food - 1, Inventory.mainInstance.getItemQtyX(4010));
+        }
+        finally { server.Stop(); Time.timeScale = 1; }
     }
 
     [Fact]
