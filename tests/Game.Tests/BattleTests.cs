@@ -391,7 +391,7 @@ public class BattleTests
             host.Execute("click 120 320");		// the item
             host.Execute("wait");
             Assert.Equal(food - 1, inv.getItemQtyX(4010));
-            Assert.Contains("\"" + (food - 1) + "\"", host.Execute("screen"));
+            Assert.Contains("guitext [130,330,8,18] \"" + (food - 1) + "\"", host.Execute("screen"));		// the item's count on the HUD
 
             VersusTests.GameLogin(host, server.Url, "huanggai");
             Assert.Equal(food - 1, Inventory.mainInstance.getItemQtyX(4010));
