@@ -304,7 +304,7 @@ public class GameConnectionEvent : GameConnectionEventBase
         addPlayerSupporters(inv, playerData["playerCharSupport"] as GameLoginPlayerCharSupportData);
         updateStageProgress(inv, playerData["playerStageProgress"] as GameLoginPlayerStageProgressData);
 
-        inv.battleCharUniqueIds = new List<string> { uid(info._battleCharUID1), uid(info._battleCharUID2), uid(info._battleCharUID3) };
+        inv.battleCharUniqueIds = new List<string> { uid(info._battleCharUID1), uid(info._battleCharUID2), uid(info._battleCharUID3) }.FindAll(id => id != null);
         inv.battleSupporterUniqueId = uid(info._battleSupportCharUID1);
         inv.battleItemIds = new List<int> { info._battleItemID1, info._battleItemID2, info._battleItemID3 };
         inv.versusCharUniqueIds = new List<string> { uid(info._versusCharUID1), uid(info._versusCharUID2), uid(info._versusCharUID3) };
@@ -634,7 +634,7 @@ public class GameConnectionEvent : GameConnectionEventBase
     {
         if (result && Inventory.mainInstance != null)
         {
-            Inventory.mainInstance.battleCharUniqueIds = new List<string> { uid(charUID1), uid(charUID2), uid(charUID3) };
+            Inventory.mainInstance.battleCharUniqueIds = new List<string> { uid(charUID1), uid(charUID2), uid(charUID3) }.FindAll(id => id != null);
             applyQuantityResource(quantityResourceData);
         }
 
@@ -809,18 +809,9 @@ public class GameConnectionEvent : GameConnectionEventBase
         addNewItemCharSupporter(endStageData);
     }
 
+    // BattleMain.useItem took the item from the bag before it asked
     private void onUseBattleItem(bool result, string itemUniqueId, int itemId)
     {
-        Inventory inv = Inventory.mainInstance;
-        if (result && inv != null)
-        {
-            InvItemData itemData = inv.getItemData(itemUniqueId);
-            if (itemData != null)
-            {
-                inv.removeInvItemQtyAtSlot(itemData, 1, true);
-            }
-        }
-
         if (useBattleItemEvent != null)
         {
             useBattleItemEvent(result, itemUniqueId, itemId);
@@ -867,7 +858,6 @@ public class GameConnectionEvent : GameConnectionEventBase
         if (result && Inventory.mainInstance != null)
         {
             applyQuantityResource(quantityResourceData);
-            addPlayerItems(Inventory.mainInstance, playerItemData);
             raiseInvChanged();
         }
     }
@@ -999,6 +989,8 @@ public class GameConnectionEvent : GameConnectionEventBase
         {
             applyQuantityResource(get(dayLoginGiftData, "quantityResource"));
             addNewItemCharSupporter(dayLoginGiftData);
+            Inventory.mainInstance.gotDayLoginGiftCount++;
+            Inventory.mainInstance.canGotDayLoginGiftFlag = 0;
         }
 
         if (getDayLoginGiftEvent != null)
@@ -1027,6 +1019,8 @@ public class GameConnectionEvent : GameConnectionEventBase
         {
             applyQuantityResource(get(dayLoginGiftData, "quantityResource"));
             addNewItemCharSupporter(dayLoginGiftData);
+            Inventory.mainInstance.gotPayDayLoginGiftCount++;
+            Inventory.mainInstance.canGotPayDayLoginGiftFlag = 0;
         }
 
         if (getPayDayLoginGiftEvent != null)

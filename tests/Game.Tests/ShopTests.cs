@@ -515,6 +515,69 @@ public class ShopOnlineTests : System.IDisposable
     }
 
     [Fact]
+    public void Gift_online_ticks_the_claimed_days_and_offers_no_second_claim()
+    {
+        var host = Camp("sunjian1");
+        Assert.True(_server.GiveGoldCoin("sunjian1", GUIGiftStateHandler.PAY_GOLDCOIN));
+        host = Camp("sunjian1", false);
+        host.Execute("press mainB btnGift");
+        host.Execute("wait");
+        host.Execute("press giftLogin btnGetGift");
+        host.Execute("wait");
+        Assert.Contains("\"" + TextResLang.get(GameConfig.TextResGroupEnum.Popup, 109) + "\\n", host.Execute("screen"));
+        host.Execute("press popupTips btn2");
+        Assert.Contains("<giftLogin_gotGift0>", host.Execute("screen"));
+        Assert.DoesNotContain("<giftLogin_btnGetGift0>", host.Execute("screen"));
+
+        host.Execute("press giftOptionBtn radCharge");
+        host.Execute("press giftLogin btnPayGift");
+        host.Execute("wait");
+        host.Execute("press popupTips btn2");
+        Assert.Contains("<giftLogin_gotGift0>", host.Execute("screen"));
+        Assert.DoesNotContain("<giftLogin_btnPayGift0>", host.Execute("screen"));
+        Assert.Equal((1, 0, 1, 0), (Inv.gotDayLoginGiftCount, Inv.canGotDayLoginGiftFlag, Inv.gotPayDayLoginGiftCount, Inv.canGotPayDayLoginGiftFlag));
+    }
+
+    [Fact]
+    public void ZhuangBei_online_changes_the_team_twice_after_taking_a_member_out()
+    {
+        var host = Camp("sunce001");
+        string archer = Inv.charAttribArray.Single(c => c.charInfo.charInfoId == 1032).charUniqueId;
+        host.Execute("press menu btnBuZheng");
+        host.Execute("press buZhengHeadIcon btnHeadIcon3");
+        host.Execute("press buZhengRadB btnChangeChar");
+        host.Execute("press zhuangBeiEquiped btnUnequip");
+        host.Execute("wait");
+        Assert.Equal(2, Inv.battleCharUniqueIds.Count);
+
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("wait");
+        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
+        host.Execute("press zhuangBeiScrollList btnEquip");
+        host.Execute("wait");
+        Assert.Equal(3, Inv.battleCharUniqueIds.Count);
+        Assert.Contains(archer, Inv.battleCharUniqueIds);
+        Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+    }
+
+    [Fact]
+    public void QiangFa_online_embeds_a_ruby_which_leaves_the_bag_once()
+    {
+        var host = Camp("sunquan2");
+        int rubies = Inv.getItemQtyX(4013);
+        CampTests.ChooseTarget(host, "radXiangQian", "btnWuQi");
+        CampTests.ChooseJiSi(host, "qiangFaXiangQian", 1);
+        host.Execute("press qiangFaXiangQian btnXiangQian");
+        host.Execute("wait");
+        Assert.Contains(Popup(189), host.Execute("screen"));
+        Assert.Equal(rubies - 1, Inv.getItemQtyX(4013));
+
+        Camp("sunquan2", false);
+        Assert.Equal(rubies - 1, Inv.getItemQtyX(4013));
+        Assert.Contains(Inv.invItemDataArray, d => d.slotItemInfos.Any(i => i != null && i.itemId == 4013));
+    }
+
+    [Fact]
     public void BingFu_gives_energy_in_its_hours_and_otherwise_offers_the_shops_energy()
     {
         var host = Camp("xunyu001");
