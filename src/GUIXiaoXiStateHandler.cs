@@ -341,6 +341,7 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
     private void onProcessMessageFlag(bool result, Dictionary<string, GameConnectionData> processMessageFlagDataList)
     {
         GameConnectionDataPool.Instance._versusMessageData = null;
+        GameConnectionDataPool.Instance._backingMessageData = null;
 
         if(result)
         {
@@ -350,6 +351,14 @@ public class GUIXiaoXiStateHandler : GUIStateHandler
             if(null != versusMessage)
             {
                 _versusMessage = VersusMessage.CreateNew(versusMessage);
+            }
+
+            GameBackingMessageData backingMessage = processMessageFlagDataList.ContainsKey("backingMessage") ? (GameBackingMessageData)processMessageFlagDataList["backingMessage"] : null;
+            GameConnectionDataPool.Instance._backingMessageData = backingMessage;
+
+            if(null != backingMessage)
+            {
+                _backingMessage = BackingMessage.CreateNew(backingMessage);
             }
         }
     }

@@ -433,6 +433,22 @@ public partial class GameConnection : MonoBehaviour
 						processMessageFlagDataList.Add ("playerVersusDetail", playerVersusDetailData);
 					}// haveVersusMessageData
 					
+					var haveBackingMessageData = jsonObject.GetField ("haveBackingMessage");
+					if(int.Parse (haveBackingMessageData.str) > 0)
+					{
+						var backingMessageObject = jsonObject.GetField("backingMessage");
+						if(GameBackingMessageData.isValidJson(backingMessageObject) == false)
+						{
+							loadDataFlag = false;
+							
+							EditorLog("Parse json [backingMessage] failed");
+							break;
+						}
+						GameBackingMessageData backingMessageData = GameBackingMessageData.CreateNew() as GameBackingMessageData;
+						backingMessageData.readJson(backingMessageObject);
+						processMessageFlagDataList.Add("backingMessage", backingMessageData);
+					}// haveBackingMessageData
+					
 					var updatedPendingResourceData = jsonObject.GetField ("updatedPendingResource");
 					if(int.Parse (updatedPendingResourceData.str) > 0)
 					{

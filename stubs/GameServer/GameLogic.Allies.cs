@@ -99,16 +99,14 @@ namespace GameServer
             return AllyTables(p, Ids(p.Allies).Concat(others));
         }
 
-        // a won stage pays its backer ally points (more from an ally), and tells them so among their system messages
+        // a won stage pays its backer ally points (more from an ally), and tells them so among their backing messages
         static void BackedBy(Player backer, Player p, bool isAlly)
         {
             int points = isAlly ? AllyBackingPoint : NonAllyBackingPoint;
             Add(backer, "allyPoint", points);
-            // "Ally / Player <nickname> won a stage with your general's help: ally points +<points>"
-            List<string[]> messages = backer.SystemMessages;
-            messages.Add(new[] { (messages.Count == 0 ? 1 : int.Parse(messages[^1][0]) + 1).ToString(), "BATTLE_RECORD",
-                (isAlly ? "\u76df\u53cb" : "\u73a9\u5bb6") + " [color#0000ff]" + p.Info["nickname"] + "[/color] \u501f\u4f60\u7684\u6b66\u5c06\u52a9\u6218\u83b7\u80dc\uff0c\u76df\u53cb\u70b9\u6570 +" + points,
-                DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+            List<string[]> messages = backer.BackingMessages;
+            messages.Add(new[] { p.Id, p.Info["nickname"] as string, backer.Id, backer.Info["nickname"] as string, points.ToString(),
+                Server.Now().ToString() });   // the last: when (backingTimeDelta is its age)
             if (messages.Count > 20) messages.RemoveAt(0);
             Add(backer, isAlly ? "lastBackingAllyCount" : "lastBackingNonAllyCount", 1);
             if (isAlly) Add(backer, "lastBackingAllyPoint", AllyBackingPoint);

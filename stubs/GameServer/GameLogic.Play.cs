@@ -23,7 +23,7 @@ namespace GameServer
         public HashSet<int> Purchased = new HashSet<int>();
         public HashSet<string> Allies = new HashSet<string>(), AllyRequests = new HashSet<string>();
         public List<string[]> VersusMessages = new List<string[]>();
-        public List<string[]> SystemMessages = new List<string[]>();       // the player's own rows of gameLogin's systemMessage
+        public List<string[]> BackingMessages = new List<string[]>();      // a stage won with this player's general, newest last
         public Dictionary<long, VersusRecord> VersusRecords = new Dictionary<long, VersusRecord>();
         public Dictionary<int, long> BingFuTaken = new Dictionary<int, long>();
         public bool PendingResource;

@@ -278,7 +278,7 @@ namespace GameServer
             return reply;
         }
 
-        // the mailbox: the versus records (newest last) with the player's totals, and the resources others changed
+        // the mailbox: the versus records (newest last) with the player's totals, the backing messages, and the resources others changed
         Dictionary<string, object> ProcessMessageFlag(Player p, Dictionary<string, string> f)
         {
             uint flag = (uint)Get(p, "msgFlag");
@@ -298,6 +298,9 @@ namespace GameServer
                         "totalVersusByWinCount", "totalVersusByLoseCash", "totalVersusByLoseFame" }.Select(k => Get(p, k).ToString()).ToArray() });
             }
             else reply["haveVersusMessage"] = "0";
+            reply["haveBackingMessage"] = p.BackingMessages.Count.ToString();
+            reply["backingMessage"] = Table(new[] { "playerId", "playerNickName", "backingPlayerId", "backingNickName", "lastBackingWinAllyPoint", "backingTimeDelta" },
+                p.BackingMessages.Select(m => m.Take(5).Append((Server.Now() - long.Parse(m[5])).ToString()).ToArray()).ToList());
             Set(p, "msgFlag", 0);
             reply["updatedPendingResource"] = p.PendingResource ? "1" : "0";
             if (p.PendingResource)

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 
 namespace GameServer
 {
@@ -113,8 +112,7 @@ namespace GameServer
             reply["playerCharSupport"] = Table(StartingState.SupporterColumns, p.Supporters);
             reply["playerItem"] = Table(StartingState.ItemColumns, p.Items);
             reply["playerStageProgress"] = Table(StartingState.StageProgressColumns, p.StageProgress);
-            reply["systemMessage"] = Table(Tables.Header("systemmessage", "systemMessage"),
-                Tables.Rows("systemmessage", "systemMessage").Concat(p.SystemMessages).ToList());
+            reply["systemMessage"] = Table(Tables.Header("systemmessage", "systemMessage"), Tables.Rows("systemmessage", "systemMessage"));
             reply["config"] = Table(new[] { "key", "strValue", "intValue", "floatValue" }, new List<string[]>());
             reply["BingFuData"] = BingFuData();
             reply["BingFuLogData"] = BingFuLog(p);

@@ -5,7 +5,7 @@ using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
-// The camp's messages (XiaoXi: the server's notices, the backer's message and ally points) and the achievements'
+// The camp's messages (XiaoXi: the server's notices, the backing message and the ally points) and the achievements'
 // reward online, through the server stand-in (started here on a free 127.0.0.1 port).
 public class SocialTests : System.IDisposable
 {
@@ -78,14 +78,14 @@ public class SocialTests : System.IDisposable
     static string Label(string text) { return "\"" + text + "\""; }
 
     [Fact]
-    public void XiaoXi_brings_the_backers_ally_points_and_then_shows_the_backing_message_with_the_notices()
+    public void XiaoXi_brings_the_backers_ally_points_and_the_backing_message_in_the_backing_tab()
     {
         var host = Start();
         string backer = SignIn("zhaoyun1"), backed = SignIn("machao02");
         Camp(host, "zhaoyun1", backer);
         Assert.Equal(0, Inv.allyPoint);
 
-        // another player wins a stage with this one's general: the ally points come with XiaoXi's request
+        // another player wins a stage with this one's general: the ally points and the message come with XiaoXi's request
         WinFirstStage("machao02", backed, Inv.playerUniqueId);
         host.Execute("press mainB btnXiaoXi");
         host.Execute("wait");
@@ -93,16 +93,9 @@ public class SocialTests : System.IDisposable
         Assert.Equal(5, Inv.allyPoint);
         string screen = host.Execute("screen");
         Assert.Contains(Label("\u793c\u7269"), screen);      // the server's notice, its coloured part drawn apart
-        Assert.DoesNotContain(Label("machao02"), screen);
-
-        // the next login brings the message among the system messages
-        Camp(host, "zhaoyun1", backer);
-        host.Execute("press mainB btnXiaoXi");
-        host.Execute("wait");
-        screen = host.Execute("screen");
-        Assert.Contains(Label("\u793c\u7269"), screen);
-        Assert.Contains(Label("machao02"), screen);
-        Assert.Contains(Label(" \u501f\u4f60\u7684\u6b66\u5c06\u52a9\u6218\u83b7\u80dc\uff0c\u76df\u53cb\u70b9\u6570 +5"), screen);
+        Assert.DoesNotContain("minutes ago", screen);
+        host.Execute("press xiaoXiA radBacking");
+        Assert.Contains(Label(@"1 minutes ago\n\n"), host.Execute("screen"));      // the backing message: its age
         Assert.Empty(Engine.Errors);
     }
 
