@@ -75,6 +75,31 @@ public class GUILoadindPageEventHandler : GUIStateHandler
     {
         _levelName = levelName;
         _battleWaveName = battleWaveName;
+        if (Inventory.mainInstance.tutorFlags[(int)Inventory.TutorLesson.PROLOGUE])
+        {
+            Application.LoadLevel("Rfo_chi_loading");
+        }
+        else
+        {
+            // a new player sees the prologue first: its end loads the stage
+            CutSceneProgramme.cutSceneEndEvent += endPrologue;
+            Application.LoadLevel("Rfo_chi_prologue");
+        }
+    }
+
+    static void endPrologue()
+    {
+        Inventory.mainInstance.tutorFlags[(int)Inventory.TutorLesson.PROLOGUE] = true;
+        if (GameConfig.OnlineMode)
+        {
+            GameSetTutorFlagCmd gameCmd = new GameSetTutorFlagCmd();
+            gameCmd._tutorLesson = Inventory.TutorLesson.PROLOGUE;
+            GameConnectionEvent.Instance.excuteCmd(gameCmd);
+        }
+        else
+        {
+            Inventory.mainInstance.saveGame();
+        }
         Application.LoadLevel("Rfo_chi_loading");
     }
 

@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-// The prologue cut scene (CutSceneProgramme1), attached in the title level with its own objects.
+// The prologue cut scene (CutSceneProgramme1), attached in the title level with its own objects, and in a level of its own
+// before a new player's first stage.
 public class CutSceneTests
 {
     static GameHost Attached()
@@ -62,6 +63,37 @@ public class CutSceneTests
         host.Execute("key Escape");
         host.Execute("click 385 410");                // Yes
         Assert.True(Engine.QuitRequested);
+    }
+
+    static void StartStage(GameHost host)
+    {
+        foreach (string c in new[] { "press menu btnMain", "press mainB btnZhengTao", "wait", "press zhengTaoA btnZhengTao" }) host.Execute(c);
+    }
+
+    [Fact]
+    public void A_new_players_first_stage_starts_with_the_prologue_whose_end_loads_it_and_the_next_stage_goes_straight_to_battle()
+    {
+        GameHost host = TutorTests.Camp(null, Inventory.TutorLesson.PROLOGUE);
+        StartStage(host);
+        Assert.Equal("Rfo_chi_prologue", host.Execute("level"));
+        host.Execute("frames 40");
+        Assert.Contains("\"Bandits ahead! Follow me, men!\"", host.Execute("screen"));
+        for (int i = 0; i < 10 && host.Execute("level") == "Rfo_chi_prologue"; i++)
+        {
+            host.Execute("click 480 100");
+            host.Execute("frames 40");
+        }
+        Assert.Equal("Rfo_chi_battle01", host.Execute("level"));
+        Assert.Equal(401, Inventory.mainInstance.battleStageInfo.stageId);
+
+        // the flag was saved: the game's next start goes from ZhengTao straight to the battle
+        host = new GameHost(new[] { "--offline", "--data", Application.persistentDataPath });
+        host.Execute("press soundPage btnOpen");
+        host.Execute("press startPage btnPressToStart");
+        host.Execute("wait");
+        StartStage(host);
+        Assert.Equal("Rfo_chi_battle01", host.Execute("level"));
+        Assert.Empty(Engine.Errors);
     }
 }
 

@@ -11,7 +11,7 @@ public class TutorTests
     static string Tip(int id) { return "\"" + TextResLang.get(GameConfig.TextResGroupEnum.GuiTutor, id) + "\""; }
 
     // the saved player in the camp with the given lessons still to take; `before` sets him up first
-    static GameHost Camp(System.Action before, params Inventory.TutorLesson[] lessonsLeft)
+    internal static GameHost Camp(System.Action before, params Inventory.TutorLesson[] lessonsLeft)
     {
         GUIMainEventHandler.DefaultState(null);
         var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
