@@ -89,6 +89,7 @@ public class GUILoadindPageEventHandler : GUIStateHandler
 
     static void endPrologue()
     {
+        CutSceneProgramme.cutSceneEndEvent -= endPrologue;
         Inventory.mainInstance.tutorFlags[(int)Inventory.TutorLesson.PROLOGUE] = true;
         if (GameConfig.OnlineMode)
         {
