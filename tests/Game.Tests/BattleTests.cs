@@ -10,13 +10,14 @@ public class BattleTests
     const float ATTACK_X = 860, ATTACK_Y = 540;		// the attack button's centre (battle levels' HUD)
 
     // Offline start, then what ZhengTao does for a stage: the stage is the inventory's battle stage, its levels load.
-    // A player past the battle lessons unless told otherwise.
-    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true)
+    // A player past the battle lessons unless told otherwise, with the battle items set in BuZheng if given.
+    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true, int[] battleItemIds = null)
     {
         Random.seed = 1;
         var host = new GameHost(new[] { "--offline", "--data", HostTests.NewDataFolder() });
         inv = Inventory.mainInstance;
         for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = lessonsTaken;
+        if (battleItemIds != null) inv.battleItemIds = battleItemIds.ToList();
         inv.battleCharUniqueIds.RemoveRange(teamSize, inv.battleCharUniqueIds.Count - teamSize);
         inv.battleStageInfo = inv.stageInfoRes.getStage(stageId);
         inv.battleEndLevelName = "Rfo_chi_camp";
@@ -141,6 +142,21 @@ public class BattleTests
             Assert.Equal(BattleMain.InterfaceState.LOSING, battle.State);
             FinishReport(host, false);
             Assert.False(inv.isStageCleared(401));
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    [Fact]
+    public void An_item_set_in_the_second_slot_is_offered_in_battle_and_used_from_its_button()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv, battleItemIds: new[] { 4010, 4011, 0 });
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            int tea = inv.getItemQtyX(4011);
+            host.Execute("click 270 320");		// the second item
+            Assert.Equal(tea - 1, inv.getItemQtyX(4011));
             Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
@@ -358,7 +374,7 @@ public class BattleTests
             host.Execute("click 480 400");
             Assert.Contains(Lesson(9), LessonScreen(host));
             int food = inv.getItemQtyX(4010);
-            host.Execute("click 120 320");		// the item
+            host.Execute("click 200 320");		// the item
             Assert.Equal(food - 1, inv.getItemQtyX(4010));
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(BattleMain.InputControls.ALL, battle.EnabledInputControls);
