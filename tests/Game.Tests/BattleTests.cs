@@ -10,14 +10,16 @@ public class BattleTests
     const float ATTACK_X = 860, ATTACK_Y = 540;		// the attack button's centre (battle levels' HUD)
 
     // Offline start (or a sign-in to the server at `server`), then what ZhengTao does for a stage: the stage is the
-    // inventory's battle stage, its levels load. A player past the battle lessons unless told otherwise.
-    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true, string server = null)
+    // inventory's battle stage, its levels load. A player past the battle lessons unless told otherwise, with the battle
+    // items set in BuZheng if given.
+    static GameHost StartStage(int stageId, out Inventory inv, int teamSize = 3, bool lessonsTaken = true, string server = null, int[] battleItemIds = null)
     {
         Random.seed = 1;
         var host = new GameHost(server == null ? new[] { "--offline", "--data", HostTests.NewDataFolder() } : new[] { "--server", server, "--data", HostTests.NewDataFolder() });
         if (server != null) VersusTests.GameLogin(host, server, "huanggai");
         inv = Inventory.mainInstance;
         for (int i = 0; i < inv.tutorFlags.Length; i++) inv.tutorFlags[i] = lessonsTaken;
+        if (battleItemIds != null) inv.battleItemIds = battleItemIds.ToList();
         inv.battleCharUniqueIds.RemoveRange(teamSize, inv.battleCharUniqueIds.Count - teamSize);
         inv.battleStageInfo = inv.stageInfoRes.getStage(stageId);
         inv.battleEndLevelName = "Rfo_chi_camp";
@@ -142,6 +144,21 @@ public class BattleTests
             Assert.Equal(BattleMain.InterfaceState.LOSING, battle.State);
             FinishReport(host, false);
             Assert.False(inv.isStageCleared(401));
+            Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
+        }
+        finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
+    }
+
+    [Fact]
+    public void An_item_set_in_the_second_slot_is_offered_in_battle_and_used_from_its_button()
+    {
+        try
+        {
+            GameHost host = StartStage(401, out Inventory inv, battleItemIds: new[] { 4010, 4011, 0 });
+            RunUntil(host, BattleMain.InterfaceState.RUNNING, false);
+            int tea = inv.getItemQtyX(4011);
+            host.Execute("click 270 320");		// the second item
+            Assert.Equal(tea - 1, inv.getItemQtyX(4011));
             Assert.DoesNotContain(Engine.Errors, e => e.Contains("Exception"));
         }
         finally { GameConfig.OnlineMode = true; Time.timeScale = 1; }
@@ -359,7 +376,7 @@ public class BattleTests
             host.Execute("click 480 400");
             Assert.Contains(Lesson(9), LessonScreen(host));
             int food = inv.getItemQtyX(4010);
-            host.Execute("click 120 320");		// the item
+            host.Execute("click 200 320");		// the item
             Assert.Equal(food - 1, inv.getItemQtyX(4010));
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(BattleMain.InputControls.ALL, battle.EnabledInputControls);
@@ -388,10 +405,10 @@ public class BattleTests
             for (int i = 0; i < 300 && battle.TeamUnits.All(u => u.unitAttribComponent.CurHp == u.unitAttribComponent.CurAttrib.hpMax); i++)
                 host.Execute("frames 10");		// till someone is hurt: the food heals
             int food = inv.getItemQtyX(4010);
-            host.Execute("click 120 320");		// the item
+            host.Execute("click 200 320");		// the item
             host.Execute("wait");
             Assert.Equal(food - 1, inv.getItemQtyX(4010));
-            Assert.Contains("guitext [130,330,8,18] \"" + (food - 1) + "\"", host.Execute("screen"));		// the item's count on the HUD
+            Assert.Contains("guitext [210,330,8,18] \"" + (food - 1) + "\"", host.Execute("screen"));		// the item's count on the HUD
 
             VersusTests.GameLogin(host, server.Url, "huanggai");
             Assert.Equal(food - 1, Inventory.mainInstance.getItemQtyX(4010));
