@@ -53,8 +53,8 @@ namespace GameServer
                     c.Primary = Ints(f, "initCharPrimaryAttrib", PrimaryNames);
                     c.LevelUp = Ints(f, "levelUpCharPrimaryAttrib", PrimaryNames);
                     c.Unit = Ints(f, "initUnitAttrib", "hpMax", "mpMax", "spMax", "phyAtk", "phyDef", "critical", "atkSpeed", "moveSpeed", "orderSpeed");
-                    if (f.TryGetProperty("initUnitAttrib", out JsonElement u))   // hpMax, phyAtk, phyDef, critical, orderSpeed
-                        c.Base = new[] { Int(u, "hpMax"), Int(u, "phyAtk"), Int(u, "phyDef"), Int(u, "critical"), Int(u, "orderSpeed") };
+                    if (f.TryGetProperty("initUnitAttrib", out _))   // hpMax, phyAtk, phyDef, critical, orderSpeed
+                        c.Base = new[] { c.Unit[0], c.Unit[3], c.Unit[4], c.Unit[5], c.Unit[8] };
                     if (f.TryGetProperty("weaponCategories", out JsonElement weapons) && weapons.ValueKind == JsonValueKind.Array)
                         foreach (JsonElement w in weapons.EnumerateArray()) if (Str(w, "weaponType") != null) c.Weapons.Add(Str(w, "weaponType"));
                     Chars[c.Id] = c;
