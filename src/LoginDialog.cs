@@ -415,6 +415,7 @@ public class LoginDialog : LanguageUI
 		}
 		if( canMakeRequest() ) 
 		{
+			show();
 			StartCoroutine( requestNonce() );
             return true;
 		}

@@ -197,5 +197,13 @@ public class SignInTests : IDisposable
         host.Execute("wait");
         Assert.Equal("Rfo_chi_begin", host.Execute("level"));
         Assert.False(LoginAccount.isTokenValid());
+
+        // the login form keeps the account: logging in again in the same run reaches the camp
+        Assert.Equal("ok", host.Execute("press startPage btnPressToStart"));
+        host.Execute("press login btnLogin");
+        host.Execute("wait");
+        Assert.Equal("ok", host.Execute("press bypassListA btnYes"));
+        host.Execute("wait");
+        Assert.Equal("Rfo_chi_camp", host.Execute("level"));
     }
 }
