@@ -61,6 +61,12 @@ public class SignInTests : IDisposable
     {
         Register(host, username, username.Substring(0, 5));
         Assert.Equal("ok", host.Execute("press popupTips btn2"));
+        LoginAndEnter(host);
+    }
+
+    // log in with the account the login screen holds and enter the first realm
+    static void LoginAndEnter(GameHost host)
+    {
         host.Execute("press login btnLogin");
         host.Execute("wait");
         Assert.Equal("ok", host.Execute("press bypassListA btnYes"));
@@ -200,10 +206,7 @@ public class SignInTests : IDisposable
 
         // the login form keeps the account: logging in again in the same run reaches the camp
         Assert.Equal("ok", host.Execute("press startPage btnPressToStart"));
-        host.Execute("press login btnLogin");
-        host.Execute("wait");
-        Assert.Equal("ok", host.Execute("press bypassListA btnYes"));
-        host.Execute("wait");
+        LoginAndEnter(host);
         Assert.Equal("Rfo_chi_camp", host.Execute("level"));
     }
 }
