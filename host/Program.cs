@@ -177,7 +177,12 @@ public class GameHost
         string line;
         while ((line = Console.In.ReadLine()) != null)
         {
-            string answer = host.Execute(line);
+            string answer;
+            try { answer = host.Execute(line); }
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                answer = "bad argument: " + e.Message;
+            }
             Console.Out.WriteLine(answer);
             Console.Out.Flush();
             if (line.Trim() == "quit" || Engine.QuitRequested) break;

@@ -35,6 +35,20 @@ public class HostTests
     }
 
     [Fact]
+    public void A_command_with_a_bad_argument_is_answered_and_the_host_reads_on()
+    {
+        TextReader stdin = System.Console.In;
+        TextWriter stdout = System.Console.Out;
+        var answers = new StringWriter();
+        System.Console.SetIn(new StringReader("frames many\nlevel\nquit\n"));
+        System.Console.SetOut(answers);
+        try { GameHost.Main(new[] { "--data", NewDataFolder() }); }
+        finally { System.Console.SetIn(stdin); System.Console.SetOut(stdout); }
+        Assert.StartsWith("bad argument", answers.ToString());
+        Assert.EndsWith("Rfo_chi_begin\nbye\n", answers.ToString().Replace("\r", ""));
+    }
+
+    [Fact]
     public void A_remapped_button_is_kept_in_player_prefs_and_read_through_its_new_key()
     {
         new GameHost(new[] { "--data", NewDataFolder() });
