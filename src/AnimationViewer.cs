@@ -106,6 +106,7 @@ public class AnimationViewer : MonoBehaviour {
 				// if time changed - sample it
 				if (newAnimTime != animTime){
 					animTime = newAnimTime;
+					animState.time = animTime;
 					gameObject.SampleAnimation(animState.clip, animTime);
 				}
 			}else{
