@@ -480,7 +480,7 @@ public class BattleMain : MonoBehaviour {
 			if (useSkillEnable != skillButton.enabled) {
 				skillButton.SetEnable(useSkillEnable);
 			}
-			float useSkillRamainTime = playerUnit.unitAttribComponent.getRemainUseSkillTime(0, playerUnitCharAttrib.charInfo.skillAttacks[0]);
+			float useSkillRamainTime = playerUnitCharAttrib.charInfo.skillAttacks.Length > 0 ? playerUnit.unitAttribComponent.getRemainUseSkillTime(0, playerUnitCharAttrib.charInfo.skillAttacks[0]) : 0f;
 			int useSkillRamainSec = useSkillRamainTime>0? Mathf.FloorToInt(useSkillRamainTime) : -1;
 			if (lastSkillCooldownTime != useSkillRamainSec) {
 				lastSkillCooldownTime = useSkillRamainSec;
@@ -1250,6 +1250,7 @@ public class BattleMain : MonoBehaviour {
     foreach(CharAttrib charAttrib in charAttribToFree) {
       charAttrib.freeRes();
     }
+    charAttribToFree.Clear();
   }
   
   public bool switchPlayer(int teamMemberIndex) {
@@ -2018,7 +2019,7 @@ public class BattleMain : MonoBehaviour {
   }
   
   private bool canUsePlayerSkill() {
-    return playerUnit != null && playerUnit.unitAttribComponent.canPaySkillCost(0, playerUnitCharAttrib.charInfo.skillAttacks[0]);
+    return playerUnit != null && playerUnitCharAttrib.charInfo.skillAttacks.Length > 0 && playerUnit.unitAttribComponent.canPaySkillCost(0, playerUnitCharAttrib.charInfo.skillAttacks[0]);
   }
 
   private bool canUseSupporterSkill() {
