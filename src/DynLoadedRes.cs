@@ -88,7 +88,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath {
 
 				if (!errorFlag) {
 					loadVars.loadResStep = loadResStepDebug = 2;
-					loadVars.loadingParent = 0;
+					loadVars.loadingParent = dependentParents.Length;
 					
 					string resPath = resourcesLoadPath ();
 					TextAsset resBinary = Resources.Load (resPath, typeof(TextAsset)) as TextAsset;
@@ -129,7 +129,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath {
 						loadVars.loadedAssetBundle = null;
 					}
 
-					if (loadVars.loadResStep == 1) {
+					if (loadVars.loadResStep == 1 || loadVars.loadResStep == 2) {
 						for (--loadVars.loadingParent; loadVars.loadingParent >= 0; --loadVars.loadingParent) {
 							dependentParents [loadVars.loadingParent].freeRes ();
 						}
@@ -161,9 +161,9 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath {
 					}
 
 					loadVars.loadResStep = loadResStepDebug = INIT_STEP;
-				}
-				foreach (DynLoadedRes p in dependentParents) {
-					p.freeRes ();
+					foreach (DynLoadedRes p in dependentParents) {
+						p.freeRes ();
+					}
 				}
 			}
 		}
@@ -195,7 +195,7 @@ public abstract class DynLoadedRes : MonoBehaviour, IStoreAssetPath {
 	}
 
 	protected virtual string wwwUrl () {
-		return WWW.EscapeURL (string.Format (wwwUrlFormatStr, gameVersion, runtimePlatformDirParam, Application.unityVersion, assetPath));
+		return Uri.EscapeUriString (string.Format (wwwUrlFormatStr, gameVersion, runtimePlatformDirParam, Application.unityVersion, assetPath));
 	}
 
 	protected virtual string resourcesLoadPath () {

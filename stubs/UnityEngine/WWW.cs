@@ -80,7 +80,6 @@ namespace UnityEngine
         }
         public static int InFlight { get { lock (s_inFlight) return s_inFlight.Count; } }
 
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
         public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace("+", " ")); }
         public void Dispose() { }
     }
