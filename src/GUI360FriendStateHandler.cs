@@ -370,7 +370,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
         Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
         return false;
       }
-      JSONObject status = root.GetField("status");
+      JSONObject status = data.GetField("status");
       if (status != null && status.str == "1")
         return true;
     }
@@ -408,10 +408,10 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
       }
       int inviters = 0;
       int appInviters = 0;
-      JSONObject invitersField = root.GetField("inviters");
+      JSONObject invitersField = data.GetField("inviters");
       if (invitersField != null && invitersField.str != "0")
         inviters = int.Parse(invitersField.str);
-      JSONObject appInvitersField = root.GetField("app_inviters");
+      JSONObject appInvitersField = data.GetField("app_inviters");
       if (appInvitersField != null && appInvitersField.str != "0")
         appInviters = int.Parse(appInvitersField.str);
       return inviters + appInviters;
