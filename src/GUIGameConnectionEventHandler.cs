@@ -83,7 +83,10 @@ public class GUIGameConnectionEventHandler : GUIStateHandler, PopupHandler
                     if (GUIPopupWaitServerStateHandler.Instance != null)
                         GUIPopupWaitServerStateHandler.Instance.hide();
                     else
+                    {
                         GUIMain.Instance.setNonFreezableComponentGroup(string.Empty);
+                        GUIMain.Instance.setFreezeGUI(false);
+                    }
 
                     _flagFreezeGUI = false;
                 }
