@@ -347,7 +347,7 @@ public class GUIMain : MonoBehaviour
             if (group._listItemGroup)
             {
                 scrollByDrag(group);
-                GUI.BeginScrollView(new Rect(0, 0, group._groupRect.width, group._groupRect.height), new Vector2(-group._listItemDetail._scrolledX, -group._listItemDetail._scrolledY), new Rect(0, 0, group._groupRect.width, group._groupRect.height));
+                GUI.BeginScrollView(new Rect(0, 0, group._groupRect.width, group._groupRect.height), new Vector2(-group._listItemDetail._scrolledX, -group._listItemDetail._scrolledY), new Rect(0, 0, Mathf.Max(group._groupRect.width, group._listItemDetail._curItemCount * Mathf.Abs(group._listItemDetail._nextItemDeltaX)), Mathf.Max(group._groupRect.height, group._listItemDetail._curItemCount * Mathf.Abs(group._listItemDetail._nextItemDeltaY))), GUIStyle.none, GUIStyle.none);
             }
             drawGUIComponentGroup(group);
             if (group._listItemGroup)

@@ -508,6 +508,10 @@ namespace UnityEngine
         {
             return BeginScrollView(position, scrollPosition, viewRect);
         }
+        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar)
+        {
+            return BeginScrollView(position, scrollPosition, viewRect);
+        }
         public static void EndScrollView() { EndGroup(); }
         public static void EndScrollView(bool handleScrollWheel) { EndGroup(); }
     }
