@@ -132,6 +132,9 @@ public static class GameConfig {
 		"http://s1.ws.publisher.example/account/",//SERVER_DALDARIO    
 		"http://s1.ws.publisher.example/account/",//SERVER_GAMEVIEW_GOOGLE_PLAY	
 		"http://s1.ws.publisher.example/account/",//SERVER_GAMEVIEW_MOL_PLAY
+		DefaultLoginLink, //SERVER_FUNIMAX
+		DefaultLoginLink, //SERVER_FUNIMAX_APPSTORE
+		DefaultLoginLink, //SERVER_PLAY168
     };
     
     
@@ -153,6 +156,9 @@ public static class GameConfig {
 		"http://s1.ws.publisher.example/gamelogic/", //SERVER_DALDARIO
 		"http://s1.ws.publisher.example/gamelogic/",//SERVER_GAMEVIEW_GOOGLE_PLAY
 		"http://s1.ws.publisher.example/gamelogic/",//SERVER_GAMEVIEW_MOL_PLAY
+		DefaultGameConnectionLink, //SERVER_FUNIMAX
+		DefaultGameConnectionLink, //SERVER_FUNIMAX_APPSTORE
+		DefaultGameConnectionLink, //SERVER_PLAY168
     };
 	
 
@@ -174,6 +180,9 @@ public static class GameConfig {
 		null, //SERVER_DALDARIO 
 		"http://play.google.com/store/apps/details?id=com.gv.threekingdom.cht", //SERVER_GAMEVIEW_GOOGLE_PLAY
 		null, //SERVER_GAMEVIEW_MOL_PLAY
+		null, //SERVER_FUNIMAX
+		null, //SERVER_FUNIMAX_APPSTORE
+		null, //SERVER_PLAY168
 	};
 
 	public static string[] DiscussLink = {
@@ -194,6 +203,9 @@ public static class GameConfig {
 		null, //SERVER_DALDARIO
 		null, //SERVER_GAMEVIEW_GOOGLE_PLAY
 		null, //SERVER_GAMEVIEW_MOL_PLAY
+		null, //SERVER_FUNIMAX
+		null, //SERVER_FUNIMAX_APPSTORE
+		null, //SERVER_PLAY168
 	};
 
  
