@@ -65,7 +65,7 @@ public class GameConfigData : GameConnectionData
 			obj._key = list[index++].str;
 			obj._strValue = list[index++].str;
 			obj._intValue = int.Parse(list[index++].str);
-			obj._floatValue = float.Parse(list[index++].str);
+			obj._floatValue = float.Parse(list[index++].str, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		
 		return this;
