@@ -262,7 +262,7 @@ public partial class GameConnection : MonoBehaviour
                 for (int i = 0; i < 1; i++)
                 {
                     JSONObject itemmallBoxGroupObject = jsonObject.GetField("itemmallBoxGroupData");
-                    if (!GameItemmallEggPoolData.isValidJson(itemmallBoxGroupObject))
+                    if (!GameItemmallBoxGroupData.isValidJson(itemmallBoxGroupObject))
                     {
                         loadDataFlag = false;
                         EditorLog("Parse json [itemmallBoxGroupData] failed");
