@@ -150,6 +150,10 @@ public partial class GameConnection : MonoBehaviour
 		// load data
 		if (_www.error != null)
 		{
+			this.EditorLog(_www.error); 
+			GUIPopupStateHandler.Instance.removePopup("login");
+			OnGameLogin(false, null, null);
+			OnResultState(ResultState.STATE_NETWORK_ERROR); 
 		}
 		else
 		{
@@ -259,7 +263,6 @@ public partial class GameConnection : MonoBehaviour
                     {
                         
                         JSONObject bingfuDataObject = jsonObject.GetField("BingFuData");
-                        bingfuDataObject            = null;
                         
                         if (!GameBingFuListData.isValidJson(bingfuDataObject))
                         {
