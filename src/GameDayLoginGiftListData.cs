@@ -40,8 +40,8 @@ public class GameDayLoginGiftListData : GameConnectionData
 			return false;
 		}
 		
-		if(json.list.Count == 1 &&
-		   json[0].list.Count == 1 && json[0].str == null)
+		if(json.list.Count == 2 &&
+		   json[1].list.Count == 1 && json[1][0].type == JSONObject.Type.NULL)
 		{
 			return true;
 		}
@@ -54,6 +54,12 @@ public class GameDayLoginGiftListData : GameConnectionData
 		base.readJson( json );
 		
 		_dataList = new List<Data>();
+		
+		if(json.list.Count == 2 &&
+		   json[1].list.Count == 1 && json[1][0].type == JSONObject.Type.NULL)
+		{
+			return this;
+		}
 		
 		for(int i = 1 ; i < json.list.Count ; ++i)
 		{
