@@ -816,6 +816,7 @@ public class Inventory : MonoBehaviour, ISaveSerializable
         if (!newInvItemData.isQtyItem) { //assuming qty = 1 or 0
             if (allowFewer || !isInvBagSizeFull())
                 return addInvItemNewSlot(newInvItemData);
+            return false; //not modified, unable to expand
         }
 
         //2. add qty to existing InvItemData, if any
@@ -868,6 +869,7 @@ public class Inventory : MonoBehaviour, ISaveSerializable
 			InvItemData newInvItemData = InvItemData.createItemData(itemInfo, itemQty, itemQuality);
 			addInvItemNewSlot(newInvItemData);
         }
+        else if (tmpIter > 0) return 0;
         return itemQty;
     }
 
