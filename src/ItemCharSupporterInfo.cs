@@ -432,7 +432,10 @@ public class ItemCharSupporterInfo
                                 return true;
                             }
                         }
-                        attrPtr++;
+                        if (!isAtkAdd || phyAtkAddAscend == 1)
+                        {
+                            attrPtr++;
+                        }
                     }
                 }
             }
