@@ -146,6 +146,7 @@ public class OfflineManager : MonoBehaviour {
 			
 			callback(true, null, buyItemmallData);
 			Inventory.mainInstance.saveGame();
+			return;
 		} else {
 			if(thisItemmallData._eggPoolGroupId > 0) {
 				List<GameItemmallEggPoolData.Data> tmpItemmallEggPoolDataList = new List<GameItemmallEggPoolData.Data>();
@@ -216,6 +217,9 @@ public class OfflineManager : MonoBehaviour {
 				return;
 			}
 		}
+		inv.addQuantityResource(Inventory.QuantityResourceEnum.CASH, isPromote ? thisItemmallData._promoteCostCash : thisItemmallData._costCash);
+		inv.addQuantityResource(Inventory.QuantityResourceEnum.GOLDCOIN, isPromote ? thisItemmallData._promoteCostGoldcoin : thisItemmallData._costGoldcoin);
+		callback(false, null, null);
 	}
 
 	public bool addItemCharSupporter(string type, int itemOrCharInfoId, int quality, int qty) {
