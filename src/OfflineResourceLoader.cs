@@ -27,7 +27,12 @@ public class OfflineResourceLoader : MonoBehaviour {
 
         TextAsset itemmallFileAsset = (TextAsset)Resources.Load("offline/itemmall",typeof(TextAsset));
         if(itemmallFileAsset != null && itemmallFileAsset.text.Length > 0) {
-            JSONObject itemmallFileObject = new JSONObject(validDataSignatureFromServer(itemmallFileAsset.text));
+            string itemmallText = validDataSignatureFromServer(itemmallFileAsset.text);
+            if (itemmallText == null) {
+                Debug.Log("Fail load resource");
+                yield break;
+            }
+            JSONObject itemmallFileObject = new JSONObject(itemmallText);
             JSONObject itemmallObject = itemmallFileObject.GetField("itemmallData");
             GameItemmallData itemmallData = (GameItemmallData)GameItemmallData.CreateNew();
             itemmallData.readJson(itemmallObject);
@@ -60,7 +65,12 @@ public class OfflineResourceLoader : MonoBehaviour {
         
         TextAsset itemmallEggPoolFileAsset = (TextAsset)Resources.Load("offline/itemmalleggpool",typeof(TextAsset));
         if(itemmallEggPoolFileAsset != null && itemmallEggPoolFileAsset.text.Length > 0) {
-            JSONObject itemmallEggPoolFileObject = new JSONObject(validDataSignatureFromServer(itemmallEggPoolFileAsset.text));
+            string itemmallEggPoolText = validDataSignatureFromServer(itemmallEggPoolFileAsset.text);
+            if (itemmallEggPoolText == null) {
+                Debug.Log("Fail load resource");
+                yield break;
+            }
+            JSONObject itemmallEggPoolFileObject = new JSONObject(itemmallEggPoolText);
             JSONObject itemmallEggPoolObject = itemmallEggPoolFileObject.GetField("itemmallEggPoolData");
             GameItemmallEggPoolData itemmallEggPoolData = (GameItemmallEggPoolData)GameItemmallEggPoolData.CreateNew();
             itemmallEggPoolData.readJson(itemmallEggPoolObject);
@@ -80,7 +90,12 @@ public class OfflineResourceLoader : MonoBehaviour {
         
         TextAsset itemmallBoxGroupFileAsset = (TextAsset)Resources.Load("offline/itemmallboxgroup",typeof(TextAsset));
         if(itemmallBoxGroupFileAsset != null && itemmallBoxGroupFileAsset.text.Length > 0) {
-            JSONObject itemmallBoxGroupFileObject = new JSONObject(validDataSignatureFromServer(itemmallBoxGroupFileAsset.text));
+            string itemmallBoxGroupText = validDataSignatureFromServer(itemmallBoxGroupFileAsset.text);
+            if (itemmallBoxGroupText == null) {
+                Debug.Log("Fail load resource");
+                yield break;
+            }
+            JSONObject itemmallBoxGroupFileObject = new JSONObject(itemmallBoxGroupText);
             JSONObject itemmallBoxGroupObject = itemmallBoxGroupFileObject.GetField("itemmallBoxGroupData");
             GameItemmallBoxGroupData itemmallBoxGroupData = (GameItemmallBoxGroupData)GameItemmallBoxGroupData.CreateNew();
             itemmallBoxGroupData.readJson(itemmallBoxGroupObject);
@@ -101,7 +116,12 @@ public class OfflineResourceLoader : MonoBehaviour {
         TextAsset achievementFileAsset = (TextAsset)Resources.Load("offline/achievement", typeof(TextAsset));
         if(achievementFileAsset != null && achievementFileAsset.text.Length>0) {
 
-            JSONObject achievementFileObject = new JSONObject(validDataSignatureFromServer(achievementFileAsset.text));
+            string achievementText = validDataSignatureFromServer(achievementFileAsset.text);
+            if (achievementText == null) {
+                Debug.Log("Fail load resource");
+                yield break;
+            }
+            JSONObject achievementFileObject = new JSONObject(achievementText);
             JSONObject achievementOwnCharSupporterObject = achievementFileObject.GetField("ownCharSupporter");
             GameAchievementOwnCharSupporterData ownCharSupporterData = (GameAchievementOwnCharSupporterData)GameAchievementOwnCharSupporterData.CreateNew();
             ownCharSupporterData.readJson(achievementOwnCharSupporterObject);
@@ -136,7 +156,12 @@ public class OfflineResourceLoader : MonoBehaviour {
         
         TextAsset dayLoginGiftListFileAsset = (TextAsset)Resources.Load("offline/daylogin",typeof(TextAsset));
         if(dayLoginGiftListFileAsset != null && dayLoginGiftListFileAsset.text.Length > 0) {
-            JSONObject dayLoginGiftListFileObject = new JSONObject(validDataSignatureFromServer(dayLoginGiftListFileAsset.text));
+            string dayLoginGiftListText = validDataSignatureFromServer(dayLoginGiftListFileAsset.text);
+            if (dayLoginGiftListText == null) {
+                Debug.Log("Fail load resource");
+                yield break;
+            }
+            JSONObject dayLoginGiftListFileObject = new JSONObject(dayLoginGiftListText);
             JSONObject dayLoginGiftListObject = dayLoginGiftListFileObject.GetField("dayLoginGiftList");
             GameDayLoginGiftListData dayLoginGiftListData = (GameDayLoginGiftListData)GameDayLoginGiftListData.CreateNew();
             dayLoginGiftListData.readJson(dayLoginGiftListObject);
@@ -156,7 +181,12 @@ public class OfflineResourceLoader : MonoBehaviour {
         
         TextAsset dayLoginGiftListFileAsset = (TextAsset)Resources.Load("offline/paydaylogin",typeof(TextAsset));
         if(dayLoginGiftListFileAsset != null && dayLoginGiftListFileAsset.text.Length > 0) {
-            JSONObject dayLoginGiftListFileObject = new JSONObject(validDataSignatureFromServer(dayLoginGiftListFileAsset.text));
+            string dayLoginGiftListText = validDataSignatureFromServer(dayLoginGiftListFileAsset.text);
+            if (dayLoginGiftListText == null) {
+                Debug.Log("Fail load resource");
+                yield break;
+            }
+            JSONObject dayLoginGiftListFileObject = new JSONObject(dayLoginGiftListText);
             JSONObject dayLoginGiftListObject = dayLoginGiftListFileObject.GetField("dayLoginGiftList");
             GameDayLoginGiftListData dayLoginGiftListData = (GameDayLoginGiftListData)GameDayLoginGiftListData.CreateNew();
             dayLoginGiftListData.readJson(dayLoginGiftListObject);
