@@ -98,6 +98,10 @@ public class ParticleProgramme : MonoBehaviour {
 		}
 	}
 	
+	private void OnDestroy() {
+		Destroy();
+	}
+	
 	protected void Destroy() {
 		foreach(ParticleProgramme.ProgrammeAction action in destroyAction) {
 			action.execute(this);
