@@ -39,8 +39,8 @@ public class PlayerBingFuListData : GameConnectionData
 			return false;
 		}
 		
-		if(json.list.Count == 1 &&
-		   json[0].list.Count == 1 && json[0].str == null)
+		if(json.list.Count == 2 &&
+		   json[1].list.Count == 1 && json[1][0].type == JSONObject.Type.NULL)
 		{
 			Debug.Log("json array dont contain data");
 			
@@ -58,6 +58,9 @@ public class PlayerBingFuListData : GameConnectionData
 		
 		for(int i = 1 ; i < json.list.Count ; ++i)
 		{
+			if(json[i].list.Count == 1 && json[i][0].type == JSONObject.Type.NULL)
+				continue;
+			
 			Data obj = new Data();
 			_dataList.Add(obj);
 			
