@@ -412,10 +412,15 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker
 				return;
 			}
 		}
-		if (!string.IsNullOrEmpty(curSkillInfo.endAnimationName)) {
-			playAnimation(curSkillInfo.endAnimationName);
-		}
+		string endAnimationName = curSkillInfo.endAnimationName;
 		startAction(ActionEnum.IDLE);
+		if (!string.IsNullOrEmpty(endAnimationName)) {
+			playAnimation(endAnimationName);
+			string idleAnimationName = ActionEnumInfo.table[(int)ActionEnum.IDLE].animationName;
+			if (animation != null && animation[idleAnimationName] != null) {
+				animation.PlayQueued(idleAnimationName);
+			}
+		}
 	}
 
 	// 技能時間：最後的事件或位移曲線的結束，動畫較長則以動畫為準
