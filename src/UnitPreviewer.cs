@@ -41,6 +41,7 @@ public class UnitPreviewer : MonoBehaviour
 	{
 		hasPendingChar = false;
 		pendingChar = null;
+		loadingCharInProgress = false;
 		freeCurUnit ();
 	}
 	
