@@ -649,8 +649,8 @@ public partial class GameConnection : MonoBehaviour
                 string productName = Util.DecodeEncodedNonAsciiCharacters(jsonObject.GetField("productName").str);
                 string orderGuid = jsonObject.GetField("orderGuid").str;
 
-                float priceUSD = float.Parse(jsonObject.GetField("priceUSD").str);
-                float priceRMB = float.Parse(jsonObject.GetField("priceRMB").str);
+                float priceUSD = float.Parse(jsonObject.GetField("priceUSD").str, System.Globalization.CultureInfo.InvariantCulture);
+                float priceRMB = float.Parse(jsonObject.GetField("priceRMB").str, System.Globalization.CultureInfo.InvariantCulture);
                 
                 OnOrderProduct(true, payMethod, productIdentifier, productName, orderGuid, priceUSD, priceRMB);
             }
