@@ -73,7 +73,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
     if (popupId == "InviteFriend" && buttonType == PopupButtonType.OK && this._selectedListInfo != null)
     {
       this.inviteFriend(this._selectedListInfo);
-      this._selectedListInfo = (GUI360FriendStateHandler.ListInfo) null;
+      this._selectedListInfo = null;
     }
     return true;
   }
@@ -108,7 +108,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
     else if (groupName == "360FriendScroll" && this._selectedMode == GUI360FriendStateHandler.Mode.CONTACT_LIST && this._displayList.Count > listItemIndex)
     {
       this._selectedListInfo = this._displayList[listItemIndex];
-      PopupInfo popup = PopupInfo.Create((PopupHandler) this, "InviteFriend", "是否邀请朋友: " + this._displayList[listItemIndex]._name, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL, 1f);
+      PopupInfo popup = PopupInfo.Create(this, "InviteFriend", "是否邀请朋友: " + this._displayList[listItemIndex]._name, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.CANCEL, 1f);
       GUIPopupStateHandler.Instance.addPopup(popup);
       return true;
     }
@@ -137,8 +137,8 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
     }
     if (groupName == "360FriendScroll")
     {
-      rect.x += (float) listItemIndex * componentGroup._listItemDetail._nextItemDeltaX;
-      rect.y += (float) listItemIndex * componentGroup._listItemDetail._nextItemDeltaY;
+      rect.x += listItemIndex * componentGroup._listItemDetail._nextItemDeltaX;
+      rect.y += listItemIndex * componentGroup._listItemDetail._nextItemDeltaY;
       if (listItemIndex >= this._displayList.Count)
         return true;
       GUI360FriendStateHandler.ListInfo listInfo = this._displayList[listItemIndex];
@@ -182,7 +182,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
 
   private void onAuthorizationCode(string authorCode)
   {
-    Debug.Log((object) ("onAuthorizationCode: " + (authorCode != null && authorCode.Length > 0 ? "received" : "empty")));
+    Debug.Log("onAuthorizationCode: " + (authorCode != null && authorCode.Length > 0 ? "received" : "empty"));
     if (authorCode == null || authorCode.Length <= 0)
       return;
     Game360AuthorCodeToTokenCmd cmd = new Game360AuthorCodeToTokenCmd();
@@ -192,7 +192,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
 
   private void on360AuthorCodeToTokenResult(bool result, string token)
   {
-    Debug.Log((object) ("on360AuthorCodeToTokenResult: " + (object) result));
+    Debug.Log("on360AuthorCodeToTokenResult: " + result);
     if (!result)
       return;
     GUI360FriendStateHandler._token360 = token;
@@ -249,12 +249,12 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
 
   private void parseFriendListJson(List<GUI360FriendStateHandler.ListInfo> storeList, string json)
   {
-    JSONObject root = json != null ? new JSONObject(json) : (JSONObject) null;
+    JSONObject root = json != null ? new JSONObject(json) : null;
     if (root == null)
-      Debug.Log((object) ("fail onGetGameFriendList json: " + json));
+      Debug.Log("fail onGetGameFriendList json: " + json);
     else if (root.GetField("errno") == null || root.GetField("errmsg") == null)
     {
-      Debug.Log((object) ("fail onGetGameFriendList json: " + json));
+      Debug.Log("fail onGetGameFriendList json: " + json);
     }
     else
     {
@@ -266,16 +266,16 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
       JSONObject data = root.GetField("data");
       if (data == null || data.type != JSONObject.Type.ARRAY)
       {
-        Debug.Log((object) ("fail onGetGameFriendList json: " + json));
+        Debug.Log("fail onGetGameFriendList json: " + json);
       }
       else
       {
         for (int index = 0; index < data.list.Count; ++index)
         {
           JSONObject item = data[index];
-          string id = item.GetField("id") != null ? item.GetField("id").str : (string) null;
-          string name = item.GetField("nick") != null ? item.GetField("nick").str : (string) null;
-          string phone = item.GetField("phone") != null ? item.GetField("phone").str : (string) null;
+          string id = item.GetField("id") != null ? item.GetField("id").str : null;
+          string name = item.GetField("nick") != null ? item.GetField("nick").str : null;
+          string phone = item.GetField("phone") != null ? item.GetField("phone").str : null;
           if (id != null)
             storeList.Add(new GUI360FriendStateHandler.ListInfo(id, name, phone));
         }
@@ -297,17 +297,17 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
 
   private void parseContactListJson(List<GUI360FriendStateHandler.ListInfo> storeList, string json)
   {
-    JSONObject root = json != null ? new JSONObject(json) : (JSONObject) null;
+    JSONObject root = json != null ? new JSONObject(json) : null;
     if (root == null)
     {
-      Debug.Log((object) ("fail parseContactListJson json: " + json));
+      Debug.Log("fail parseContactListJson json: " + json);
     }
     else
     {
       JSONObject count = root.GetField("count");
       if (count == null || count.str == "0")
       {
-        Debug.Log((object) "no contact list found");
+        Debug.Log("no contact list found");
       }
       else
       {
@@ -315,7 +315,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
         JSONObject content = root.GetField("content");
         if (content == null || content.type != JSONObject.Type.ARRAY)
         {
-          Debug.Log((object) ("fail parseContactListJson json: " + json));
+          Debug.Log("fail parseContactListJson json: " + json);
         }
         else
         {
@@ -323,7 +323,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
           {
             JSONObject contact = content[contactIndex];
             string id = string.Empty;
-            string name = contact.GetField("name") != null ? contact.GetField("name").str : (string) null;
+            string name = contact.GetField("name") != null ? contact.GetField("name").str : null;
             string phone = string.Empty;
             JSONObject phones = contact.GetField("phone");
             if (phones != null && phones.type == JSONObject.Type.ARRAY)
@@ -349,15 +349,15 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
 
   private bool parseInviteFriendJson(string json)
   {
-    JSONObject root = json != null ? new JSONObject(json) : (JSONObject) null;
+    JSONObject root = json != null ? new JSONObject(json) : null;
     if (root == null)
     {
-      Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
+      Debug.Log("fail parseInviteFriendJson json: " + json);
       return false;
     }
     if (root.GetField("errno") == null || root.GetField("errmsg") == null)
     {
-      Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
+      Debug.Log("fail parseInviteFriendJson json: " + json);
       return false;
     }
     bool errnoOk = root.GetField("errno").str == "0";
@@ -367,7 +367,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
       JSONObject data = root.GetField("data");
       if (data == null)
       {
-        Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
+        Debug.Log("fail parseInviteFriendJson json: " + json);
         return false;
       }
       JSONObject status = data.GetField("status");
@@ -379,21 +379,21 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
 
   private void onInviteFriend(string json)
   {
-    PopupInfo popup = PopupInfo.Create((PopupHandler) null, "InviteFriendResult", "邀请朋友: " + (this.parseInviteFriendJson(json) ? "成功" : "失败"), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
+    PopupInfo popup = PopupInfo.Create(null, "InviteFriendResult", "邀请朋友: " + (this.parseInviteFriendJson(json) ? "成功" : "失败"), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
     GUIPopupStateHandler.Instance.addPopup(popup);
   }
 
   private int parseAcceptAddFriendJson(string json)
   {
-    JSONObject root = json != null ? new JSONObject(json) : (JSONObject) null;
+    JSONObject root = json != null ? new JSONObject(json) : null;
     if (root == null)
     {
-      Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
+      Debug.Log("fail parseInviteFriendJson json: " + json);
       return 0;
     }
     if (root.GetField("errno") == null || root.GetField("errmsg") == null)
     {
-      Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
+      Debug.Log("fail parseInviteFriendJson json: " + json);
       return 0;
     }
     bool errnoOk = root.GetField("errno").str == "0";
@@ -403,7 +403,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
       JSONObject data = root.GetField("data");
       if (data == null)
       {
-        Debug.Log((object) ("fail parseInviteFriendJson json: " + json));
+        Debug.Log("fail parseInviteFriendJson json: " + json);
         return 0;
       }
       int inviters = 0;
@@ -424,7 +424,7 @@ public class GUI360FriendStateHandler : GUIStateHandler, PopupHandler
     int inviteCount = this.parseAcceptAddFriendJson(json);
     if (inviteCount <= 0)
       return;
-    PopupInfo popup = PopupInfo.Create((PopupHandler) null, "acceptAddFriendResult", string.Format("收到了{0}份朋友邀请!", (object) inviteCount), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
+    PopupInfo popup = PopupInfo.Create(null, "acceptAddFriendResult", string.Format("收到了{0}份朋友邀请!", inviteCount), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
     GUIPopupStateHandler.Instance.addPopup(popup);
   }
 

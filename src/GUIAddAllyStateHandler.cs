@@ -21,7 +21,7 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
 
   private void setGameConnectionEventHandler(bool flag)
   {
-    if (!GameConfig.OnlineMode || (Object) GameConnectionEvent.Instance == (Object) null)
+    if (!GameConfig.OnlineMode || GameConnectionEvent.Instance == null)
       return;
     if (flag)
     {
@@ -102,7 +102,7 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
       }
       if (name == "allyCount")
       {
-        GUI.Label(rect, (this._allyInfoData != null ? this._allyInfoData._allyCount.ToString() : "0") + "/" + (object) GUIAllyStateHandler.MAX_ALLY, GUIMain._middleCenterLabel);
+        GUI.Label(rect, (this._allyInfoData != null ? this._allyInfoData._allyCount.ToString() : "0") + "/" + GUIAllyStateHandler.MAX_ALLY, GUIMain._middleCenterLabel);
         return true;
       }
       if (name == "headIcon1")
@@ -172,7 +172,7 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
     }
     else if (groupName == "addAllyB")
     {
-      GUIAllyStateHandler.ListItemData data = this._searchResultList.Count > 0 ? this._searchResultList[0] : (GUIAllyStateHandler.ListItemData) null;
+      GUIAllyStateHandler.ListItemData data = this._searchResultList.Count > 0 ? this._searchResultList[0] : null;
       if (data == null)
         return true;
       CharAttrib charAttrib = data._itemCharSupporterInfo.CharAttrib;
@@ -241,12 +241,12 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
           for (int index = 0; index <= quality; ++index)
           {
             GUI.DrawTexture(rect, (Texture) component._texture2DList[1]);
-            rect.x += (float) component._texture2DList[1].width;
+            rect.x += component._texture2DList[1].width;
           }
           for (int index = quality + 1; index <= maxQuality; ++index)
           {
             GUI.DrawTexture(rect, (Texture) component._texture2DList[0]);
-            rect.x += (float) component._texture2DList[0].width;
+            rect.x += component._texture2DList[0].width;
           }
         }
         return true;
@@ -277,7 +277,7 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
       int textId = 132;
       if (statusCode == "-3")
         textId = 137;
-      PopupInfo popup = PopupInfo.Create((PopupHandler) null, "error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, textId), PopupType.AUTO_CANCEL, PopupButtonType.NONE, PopupButtonType.NONE, 1f);
+      PopupInfo popup = PopupInfo.Create(null, "error", TextResLang.get(GameConfig.TextResGroupEnum.Popup, textId), PopupType.AUTO_CANCEL, PopupButtonType.NONE, PopupButtonType.NONE, 1f);
       GUIPopupStateHandler.Instance.addPopup(popup);
     }
   }
@@ -295,7 +295,7 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
   {
     if (result)
     {
-      PopupInfo popup = PopupInfo.Create((PopupHandler) this, "addAllyOk", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 142), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
+      PopupInfo popup = PopupInfo.Create(this, "addAllyOk", TextResLang.get(GameConfig.TextResGroupEnum.Popup, 142), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
       GUIPopupStateHandler.Instance.addPopup(popup);
     }
     else
@@ -307,7 +307,7 @@ public class GUIAddAllyStateHandler : GUIStateHandler, PopupHandler
         textId = 139;
       else if (statusCode == "-7")
         textId = 141;
-      PopupInfo popup = PopupInfo.Create((PopupHandler) null, "fail", TextResLang.get(GameConfig.TextResGroupEnum.Popup, textId), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
+      PopupInfo popup = PopupInfo.Create(null, "fail", TextResLang.get(GameConfig.TextResGroupEnum.Popup, textId), PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
       GUIPopupStateHandler.Instance.addPopup(popup);
     }
   }
