@@ -129,9 +129,9 @@ public class GUIStartPageStateHandler : GUIStateHandler
                 Rect rect2 = new Rect(670, 550, 270, 72);
                 if (GUIMain.Instance.drawDummyButton(rect2))
                 {
-                    if (GameConfig.DiscussLink[5] != null)
+                    if (GameConfig.DiscussLink[(int)GameConfig.ServerID.SERVER_360] != null)
                     {
-                        Application.OpenURL(GameConfig.DiscussLink[5]);
+                        Application.OpenURL(GameConfig.DiscussLink[(int)GameConfig.ServerID.SERVER_360]);
                     }
                 }
             }
