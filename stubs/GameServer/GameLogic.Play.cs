@@ -69,7 +69,7 @@ namespace GameServer
         {
             var a = new Dictionary<string, (string[], Play)>();
             void Add(string name, Play play, params string[] fields) { a[name.ToLowerInvariant()] = (fields, play); }
-            // GameConnection.2.cs
+            // GameConnection.LoginAndInventory.cs
             Add("loadRanking", LoadRanking, "rankingType");
             Add("dropItem", DropItem, "itemUID", "itemId");
             Add("dropChar", DropChar, "charUID", "charInfoId");
@@ -78,7 +78,7 @@ namespace GameServer
             Add("supporterEquipItem", SupporterEquipItem, "supporterUID", "equipFlag", "itemUID", "itemId");
             Add("equipChar", EquipChar, "charUID1", "charInfoId1", "charUID2", "charInfoId2", "charUID3", "charInfoId3");
             Add("equipSupporter", EquipSupporter, "supporterUID", "charInfoId");
-            // GameConnection.3.cs
+            // GameConnection.StagesAndQiangFa.cs
             Add("setBattleItem", SetBattleItem, "itemId1", "itemId2", "itemId3");
             Add("upRank", UpRank);
             Add("takeSalary", TakeSalary);
@@ -92,7 +92,7 @@ namespace GameServer
                 "jisiListType1", "jisiListType2", "jisiListType3", "jisiListType4", "jisiListType5", "reqMoney", "reqGoldcoin", "expAdd");
             Add("qiangFaUpQuality", QiangFaUpQuality, "type", "uniqueId", "mode", "jisiListLength", "jisiList1", "jisiList2", "jisiList3",
                 "reqMoney", "reqGoldcoin", "percentage", "quality", "resInfoId");
-            // GameConnection.4.cs
+            // GameConnection.ItemmallAndOrders.cs
             Add("qiangFaXiangQian", QiangFaXiangQian, "mode", "slotIndex", "reqMoney", "reqGoldcoin", "itemUID", "embedItemUID");
             Add("loadItemmall", LoadItemmall, "allyEggFlag");
             Add("loadItemmallEggPool", LoadItemmallEggPool, "allyEggFlag");
@@ -105,7 +105,7 @@ namespace GameServer
             Add("validateOrderProduct", ValidateOrderProduct, "orderGuid");
             Add("loadVersusTarget", LoadVersusTarget, "mode", "startIndex", "limitCount");
             Add("loadVersusCharStatus", LoadVersusCharStatus);
-            // GameConnection.5.cs
+            // GameConnection.VersusAndMessages.cs
             Add("startVersusPVP", StartVersusPVP, "targetPlayerId", "mode");
             Add("endVersusPVPRewardBox", EndVersusPVPRewardBox, "versusPVPRecordId", "versusBoxId");
             Add("endVersusPVPPaidBox", EndVersusPVPPaidBox, "versusPVPRecordId");
@@ -114,7 +114,7 @@ namespace GameServer
             Add("loadAchievement", LoadAchievement);
             Add("order360Product", Order360Product, "payMethod", "productIdentifier");
             Add("360AuthorCodeToToken", AuthorCodeToToken360, "authorCode");
-            // GameConnection.6.cs
+            // GameConnection.GiftsAndKeycodes.cs
             Add("useKeycodeProduct", UseKeycodeProduct, "keycode");
             Add("getDayLoginGiftList", GetDayLoginGiftList);
             Add("getDayLoginGift", GetDayLoginGift, "day");
@@ -123,7 +123,7 @@ namespace GameServer
             Add("order360PayDayLoginGift", Order360Product, "payMethod", "productIdentifier", "day");
             Add("validateOrder360PayDayLoginGift", ValidateOrderProduct, "orderGuid");
             Add("getAchievementQuestReward", GetAchievementQuestReward, "achievementId");
-            // GameConnection.7.cs
+            // GameConnection.Allies.cs
             Add("validateOrderGoogleProduct", ValidateOrderGoogleProduct, "purchaseInfo", "signature");
             Add("getAllyList", GetAllyList);
             Add("getRequestAllyList", GetRequestAllyList);
@@ -133,7 +133,7 @@ namespace GameServer
             Add("removeAlly", RemoveAlly, "targetPlayerId");
             Add("loadAllyBackingList", LoadAllyBackingList);
             Add("loadAllyInfo", LoadAllyInfo);
-            // GameConnection.8.cs: the partner platforms' orders (checksum payMethod + productIdentifier)
+            // GameConnection.PartnerOrders.cs: the partner platforms' orders (checksum payMethod + productIdentifier)
             Add("order168Product", OrderProduct, "payMethod", "productIdentifier");
             Add("orderGVMOLProduct", OrderProduct, "payMethod", "productIdentifier");
             Add("validate168OrderProduct", ValidateOrderGoogleProduct, "purchaseInfo");
