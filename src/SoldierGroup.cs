@@ -244,16 +244,16 @@ public class SoldierGroup : MonoBehaviour
 	{
 		get
 		{
-			int num = curSp * 20 / CurAttrib.spMax;
-			if (num >= 16)
+			int spTwentieths = curSp * 20 / CurAttrib.spMax;
+			if (spTwentieths >= 16)
 			{
 				return 9;
 			}
-			if (num >= 10)
+			if (spTwentieths >= 10)
 			{
 				return 6;
 			}
-			if (num >= 5)
+			if (spTwentieths >= 5)
 			{
 				return 5;
 			}
@@ -333,16 +333,14 @@ public class SoldierGroup : MonoBehaviour
 		}
 		if (kingAttribModifiers != null)
 		{
-			UnitAttribModifierInfo[] array = kingAttribModifiers;
-			foreach (UnitAttribModifierInfo unitAttribModifierInfo in array)
+			foreach (UnitAttribModifierInfo unitAttribModifierInfo in kingAttribModifiers)
 			{
 				modifierVector[(int)unitAttribModifierInfo.modifierType] += unitAttribModifierInfo.modifierValue;
 			}
 		}
 		if (charAttrib.charInfo != null && charAttrib.charInfo.teammateAttribModifiers.Length > 0)
 		{
-			TeammateAttribModifier[] teammateAttribModifiers = charAttrib.charInfo.teammateAttribModifiers;
-			foreach (TeammateAttribModifier teammateAttribModifier in teammateAttribModifiers)
+			foreach (TeammateAttribModifier teammateAttribModifier in charAttrib.charInfo.teammateAttribModifiers)
 			{
 				if (!charAttrib.isTeammateAttribModifierActive(teammateAttribModifier, team.enumCharAttrib(), enumTeamSupporter()))
 				{
@@ -482,22 +480,22 @@ public class SoldierGroup : MonoBehaviour
 	private void initSoldiers()
 	{
 		int targetSoldierCount = TargetSoldierCount;
-		int num = 0;
-		int num2 = 0;
+		int row = 0;
+		int soldierInRow = 0;
 		int i;
 		for (i = 0; i < soldierArray.Count && i < targetSoldierCount; i++)
 		{
 			soldierArray[i].active = true;
-			soldierArray[i].localPosition = groupMemberRelPos(num, num2);
-			soldierArray[i].Row = num;
-			soldierArray[i].SoldierInRow = num2;
+			soldierArray[i].localPosition = groupMemberRelPos(row, soldierInRow);
+			soldierArray[i].Row = row;
+			soldierArray[i].SoldierInRow = soldierInRow;
 			soldierArray[i].FaceReverse = false;
 			soldierArray[i].restart();
 			soldierArray[i].startAnim(Soldier.AnimEnum.IDLE);
-			if (++num2 >= 3)
+			if (++soldierInRow >= 3)
 			{
-				num2 = 0;
-				num++;
+				soldierInRow = 0;
+				row++;
 			}
 		}
 		if (i < targetSoldierCount)
@@ -506,9 +504,9 @@ public class SoldierGroup : MonoBehaviour
 			{
 				Soldier soldier = Soldier.CreateInstance((i != 0) ? soldierUnitPrefab : generalUnitPrefab);
 				soldier.init(this, (i != 0) ? leftSoldierFrameSet : null, (i != 0) ? rightSoldierFrameSet : null, soldierOnRight, i);
-				soldier.Row = num;
-				soldier.SoldierInRow = num2;
-				soldier.localPosition = groupMemberRelPos(num, num2);
+				soldier.Row = row;
+				soldier.SoldierInRow = soldierInRow;
+				soldier.localPosition = groupMemberRelPos(row, soldierInRow);
 				soldier.transform.localRotation = Quaternion.identity;
 				if (i == 0)
 				{
@@ -522,10 +520,10 @@ public class SoldierGroup : MonoBehaviour
 				}
 				soldierArray.Add(soldier);
 				soldier.restart();
-				if (++num2 >= 3)
+				if (++soldierInRow >= 3)
 				{
-					num2 = 0;
-					num++;
+					soldierInRow = 0;
+					row++;
 				}
 			}
 		}
@@ -572,34 +570,34 @@ public class SoldierGroup : MonoBehaviour
 
 	private static Vector3 groupMemberRelPos(int r, int c)
 	{
-		return new Vector3(soldierColumnX[c], 0f, (float)r * -2f);
+		return new Vector3(soldierColumnX[c], 0f, r * -2f);
 	}
 
 	public static int compareOrderSpeed(SoldierGroup a, SoldierGroup b)
 	{
-		int num = a.CurAttrib.orderSpeed.CompareTo(b.CurAttrib.orderSpeed);
-		if (num != 0)
+		int order = a.CurAttrib.orderSpeed.CompareTo(b.CurAttrib.orderSpeed);
+		if (order != 0)
 		{
-			return -num;
+			return -order;
 		}
-		num = a.soldierOnRight.CompareTo(b.soldierOnRight);
-		if (num != 0)
+		order = a.soldierOnRight.CompareTo(b.soldierOnRight);
+		if (order != 0)
 		{
-			return num;
+			return order;
 		}
-		num = a.teammateIndex.CompareTo(b.teammateIndex);
-		return num;
+		order = a.teammateIndex.CompareTo(b.teammateIndex);
+		return order;
 	}
 
 	public int CompareTarget(SoldierGroup candidate, SoldierGroup curBest)
 	{
-		int num = Mathf.Abs(candidate.teammateIndex - teammateIndex).CompareTo(Mathf.Abs(curBest.teammateIndex - teammateIndex));
-		if (num != 0)
+		int order = Mathf.Abs(candidate.teammateIndex - teammateIndex).CompareTo(Mathf.Abs(curBest.teammateIndex - teammateIndex));
+		if (order != 0)
 		{
-			return -num;
+			return -order;
 		}
-		num = candidate.CurSp.CompareTo(curBest.CurSp);
-		return -num;
+		order = candidate.CurSp.CompareTo(curBest.CurSp);
+		return -order;
 	}
 
 	public DamageResult damageTarget(SoldierGroup targetGroup, out DamageResult sourceDamageResult)
@@ -618,27 +616,27 @@ public class SoldierGroup : MonoBehaviour
 		{
 			targetGroup.recalcCurAttrib();
 		}
-		int num = curAttrib.phyAtkLow;
-		int num2 = curAttrib.phyAtkHigh;
+		int atkLow = curAttrib.phyAtkLow;
+		int atkHigh = curAttrib.phyAtkHigh;
 		int phyDef = targetGroup.curAttrib.phyDef;
-		int modifier = modifierVector[(int)UnitAttribModifierEnum.PHY_ATK_PERCENT_MODIFIER];
-		int modifier2 = targetGroup.modifierVector[(int)UnitAttribModifierEnum.PHY_DEF_PERCENT_MODIFIER];
-		int num3 = curAttrib.critical;
-		if (num > num2)
+		int atkModifier = modifierVector[(int)UnitAttribModifierEnum.PHY_ATK_PERCENT_MODIFIER];
+		int defModifier = targetGroup.modifierVector[(int)UnitAttribModifierEnum.PHY_DEF_PERCENT_MODIFIER];
+		int critical = curAttrib.critical;
+		if (atkLow > atkHigh)
 		{
-			num2 = num;
+			atkHigh = atkLow;
 		}
-		float num4 = Mathf.Max(UnityEngine.Random.Range((float)num, (float)num2), 0f);
-		float num5 = (num4 * 2f - (float)phyDef) * ((float)CurSp * 0.6f / (float)curAttrib.spMax + 0.7f);
-		float num6 = (float)Mathf.Max(100 + modifier, 0) * (float)Mathf.Max(100 - modifier2, 0) * 0.0001f;
-		if (Mathf.Clamp(num3, 1, 80) > UnityEngine.Random.Range(0, 100))
+		float atk = Mathf.Max(UnityEngine.Random.Range((float)atkLow, (float)atkHigh), 0f);
+		float baseDamage = (atk * 2f - phyDef) * (CurSp * 0.6f / curAttrib.spMax + 0.7f);
+		float factor = (float)Mathf.Max(100 + atkModifier, 0) * (float)Mathf.Max(100 - defModifier, 0) * 0.0001f;
+		if (Mathf.Clamp(critical, 1, 80) > UnityEngine.Random.Range(0, 100))
 		{
-			num6 *= 2f;
+			factor *= 2f;
 			damageResult |= DamageResult.CRITICAL;
 		}
-		int num7 = Mathf.RoundToInt(Mathf.Clamp(num5 * num6, 1f, 999999f));
-		damageResult |= (DamageResult)num7;
-		targetGroup.sufferDamage(this, num7);
+		int damage = Mathf.RoundToInt(Mathf.Clamp(baseDamage * factor, 1f, 999999f));
+		damageResult |= (DamageResult)damage;
+		targetGroup.sufferDamage(this, damage);
 		if (targetGroup.isDead)
 		{
 			damageResult |= DamageResult.KILL;
@@ -719,31 +717,31 @@ public class SoldierGroup : MonoBehaviour
 			{
 				if (opponentGroup != null && weaponInfo.arrowModelPrefab != null)
 				{
-					bool flag = true;
-					float num = Mathf.Max(weaponInfo.arrowModelPrefab.initLocalVelocity.z, Vector3.Distance(opponentGroup.transform.position, base.transform.position) / 0.3f);
+					bool firstArrow = true;
+					float arrowSpeed = Mathf.Max(weaponInfo.arrowModelPrefab.initLocalVelocity.z, Vector3.Distance(opponentGroup.transform.position, base.transform.position) / 0.3f);
 					foreach (Soldier soldier2 in soldierArray)
 					{
 						if (soldier2.active)
 						{
 							Quaternion quaternion = Quaternion.AngleAxis(UnityEngine.Random.Range(-5f, 5f), Vector3.up);
 							Bullet bullet = Bullet.InstantiateFromCache(weaponInfo.arrowModelPrefab, soldier2.transform.TransformPoint(arrowOffset + weaponInfo.arrowModelPrefab.transform.localPosition), soldier2.transform.rotation * quaternion * weaponInfo.arrowModelPrefab.transform.localRotation);
-							bullet.rigidbody.AddRelativeForce(new Vector3(0f, 0f, num), ForceMode.VelocityChange);
-							if (flag && (versusMain == null || (versusMain.SoundEffectEnable && GameConfig.EnableSoundEffect)))
+							bullet.rigidbody.AddRelativeForce(new Vector3(0f, 0f, arrowSpeed), ForceMode.VelocityChange);
+							if (firstArrow && (versusMain == null || (versusMain.SoundEffectEnable && GameConfig.EnableSoundEffect)))
 							{
 								bullet.audio.Play();
 							}
 							bullet.enabled = weaponInfo.arrowModelPrefab.enabled;
 							bullet.Invoke("onLifeEnd", 0.5f);
 							VersusMain.DestroyOnRestart(bullet.gameObject);
-							flag = false;
+							firstArrow = false;
 						}
 					}
 				}
 				if (opponentGroup != null && weaponInfo.attackEffectOnTargetPrefab != null)
 				{
-					bool flag2 = weaponInfo.attackEffectOnTargetPrefab.GetComponent<ParticleEmitter>() != null;
+					bool isParticleEffect = weaponInfo.attackEffectOnTargetPrefab.GetComponent<ParticleEmitter>() != null;
 					Transform transform = UnityEngine.Object.Instantiate(weaponInfo.attackEffectOnTargetPrefab) as Transform;
-					transform.parent = ((!flag2) ? ((!opponentGroup.soldierOnRight) ? opponentGroup.effectLeft : opponentGroup.effectRight) : opponentGroup.transform);
+					transform.parent = ((!isParticleEffect) ? ((!opponentGroup.soldierOnRight) ? opponentGroup.effectLeft : opponentGroup.effectRight) : opponentGroup.transform);
 					transform.localPosition = weaponInfo.attackEffectOnTargetPrefab.localPosition;
 					transform.localRotation = weaponInfo.attackEffectOnTargetPrefab.localRotation;
 					transform.localScale = weaponInfo.attackEffectOnTargetPrefab.localScale;
@@ -751,16 +749,15 @@ public class SoldierGroup : MonoBehaviour
 					{
 						transform.audio.Play();
 					}
-					float num2 = 0.5f;
-					Animation[] componentsInChildren = transform.GetComponentsInChildren<Animation>();
-					foreach (Animation animation in componentsInChildren)
+					float effectLifeTime = 0.5f;
+					foreach (Animation animation in transform.GetComponentsInChildren<Animation>())
 					{
-						if (animation.clip != null && animation.clip.length > num2)
+						if (animation.clip != null && animation.clip.length > effectLifeTime)
 						{
-							num2 = animation.clip.length;
+							effectLifeTime = animation.clip.length;
 						}
 					}
-					UnityEngine.Object.Destroy(transform.gameObject, num2);
+					UnityEngine.Object.Destroy(transform.gameObject, effectLifeTime);
 					VersusMain.DestroyOnRestart(transform.gameObject);
 					effectStepEnable = true;
 					effectStepStartTime = versusMain.time;
@@ -807,7 +804,7 @@ public class SoldierGroup : MonoBehaviour
 	{
 		DamageType weaponDamageType = CharInfo.getWeaponDamageType(getCurWeaponType());
 		DamageType weaponDamageType2 = CharInfo.getWeaponDamageType(opponentGroup.getCurWeaponType());
-		float num = 10f * versusMain.deltaTime;
+		float maxStep = 10f * versusMain.deltaTime;
 		switch (step)
 		{
 		case 0:
@@ -815,13 +812,13 @@ public class SoldierGroup : MonoBehaviour
 			{
 				float x = moveOrigin.x + Mathf.Sign(opponentGroup.position.x - this.position.x) * 0.01f;
 				Vector3 position = this.position;
-				if (!(Mathf.Abs(this.position.x - x) > num))
+				if (!(Mathf.Abs(this.position.x - x) > maxStep))
 				{
 					position.x = x;
 					this.position = position;
 					return true;
 				}
-				position.x = Mathf.MoveTowards(this.position.x, x, num);
+				position.x = Mathf.MoveTowards(this.position.x, x, maxStep);
 				this.position = position;
 				return false;
 			}
@@ -849,14 +846,14 @@ public class SoldierGroup : MonoBehaviour
 			{
 				Vector3 position2 = this.position;
 				float x2 = moveOrigin.x;
-				if (!(Mathf.Abs(this.position.x - x2) > num))
+				if (!(Mathf.Abs(this.position.x - x2) > maxStep))
 				{
 					position2.x = x2;
 					this.position = position2;
 					groupStartAnim(Soldier.AnimEnum.IDLE);
 					return true;
 				}
-				position2.x = Mathf.MoveTowards(this.position.x, x2, num);
+				position2.x = Mathf.MoveTowards(this.position.x, x2, maxStep);
 				this.position = position2;
 				return false;
 			}
@@ -871,18 +868,18 @@ public class SoldierGroup : MonoBehaviour
 		{
 			curSp = Mathf.Max(curSp - idamage, 0);
 			int targetSoldierCount = TargetSoldierCount;
-			int num = 0;
+			int survivorCount = 0;
 			for (int i = 0; i < soldierSurviveOrder.Length; i++)
 			{
-				int num2 = soldierSurviveOrder[i];
-				Soldier soldier = soldierArray[num2];
+				int soldierIndex = soldierSurviveOrder[i];
+				Soldier soldier = soldierArray[soldierIndex];
 				if (!soldier.active || soldier.CurAnim == Soldier.AnimEnum.DIE)
 				{
 					continue;
 				}
-				if (num < targetSoldierCount)
+				if (survivorCount < targetSoldierCount)
 				{
-					num++;
+					survivorCount++;
 					continue;
 				}
 				soldier.startAnim(Soldier.AnimEnum.DIE);
@@ -953,23 +950,23 @@ public class SoldierGroup : MonoBehaviour
 
 	public void startRefillVacancy()
 	{
-		int[] array = new int[3];
-		bool flag = false;
+		int[] nextRowInColumn = new int[3];
+		bool anyMoved = false;
 		foreach (Soldier soldier in soldierArray)
 		{
 			if (!soldier.active)
 			{
 				continue;
 			}
-			int num = array[soldier.SoldierInRow]++;
-			if (soldier.Row != num)
+			int row = nextRowInColumn[soldier.SoldierInRow]++;
+			if (soldier.Row != row)
 			{
-				flag = true;
-				soldier.Row = num;
+				anyMoved = true;
+				soldier.Row = row;
 				soldier.startAnim(Soldier.AnimEnum.WALK);
 			}
 		}
-		if (flag)
+		if (anyMoved)
 		{
 			groupAction = Soldier.AnimEnum.GROUP_REFILL;
 		}
@@ -977,26 +974,26 @@ public class SoldierGroup : MonoBehaviour
 
 	public void updateRefillVacancy()
 	{
-		bool flag = true;
+		bool allInPlace = true;
 		foreach (Soldier soldier in soldierArray)
 		{
 			if (soldier.active && soldier.CurAnim == Soldier.AnimEnum.WALK)
 			{
-				Vector3 vector = groupMemberRelPos(soldier.Row, soldier.SoldierInRow);
-				float num = 10f * Time.deltaTime;
-				if (Vector3.Distance(soldier.localPosition, vector) <= num)
+				Vector3 place = groupMemberRelPos(soldier.Row, soldier.SoldierInRow);
+				float maxStep = 10f * Time.deltaTime;
+				if (Vector3.Distance(soldier.localPosition, place) <= maxStep)
 				{
-					soldier.localPosition = vector;
+					soldier.localPosition = place;
 					soldier.startAnim(Soldier.AnimEnum.IDLE);
 				}
 				else
 				{
-					soldier.localPosition = Vector3.MoveTowards(soldier.localPosition, vector, num);
-					flag = false;
+					soldier.localPosition = Vector3.MoveTowards(soldier.localPosition, place, maxStep);
+					allInPlace = false;
 				}
 			}
 		}
-		if (flag)
+		if (allInPlace)
 		{
 			groupAction = Soldier.AnimEnum.IDLE;
 		}
