@@ -267,10 +267,17 @@ public class GUIMain : MonoBehaviour
     public void onScroll(GUIComponentGroup componentGroup, float x, float y)
     {
         ListItemDetail detail = componentGroup._listItemDetail;
-        float minX = Mathf.Min(0, componentGroup._groupRect.width - detail._curItemCount * Mathf.Abs(detail._nextItemDeltaX));
-        float minY = Mathf.Min(0, componentGroup._groupRect.height - detail._curItemCount * Mathf.Abs(detail._nextItemDeltaY));
-        detail._scrolledX = Mathf.Clamp(detail._scrolledX + x, minX, 0);
-        detail._scrolledY = Mathf.Clamp(detail._scrolledY + y, minY, 0);
+        Rect content = listContentRect(componentGroup);
+        detail._scrolledX = Mathf.Clamp(detail._scrolledX + x, componentGroup._groupRect.width - content.width, 0);
+        detail._scrolledY = Mathf.Clamp(detail._scrolledY + y, componentGroup._groupRect.height - content.height, 0);
+    }
+
+    // The rows' whole extent: the group's own size, or more where the rows reach further.
+    private static Rect listContentRect(GUIComponentGroup componentGroup)
+    {
+        ListItemDetail detail = componentGroup._listItemDetail;
+        return new Rect(0, 0, Mathf.Max(componentGroup._groupRect.width, detail._curItemCount * Mathf.Abs(detail._nextItemDeltaX)),
+            Mathf.Max(componentGroup._groupRect.height, detail._curItemCount * Mathf.Abs(detail._nextItemDeltaY)));
     }
 
     #endregion
@@ -347,7 +354,7 @@ public class GUIMain : MonoBehaviour
             if (group._listItemGroup)
             {
                 scrollByDrag(group);
-                GUI.BeginScrollView(new Rect(0, 0, group._groupRect.width, group._groupRect.height), new Vector2(-group._listItemDetail._scrolledX, -group._listItemDetail._scrolledY), new Rect(0, 0, Mathf.Max(group._groupRect.width, group._listItemDetail._curItemCount * Mathf.Abs(group._listItemDetail._nextItemDeltaX)), Mathf.Max(group._groupRect.height, group._listItemDetail._curItemCount * Mathf.Abs(group._listItemDetail._nextItemDeltaY))), GUIStyle.none, GUIStyle.none);
+                GUI.BeginScrollView(new Rect(0, 0, group._groupRect.width, group._groupRect.height), new Vector2(-group._listItemDetail._scrolledX, -group._listItemDetail._scrolledY), listContentRect(group), GUIStyle.none, GUIStyle.none);
             }
             drawGUIComponentGroup(group);
             if (group._listItemGroup)
