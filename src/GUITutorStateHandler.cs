@@ -18,6 +18,7 @@ public class GUITutorStateHandler : GUIStateHandler
 
     private static GUITutorStateHandler _instance = null;
     private bool _failTutor = false;
+    private GUIStateHandler _failState = null;
     private bool _enableTutor = true;
 
     private TutorFlag _curTutorFlag = TutorFlag.NONE;
@@ -51,6 +52,12 @@ public class GUITutorStateHandler : GUIStateHandler
 
     void Update()
     {
+        // a lesson whose conditions failed is tried again on the next screen
+        if(_failTutor && null != GUIMainEventHandler.Instance && _failState != GUIMainEventHandler.Instance.CurStateHandler)
+        {
+            _failTutor = false;
+        }
+
         if(_failTutor || !_enableTutor || null == GUIMainEventHandler.Instance || null == GUIMainEventHandler.Instance.CurStateHandler || (null != GUIPopupStateHandler.Instance && GUIPopupStateHandler.Instance.hasPopup()))
         {
             return;
@@ -137,6 +144,7 @@ public class GUITutorStateHandler : GUIStateHandler
     public void startTutorMode(TutorFlag tutorFlag)
     {
         _failTutor = true;
+        _failState = GUIMainEventHandler.Instance.CurStateHandler;
 
         GUIStateHandler nextState = null;
 

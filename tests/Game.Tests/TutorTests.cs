@@ -129,6 +129,12 @@ public class TutorTests
         host.Execute("press menu btnCangKu");
         Assert.IsType<GUICangKuStateHandler>(Current);
         Assert.False(Inv.tutorFlags[(int)Inventory.TutorLesson.GUI_BUY_ITEMMALL]);
+
+        // the King's salary brings the cash in the same visit: the lesson starts on the next screen
+        Run(host, "press menu btnMain", "press charInfo bg", "press kingDetail btnGainSalary", "press popupTips btn2", "frames 2");
+        Assert.False(GUITutorStateHandler.Instance.inTutorMode());
+        Run(host, "press kingA btnBack", "frames 2");
+        Assert.Contains(Tip(21), host.Execute("screen"));
     }
 
     // QiangFa: the first kind of card on the left, the card of the warehouse that `find` points at
