@@ -6,7 +6,7 @@ public class DynLoadedResFreer : MonoBehaviour {
 
 	private static DynLoadedResFreer anyInstance;
 
-	public DynLoadedResFreer getInstance () {
+	public static DynLoadedResFreer getInstance () {
 		if (anyInstance == null) {
 			GameObject go = new GameObject ("DynLoadedResFreer");
 			anyInstance = go.AddComponent<DynLoadedResFreer> ();
@@ -15,7 +15,7 @@ public class DynLoadedResFreer : MonoBehaviour {
 		return anyInstance;
 	}
 
-	public DynLoadedResFreer getExistingInstance () {
+	public static DynLoadedResFreer getExistingInstance () {
 		return anyInstance;
 	}
 
